@@ -1,4 +1,3 @@
-using ZenteTo.ValidationRules;
 using ReactiveUI.Validation.Contexts;
 using System.ComponentModel;
 using Xamarin.Forms;

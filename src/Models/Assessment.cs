@@ -1,0 +1,7 @@
+namespace ZenteTo.Models
+{
+    public class Assessment : TrackUserSettingOperation
+    {
+        public int AssessmentId { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZenteTo.Models
+{
+    public enum MedicalRequestStatus
+    {
+        Pending,
+        Accepted,
+        Completed
+    }
+}

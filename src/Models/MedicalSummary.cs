@@ -1,0 +1,7 @@
+namespace ZenteTo.Models
+{
+    public class MedicalSummary : TrackUserSettingOperation
+    {
+        public int MedicalSummaryId { get; set; }
+    }
+}

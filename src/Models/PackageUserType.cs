@@ -1,0 +1,8 @@
+namespace ZenteTo.Models
+{
+    public enum PackageUserType
+    {
+        Patient,
+        FamilyMember
+    }
+}

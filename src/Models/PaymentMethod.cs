@@ -1,0 +1,10 @@
+namespace ZenteTo.Models
+{
+    public enum PaymentMethod
+    {
+        Bank_Payment,
+        CARD_PAYMENT,
+        CBEBirr,
+        Stripe
+    }
+}

@@ -1,0 +1,6 @@
+namespace ZenteTo.Models
+{
+    public enum PromotionType
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace ZenteTo.Models
+{
+    public enum UserSubscriptionStatus
+    {
+        In_Active,
+        Active
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZenteTo.Services
+{
+    /// <summary>
+    /// Registered with DependencyService at sign-in; nothing resolves it.
+    /// </summary>
+    public class MockDataStore
+    {
+    }
+}
