@@ -5,8 +5,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using ZenteTo.Models;
 using ZenteTo.Services;
-using ZenteTo.Views.AppointmentOrder;
-using ZenteTo.Views.Locations;
 using ZenteTo.Views.Templates;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;

@@ -192,7 +192,7 @@ namespace ZenteTo.Views.Account
                         // A missing wallet is created on the spot. Login continues only if a
                         // wallet already exists or creation returns one.
                         bool validWallet = false;
-                        Wallet wallet = await _apiServices.GetUserWallet(userData.Id);
+                        Models.Wallet wallet = await _apiServices.GetUserWallet(userData.Id);
                         if (wallet == null)
                         {
                             wallet = await _apiServices.CreateWallet(userData.Id);

@@ -54,7 +54,7 @@ namespace ZenteTo.Views.DashboardMenus
         }
         protected override void OnAppearing()
         {
-            DependencyService.Get<Services.IStatusBarStyleManager>().SetStatusBarColor(Color.White);
+            DependencyService.Get<ZenteTo.Services.IStatusBarStyleManager>().SetStatusBarColor(Color.White);
             // Reloads on every appearance, so returning from the add or edit page shows fresh
             // data.
             setFamilyMembers();

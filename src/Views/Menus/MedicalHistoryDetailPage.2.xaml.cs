@@ -4,13 +4,10 @@ using Xamarin.Forms.Xaml;
 
 namespace ZenteTo.Views.Menus
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MedicalHistoryDetailPage : ContentPage
     {
-        public MedicalHistoryDetailPage()
+        private void SetItemTemplates()
         {
-            InitializeComponent();
-
             // Each row is built in code so that the selection highlight can be attached through
             // visual states.
             RecordDatesListView.ItemTemplate = new DataTemplate(() =>
@@ -61,6 +58,9 @@ namespace ZenteTo.Views.Menus
 
                 return grid;
             });
+            BindableLayout.SetItemTemplate(OrderedLabs, new DataTemplate(new lk().LoadDataTemplate));
+            BindableLayout.SetItemTemplate(OrderedImages, new DataTemplate(LoadImagingResultTemplate));
+            BindableLayout.SetItemTemplate(AppointmentsView, new DataTemplate(CreateHistoryItemView));
         }
     }
 }

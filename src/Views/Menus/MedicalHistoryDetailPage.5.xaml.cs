@@ -1,12 +1,8 @@
-using ZenteTo.Services.HealthRecord;
-using ZenteTo.Services.HealthRecord.HealthIdintifier;
-using ZenteTo.ViewModels.Base;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ZenteTo.Views.Menus
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MedicalHistoryDetailPage : ContentPage
     {
         /// <summary>

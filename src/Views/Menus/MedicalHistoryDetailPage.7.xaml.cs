@@ -1,4 +1,3 @@
-using ZenteTo.Api;
 using ZenteTo.ViewModels;
 using System;
 using Xamarin.Essentials;

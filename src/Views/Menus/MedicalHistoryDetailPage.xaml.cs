@@ -34,6 +34,7 @@ namespace ZenteTo.Views.Menus
         public MedicalHistoryDetailPage(int recordTypeId = -1, List<VitalSign> vitalSigns = null, List<Assessment> assessments = null, List<Plan> plans = null, List<LabOrderInformation> labOrders = null, List<ImagingOrderInfomation> imagingOrders = null, List<Prescription> prescriptions = null, List<AppointmentInfo> appointments = null, List<MedicalSummary> medicalsummaries = null)
         {
             InitializeComponent();
+            SetItemTemplates();
             RecordTypeId = recordTypeId;
             setPageTitle(recordTypeId);
             // RecordDates is an ObservableCollection, so dates added later by setRecordDates still

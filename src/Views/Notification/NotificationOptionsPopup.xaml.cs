@@ -15,7 +15,7 @@ namespace ZenteTo.Views.Notification
         /// Only the id is kept; both handlers use it to find the entry in the stored list.
         /// </summary>
         int notificationId;
-        Services.ApiServices _apiServices = new Services.ApiServices();
+        ZenteTo.Services.ApiServices _apiServices = new ZenteTo.Services.ApiServices();
         public NotificationOptionsPopup(NotificationInfo selectedNotification)
         {
             InitializeComponent();

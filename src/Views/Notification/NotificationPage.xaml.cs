@@ -10,7 +10,6 @@ using ZenteTo.Models;
 using Xamarin.Essentials;
 using Newtonsoft.Json;
 using Plugin.Badge.Abstractions;
-using ZenteTo.Views.Main;
 using Rg.Plugins.Popup.Services;
 
 

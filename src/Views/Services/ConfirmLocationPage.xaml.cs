@@ -1,5 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
+using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using System;
 using ZenteTo.Models;
@@ -69,16 +70,16 @@ namespace ZenteTo.Views.Services
                 // nothing.
                 if (dependantId != null)
                 {
-                    // A dependant request passes the dependant id as id and the stored user id in
+                    // A dependant request passes the dependant id as _userId and the stored user id in
                     // the fourth argument, with -1 for the family member.
-                    RequestSuccessPage successPage = new RequestSuccessPage(medicalService, id: dependantId, Latitude, Longitude, UserId, -1, numberOfVisit);
+                    RequestSuccessPage successPage = new RequestSuccessPage(medicalService, _userId: dependantId, Latitude, Longitude, UserId, -1, numberOfVisit);
                     await Navigation.PushAsync(successPage);
                 }
                 else if(familyMemberId != -1)
                 {
-                    // Here the stored user id is the id, and the fourth argument is dependantId,
+                    // Here the stored user id is _userId, and the fourth argument is dependantId,
                     // which is null on this branch.
-                    RequestSuccessPage successPage = new RequestSuccessPage(medicalService, id: UserId, Latitude, Longitude, dependantId, familyMemberId, numberOfVisit);
+                    RequestSuccessPage successPage = new RequestSuccessPage(medicalService, _userId: UserId, Latitude, Longitude, dependantId, familyMemberId, numberOfVisit);
                     await Navigation.PushAsync(successPage);
                 }
             }

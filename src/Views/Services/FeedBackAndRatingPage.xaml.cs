@@ -1,6 +1,5 @@
 using System;
 using ZenteTo.Models;
-using ZenteTo.Resx;
 using ZenteTo.Services;
 using ZenteTo.Views.Templates;
 using Rg.Plugins.Popup.Services;

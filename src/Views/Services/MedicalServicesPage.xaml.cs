@@ -143,7 +143,7 @@ namespace ZenteTo.Views.Services
 
                 foreach (var userSubscription in userSubscriptionInformations)
                 {
-                    if (userSubscription.userSubscription.Status == Enums.APIStatus.Active)
+                    if (userSubscription.userSubscription.Status == UserSubscriptionStatus.Active)
                     {
                         if (userSubscription.SubscriptionServices != null)
                         {
@@ -180,7 +180,7 @@ namespace ZenteTo.Views.Services
             {                
                 foreach (var userSubscription in userSubscriptionInformations)
                 {
-                    if (userSubscription.userSubscription.Status == Enums.APIStatus.Active)
+                    if (userSubscription.userSubscription.Status == UserSubscriptionStatus.Active)
                     {
                         if (userSubscription.userSubscriptionTracker != null && userSubscription.userSubscriptionTracker.Count > 0)
                         {
@@ -224,7 +224,7 @@ namespace ZenteTo.Views.Services
             {                
                 foreach (var userSubscription in userSubscriptionInformations)
                 {
-                    if (userSubscription.userSubscription.Status == Enums.APIStatus.Active)
+                    if (userSubscription.userSubscription.Status == UserSubscriptionStatus.Active)
                     {
                         if (userSubscription.userSubscriptionTracker != null && userSubscription.userSubscriptionTracker.Count > 0)
                         {
@@ -258,7 +258,7 @@ namespace ZenteTo.Views.Services
             {
                 foreach (var userSubscription in userSubscriptionInformations)
                 {
-                    if (userSubscription.userSubscription.Status == Enums.APIStatus.Active)
+                    if (userSubscription.userSubscription.Status == UserSubscriptionStatus.Active)
                     {
                         if (userSubscription.userSubscription.EndDate.Date >= DateTime.Now.Date)
                         {

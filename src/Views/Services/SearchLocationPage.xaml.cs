@@ -8,7 +8,6 @@ using ZenteTo.Services;
 using ZenteTo.Views;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
-using ZenteTo.Views.DependantsView;
 
 namespace ZenteTo.Views.Services
 {

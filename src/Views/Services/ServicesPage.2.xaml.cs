@@ -240,13 +240,7 @@ namespace ZenteTo.Views.Services
                 IsVisible = false,
                 Orientation = StackOrientation.Horizontal
             };
-            var callTemplate = new DataTemplate();
-            var callTemplateLoader = new jf
-            {
-                parentValues = new object[] { callTemplate, callListLayout, callsContainer, RequestLayout, contentLayout, contentScroll, mainLayout, rootGrid, pageView, this },
-                root = this
-            };
-            ((IDataTemplate)callTemplate).LoadTemplate = callTemplateLoader.LoadDataTemplate;
+            var callTemplate = CreateCallTemplate();
             BindableLayout.SetItemTemplate(callListLayout, callTemplate);
             callsContainer.Content = callListLayout;
             RequestLayout.Children.Add(callsContainer);
@@ -283,13 +277,7 @@ namespace ZenteTo.Views.Services
 
             requestList = new PanCardView.CarouselView { IndicatorView = requestListIndicator };
             requestList.SetBinding(PanCardView.CardsView.ItemsSourceProperty, "ServiceList");
-            var serviceTemplate = new DataTemplate();
-            var serviceTemplateLoader = new jg
-            {
-                parentValues = new object[] { serviceTemplate, requestList, serviceLayout, serviceFrame, RequestLayout, contentLayout, contentScroll, mainLayout, rootGrid, pageView, this },
-                root = this
-            };
-            ((IDataTemplate)serviceTemplate).LoadTemplate = serviceTemplateLoader.LoadDataTemplate;
+            var serviceTemplate = CreateServiceTemplate();
             requestList.ItemTemplate = serviceTemplate;
             requestList.Children.Add(new LeftArrowControl
             {
@@ -347,13 +335,7 @@ namespace ZenteTo.Views.Services
 
             subscriptionList = new PanCardView.CarouselView { IndicatorView = SubscriptonListIndicator };
             subscriptionList.SetBinding(PanCardView.CardsView.ItemsSourceProperty, "SubscriptionPlans");
-            var subscriptionTemplate = new DataTemplate();
-            var subscriptionTemplateLoader = new jh
-            {
-                parentValues = new object[] { subscriptionTemplate, subscriptionList, subscriptionLayout, subscriptionFrame, SubscribeLayout, contentLayout, contentScroll, mainLayout, rootGrid, pageView, this },
-                root = this
-            };
-            ((IDataTemplate)subscriptionTemplate).LoadTemplate = subscriptionTemplateLoader.LoadDataTemplate;
+            var subscriptionTemplate = new DataTemplate(CreateSubscriptionPlanView);
             subscriptionList.ItemTemplate = subscriptionTemplate;
             subscriptionList.Children.Add(new LeftArrowControl
             {

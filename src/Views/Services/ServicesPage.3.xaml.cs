@@ -11,11 +11,6 @@ namespace ZenteTo.Views.Services
 {
     public partial class ServicesPage : ContentPage
     {
-        public ServicesPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds one tappable card per contact: a framed row with a phone icon and the contact's
         /// phone number. DataTemplate runs this factory once per item, so each card gets its own

@@ -6,24 +6,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ZenteTo.Views.Services
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ServicesPage : ContentPage
     {
-		public ServicesPage () {
-				InitializeComponent();
-		}
-
-		/// <summary>
-		/// Page resources are checked first so a page-level key overrides the application one; a
-		/// key found in neither makes the application indexer throw rather than return null.
-		/// </summary>
-		private object FindResource(string key)
-		{
-			if (Resources != null && Resources.TryGetValue(key, out var value))
-				return value;
-			return Application.Current.Resources[key];
-		}
-
 		private DataTemplate CreateServiceTemplate()
 		{
 			// Each item gets a fresh view tree from the factory, so no controls are shared between

@@ -1,5 +1,4 @@
 using ZenteTo.Models;
-using ZenteTo.Service;
 using System;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
@@ -7,24 +6,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ZenteTo.Views.Services
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ServicesPage : ContentPage
     {
-        public ServicesPage()
-        {
-            InitializeComponent();
-
-            // The template must be assigned before ItemsSource, or items would be created before
-            // the template is in place.
-            icServices.ItemTemplate = new DataTemplate(CreateServiceTemplate);
-            icServices.ItemsSource = ServicesProvider.Services;
-        }
-
-        private void SubscribeToServiceClicked(object sender, EventArgs e)
-        {
-
-        }
-
         private object GetResource(string key)
         {
             // Page-level resources take precedence, so a key defined on this page overrides the
@@ -40,7 +23,7 @@ namespace ZenteTo.Views.Services
         /// tree whose bindings resolve against that card's service item through the inherited
         /// BindingContext.
         /// </summary>
-        private object CreateServiceTemplate()
+        private object CreateSubscriptionPlanView()
         {
             // These casts run on every card creation, so a missing key or a resource of the wrong
             // type fails there, not when the page is constructed.

@@ -26,7 +26,7 @@ namespace ZenteTo.Views.Services
 
             BackCommand = new Command(async x =>
             { 
-                await Shell.Current.GoToAsync("///Home");
+                await Shell.Current.GoToAsync("///HomeMenu");
             });
         }
         protected override async void OnAppearing()

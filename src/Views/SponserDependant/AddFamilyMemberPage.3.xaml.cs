@@ -3,19 +3,11 @@ using Xamarin.Forms.Xaml;
 using ZenteTo.Controls;
 using System.CodeDom.Compiler;
 using Rg.Plugins.Popup.Extensions;
-using ZenteTo.Repository;
-using ZenteTo.Repository.IRepository;
-using ZenteTo.Models.ApiRequestModel;
-using ZenteTo.Models.ApiResponseModel;
-using ZenteTo.Controls.Popups;
 using ZenteTo.Views.SponserDependant;
 using Xamarin.Essentials;
 using ZenteTo.ViewModels;
 using ZenteTo.Models;
-using ZenteTo.Constants;
 using Rg.Plugins.Popup.Services;
-using ZenteTo.ViewModels.SponserDependant;
-using ZenteTo.Services.Image;
 
 
 namespace ZenteTo.Views.SponserDependant

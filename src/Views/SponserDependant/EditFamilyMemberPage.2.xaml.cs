@@ -1,12 +1,10 @@
 using ZenteTo.Helpers;
-using ZenteTo.Models.Response;
 using ZenteTo.ViewModels.SponsoredDependants;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ZenteTo.Views.SponserDependant
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class EditFamilyMemberPage : ContentPage
 	{
 		/// <summary>

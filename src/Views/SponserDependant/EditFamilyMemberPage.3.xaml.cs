@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ZenteTo.Views.SponserDependant
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditFamilyMemberPage : ContentPage
     {
         public EditFamilyMemberPage()

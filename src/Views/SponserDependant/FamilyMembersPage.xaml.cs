@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using FFImageLoading.Forms;
 using ZenteTo.Models;
 using ZenteTo.Services;
-using ZenteTo.Views.Appointment;
 using ZenteTo.Views.Templates;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
