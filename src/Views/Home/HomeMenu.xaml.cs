@@ -1,3 +1,4 @@
+using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -19,6 +20,13 @@ namespace ZenteTo.Views.Home
             {
                 CurrentPage = Children[0];
             });
+        }
+
+        protected override async void OnAppearing()
+        {
+            base.OnAppearing();
+            // Closes the "Loading ..." popup that sign-in leaves open.
+            await PopupNavigation.Instance.PopAllAsync();
         }
 
         protected override void OnCurrentPageChanged()

@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+using ZenteTo.Host;
+
+namespace ZenteTo.Tests
+{
+    /// <summary>
+    /// One phone and one backend for all tests: the Server in this process with a fresh data folder,
+    /// the headless platform installed once. Tests drive the app with the Host's text commands.
+    /// </summary>
+    public sealed class PhoneFixture : IDisposable
+    {
+        public string Data { get; } = Path.Combine(Path.GetTempPath(), "zenteto-tests-" + Guid.NewGuid().ToString("N"));
+        public string Api { get; }
+        public Phone Phone { get; }
+
+        public PhoneFixture()
+        {
+            HeadlessPlatform.AnimationSpeed = 100;
+            Api = AppStart.StartBackend(Data);
+            Phone = AppStart.InstallPhone(Data);
+        }
+
+        /// <summary>Starts the app anew on a phone with nothing stored, as after a fresh install.</summary>
+        public App StartApp()
+        {
+            Run(() =>
+            {
+                while (Phone.Dialogs.Top != null)
+                    Phone.Dialogs.Reply("");
+                PopupNavigation.Instance.PopAllAsync();
+                SecureStorage.RemoveAll();
+                Preferences.Clear();
+            });
+            return AppStart.StartApp(Phone, Api);
+        }
+
+        /// <summary>Runs one Host command (type, tap, ...) and fails the test if the Host refuses it.</summary>
+        public void Do(string command)
+        {
+            var error = Phone.Commands.Execute(command);
+            Assert.True(error == null, command + ": " + error + "\n" + Phone.Show());
+        }
+
+        /// <summary>Runs an action on the UI thread and waits until the app is idle.</summary>
+        public void Run(Action action)
+        {
+            Phone.Ui.Invoke(action);
+            Phone.Ui.WaitIdle();
+        }
+
+        /// <summary>Reads something on the UI thread.</summary>
+        public T Get<T>(Func<T> read) => Phone.Ui.Invoke(read);
+
+        /// <summary>The element with this x:Name on the screen in front.</summary>
+        public T Find<T>(string name) where T : Element => Get(() => (T)Phone.Commands.Find(name));
+
+        /// <summary>The page in front (popup, modal, tab, navigation top).</summary>
+        public Page Page => Get(() => Phone.Screen.Current);
+
+        /// <summary>A value the app keeps in SecureStorage.</summary>
+        public string Stored(string key) => SecureStorage.GetAsync(key).GetAwaiter().GetResult();
+
+        /// <summary>The last alert, action sheet or prompt shown.</summary>
+        public Dialog LastAlert => Phone.Dialogs.Last;
+
+        public void Dispose() => AppStart.Server?.StopAsync().GetAwaiter().GetResult();
+    }
+
+    [CollectionDefinition("Phone")]
+    public class PhoneCollection : ICollectionFixture<PhoneFixture>
+    {
+    }
+}
