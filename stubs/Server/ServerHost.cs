@@ -29,6 +29,13 @@ namespace Server
             Files.Map(api, state);
             AccountApi.Map(api, state);
             WalletApi.Map(api, state);
+            NotificationApi.Map(api, state);
+            FamilyApi.Map(api, state);
+            RecordApi.Map(api, state);
+            RecordApi.MapPartnerPortal(app);
+            RequestApi.Map(api, state);
+            PackageApi.Map(api, state);
+            MapsApi.Map(app, state);
             app.StartAsync().GetAwaiter().GetResult();
             return app;
         }

@@ -24,6 +24,7 @@ namespace ZenteTo.Views.Home
         {
             InitializeComponent();
             AddMenus();
+            setBanners();
             
         }
 
@@ -48,6 +49,8 @@ namespace ZenteTo.Views.Home
             if (promos != null)
             {
                 packagesLayout.IsVisible = true;
+                // The banner frame starts collapsed (HeightRequest 0 in the XAML) until promotions arrive.
+                bannerSection.HeightRequest = -1;
                 foreach (var item in promos)
                 {
                     if (item.ImageUrl != null)

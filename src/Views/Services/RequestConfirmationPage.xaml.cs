@@ -85,6 +85,7 @@ namespace ZenteTo.Views.Services
         async void RequestForSelf(object sender, EventArgs e)
         {
             DependantLayout.IsVisible = false;
+            if (!int.TryParse(NumberOfVisit.Text, out _)) { await DisplayAlert("", "Please enter the number of visits.", "Ok"); return; }
             int numberOfVisit = int.Parse(NumberOfVisit.Text);
             var userId = await SecureStorage.GetAsync("UserId");
             // Requesting for yourself skips location search and goes straight to the success page
@@ -121,8 +122,9 @@ namespace ZenteTo.Views.Services
                 var tapRecoginzer = (TapGestureRecognizer)tappedFrame.GestureRecognizers[0];
                 var familyMember = (FamilyMember)tapRecoginzer.CommandParameter;
                 var memberId = familyMember.FamilyMemberId;
-                // NumberOfVisit is a numeric entry with MaxLength 2 and default "1"; int.Parse
-                // throws on empty or non-numeric text.
+                // NumberOfVisit is a numeric entry with MaxLength 2 and default "1"; empty or
+                // non-numeric text is refused with an alert before int.Parse.
+                if (!int.TryParse(NumberOfVisit.Text, out _)) { await DisplayAlert("", "Please enter the number of visits.", "Ok"); return; }
                 int numberOfVisit = int.Parse(NumberOfVisit.Text);
                 // For a family member the user id is null and the member id is passed; the
                 // dependant path passes the user id and -1 for the member id.
@@ -172,6 +174,7 @@ namespace ZenteTo.Views.Services
                 var tapRecoginzer = (TapGestureRecognizer)tappedFrame.GestureRecognizers[0];
                 var userFrame = (DependantInformation)tapRecoginzer.CommandParameter;
                 var userId = userFrame.UserId;
+                if (!int.TryParse(NumberOfVisit.Text, out _)) { await DisplayAlert("", "Please enter the number of visits.", "Ok"); return; }
                 int numberOfVisit = int.Parse(NumberOfVisit.Text);
                 await Navigation.PushAsync(new SearchLocationPage(_medicalService, userId, -1, numberOfVisit));
             }

@@ -22,6 +22,7 @@ namespace ZenteTo.Views.Wallet
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            setData();
         }
 
         public async void setData()

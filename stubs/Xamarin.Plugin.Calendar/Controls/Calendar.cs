@@ -1,6 +1,6 @@
 // Stands in for the calendar plugin's Calendar control: a month of day buttons in a plain Grid,
 // with the header and footer views from the templates (their binding context is the calendar).
-// Days that have entries in Events are marked with the event indicator colours; tapping a day
+// Days that have entries in Events are marked with the event indicator colours and a dot; tapping a day
 // selects it, and the entries of the selected day are shown below through EventTemplate.
 using System;
 using System.Collections;
@@ -166,6 +166,10 @@ namespace Xamarin.Plugin.Calendar.Controls
                 button.Clicked += (sender, e) => SelectedDate = date;
                 int cell = offset + day;
                 monthGrid.Children.Add(button, cell % 7, cell / 7 + 1);
+                // The dot under a day that has entries.
+                if (hasEvents)
+                    monthGrid.Children.Add(new Label { Text = "•", TextColor = EventIndicatorColor, InputTransparent = true,
+                        HorizontalTextAlignment = TextAlignment.Center, VerticalOptions = LayoutOptions.End }, cell % 7, cell / 7 + 1);
             }
 
             eventsLayout.Children.Clear();

@@ -1,0 +1,251 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+using ZenteTo.Host;
+using Xamarin.Essentials;
+using ZenteTo.Services;
+using ZenteTo.Views.Services;
+
+namespace ZenteTo.Tests
+{
+    [Collection("Phone")]
+    public class PackageTests
+    {
+        const string Demo = "00000000-0000-0000-0000-000000000001";
+        const string Hana = "00000000-0000-0000-0000-000000000002";
+        readonly PhoneFixture phone;
+        readonly Server.State state = Server.ServerHost.StateOf(AppStart.Server);
+        readonly ApiServices api = new ApiServices();
+
+        public PackageTests(PhoneFixture phone) => this.phone = phone;
+
+        void SignIn()
+        {
+            phone.StartApp();
+            phone.Do("tap \"Sign in\"");
+            phone.Do("type UserName demo");
+            phone.Do("type Password Demo123");
+            phone.Do("tap \"Sign in\"");
+            phone.Run(() => PopupNavigation.Instance.PopAllAsync());
+        }
+
+        string Alert => phone.LastAlert.Message;
+
+        // A visible element whose text holds (or is) this text.
+        bool Shows(string text, bool exact = false) => phone.Get(() => Screen.Walk(phone.Page)
+            .Select(e => Screen.TextOf(e)?.Trim() ?? "").Any(t => exact ? t == text : t.Contains(text)));
+
+        void Open(Func<Page> page) => phone.Run(() => phone.Page.Navigation.PushAsync(page()));
+
+        // Checks the box of the list item showing this text.
+        void CheckItem(string list, string text) => phone.Run(() =>
+            Screen.Walk(Screen.ItemsOf(phone.Find<ItemsView>(list)).First(i => Screen.Walk(i.View).Any(e => Screen.TextOf(e) == text)).View)
+                .OfType<CheckBox>().First().IsChecked = true);
+
+        // Calls the backend as the app does, with the stored token; the body, or null on a refusal.
+        JToken Post(string method, string json)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, phone.Api + "/" + method) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", SecureStorage.GetAsync("token").Result);
+            using var response = new HttpClient().Send(request);
+            return response.IsSuccessStatusCode ? JToken.Parse(response.Content.ReadAsStringAsync().Result) : null;
+        }
+
+        // A package purchase of (patient or family member id, type 0 patient / 1 family member) members.
+        JToken Buy(int packageId, string currency, params (int Id, int Type)[] members) => Post("BuyPackage", JsonConvert.SerializeObject(new
+        {
+            UserMedicalPackages = members.Select(m => new { PatientId = m.Id, PackageUserType = m.Type, MedicalPackageId = packageId }),
+            UserMedicalPackagePayment = new { Currency = currency, TotalFee = 1 },
+            Members = members.Select(m => m.Id),
+        }));
+
+        JToken Subscribe(int planId, string currency, decimal fee, int months, decimal total, params string[] users) => Post("CreateSubscription", JsonConvert.SerializeObject(new
+        {
+            SubscriptionPlanId = planId, SubscriptionPlanFeeId = planId, Currency = currency, Fee = fee, NumberOfMonths = months,
+            IsAnnualSubscription = months == 0, TotalFee = total, SubscribingUsers = users, PayerUserId = Demo,
+        }));
+
+        string PackagePaymentStatus(int id) => state.Read(() => state.UserMedicalPackagePayments.Single(p => p.UserMedicalPackagePaymentId == id).TransactionStatus.ToString());
+
+        string SubscriptionPaymentStatus(int id) => state.Read(() => state.UserSubscriptionPayments.Single(p => p.UserSubscriptionPaymentId == id).TransactionStatus.ToString());
+
+        void PayByCard()
+        {
+            phone.Do("type CardNumber 4242424242424242");
+            phone.Do("type ExpiryDate 12/29");
+            phone.Do("type CVV 123");
+            phone.Do("type FullName Abebe Kebede");
+            phone.Do("tap btnPay");
+        }
+
+        [Fact]
+        public void BuyingAPackageForYouAndAFamilyMemberLeadsToTheBankPage()
+        {
+            SignIn();
+            phone.Do("tap \"Wellness Packages\"");
+            Assert.True(Shows("ETB 4200"));
+            phone.Do("tap \"Senior Wellness\"");
+            Assert.True(Shows("◉ Lipid profile"));
+            phone.Do("tap \"Buy Now\"");
+            CheckItem("listFamilyMembers", "Sara Abebe");
+            Assert.True(Shows("Total Price: ETB 8400"));
+
+            phone.Do("tap Confirm");
+            Assert.StartsWith("Purchase for selected Package is initiated successfully", Alert);
+            phone.Do("answer Continue");
+            phone.Do("select BanksList 0");
+            Assert.IsType<SelectBankPage>(phone.Page);
+            Assert.True(Shows("Amount: ETB 8400"));
+        }
+
+        [Fact]
+        public void AnUnpaidPackageIsPaidByBankTransferAndWaitsForApproval()
+        {
+            SignIn();
+            var id = (int)Buy(1, "ETB", (1, 0))["UserMedicalPackagePayment"]["UserMedicalPackagePaymentId"];
+            phone.Do("menu Plans");
+            phone.Do("tap Packages");
+            Assert.True(Shows("In-Active", true));
+            phone.Run(() => ((IButtonController)Screen.Walk(phone.Page).OfType<Button>()
+                .First(b => b.Text == "Make Payment" && ((dynamic)b.BindingContext).UserMedicalPackagePayment.UserMedicalPackagePaymentId == id)).SendClicked());
+            Assert.IsType<SelectBankPage>(phone.Page);
+            phone.Do("select BanksList 1");
+            phone.Do("tap \"Confirm Payment\"");
+
+            phone.Do("tap Confirm");
+            Assert.Equal("Please insert Transaction Id or select screenshot of your deposit slip.", Alert);
+            phone.Do("answer Ok");
+            phone.Do("type TransactionId FT-5001");
+            phone.Do("tap Confirm");
+            Assert.StartsWith("Your request is submitted successfully.", Alert);
+
+            Assert.Equal("Waiting_For_Approval", PackagePaymentStatus(id));
+            Assert.Contains(state.Read(() => state.BankDeposits.ToList()), d => d.Payment.TransactionId == "FT-5001" && d.Payment.BankId == 2);
+        }
+
+        [Fact]
+        public void SubscribingMonthlyInBirrNeedsABillingOptionThenOpensTheBankPage()
+        {
+            SignIn();
+            phone.Do("tap \"Eldery Care\"");
+            phone.Do("tap \"Basic Home Care\"");
+            phone.Do("tap Subscribe");
+            phone.Do("tap Continue");
+            phone.Do("tap Confirm");
+            Assert.Equal("Creating Subscription failed. Please try again.", Alert);
+            phone.Do("answer Ok");
+            phone.Do("back");
+
+            phone.Do("tap ETBMonthlyFrame");
+            phone.Do("tap Continue");
+            phone.Do("pick NumberOfMonthSelector 2");
+            Assert.True(Shows("Total Price: ETB 2400"));
+            phone.Do("tap Confirm");
+            Assert.StartsWith("Subscription Plan is created Successfully.", Alert);
+            phone.Do("answer Continue");
+            phone.Do("select BanksList 0");
+            Assert.True(Shows("Amount: ETB 2400"));
+            Assert.Contains(state.Read(() => state.UserSubscriptions.ToList()), s => s.UserId == Demo && s.SubscriptionPlanId == 1 && s.NumberOfMonths == 3);
+        }
+
+        [Fact]
+        public void AnAcceptedCardActivatesThePlanWithItsMonthlyVisits()
+        {
+            SignIn();
+            var id = (int)Subscribe(2, "USD", 90, 2, 90, Demo)["UserSubscriptionPaymentId"];
+            phone.Do("menu Plans");
+            phone.Do("tap \"Pay Now\"");
+            Assert.True(Shows("Pay USD 90"));
+            state.Cards.Accept = true;
+            try
+            {
+                PayByCard();
+            }
+            finally
+            {
+                state.Cards.Accept = false;
+            }
+            Assert.Equal("Payment is successfull. Your subscription is successfully activated.", Alert);
+            phone.Do("answer Ok");
+
+            phone.Do("menu Plans");
+            Assert.True(Shows("Active", true));
+            Assert.True(Shows("Days Left"));
+            Assert.True(Shows("# Wound Care: 0/4"));
+            Assert.Equal("Approved", SubscriptionPaymentStatus(id));
+        }
+
+        [Fact]
+        public void TheCardStandInDeclinesSoThePackageStaysUnpaid()
+        {
+            SignIn();
+            var id = (int)Buy(1, "USD", (1, 1))["UserMedicalPackagePayment"]["UserMedicalPackagePaymentId"];
+            var bought = api.GetUserPackages().Result.Single(p => p.UserMedicalPackagePayment.UserMedicalPackagePaymentId == id);
+            Open(() => new StripePaymentPage(null, bought.UserMedicalPackagePayment));
+            Assert.True(Shows("Pay USD 30"));
+            phone.Do("tap btnPay");
+            Assert.Equal("Payment failed. Check your information and try again.", Alert);
+            phone.Do("answer Ok");
+
+            PayByCard();
+            Assert.Equal("Payment failed. Check your information and try again.", Alert);
+            phone.Do("answer Ok");
+            Assert.IsType<StripePaymentPage>(phone.Page);
+            Assert.Equal("Pending", PackagePaymentStatus(id));
+            Assert.All(state.Read(() => state.UserMedicalPackages.Where(u => u.UserMedicalPackagePaymentId == id).ToList()),
+                u => Assert.Equal("In_Active", u.PackageStatus.ToString()));
+        }
+
+        [Fact]
+        public void PackageTotalsComeFromTheCatalogueAndAMemberBuysOnce()
+        {
+            SignIn();
+            var payment = Buy(2, "USD", (2, 0), (7, 1))["UserMedicalPackagePayment"];
+            Assert.Equal(160m, (decimal)payment["TotalFee"]);
+            Assert.Equal("Pending", PackagePaymentStatus((int)payment["UserMedicalPackagePaymentId"]));
+            Assert.Equal("alreadypurchased", (string)Buy(2, "ETB", (2, 0)));
+            Assert.Null(Buy(2, "EUR", (8, 1)));
+        }
+
+        [Fact]
+        public void SubscriptionsChargeFeeTimesMembersTimesMonthsAndCountVisitsOnceActive()
+        {
+            SignIn();
+            Assert.Null(Subscribe(1, "ETB", 800, 2, 1600, Hana));
+            var payment = Subscribe(1, "ETB", 1600, 2, 3200, Hana);
+            var id = (int)payment["UserSubscriptionPaymentId"];
+            Assert.Equal(2, (int)payment["NumberOfSubscribers"]);
+            Assert.Equal(3200m, (decimal)payment["TotalFee"]);
+            Assert.Equal("alreadysubscribed", (string)Subscribe(1, "USD", 162, 0, 162, Hana));
+
+            var card = "{\"CardNumber\":\"4242-4242\",\"Currency\":\"USD\",\"UserSubscriptionPaymentId\":" + id + "}";
+            Assert.False((bool)Post("MakeStripePayment", card));
+            Assert.Equal("Pending", SubscriptionPaymentStatus(id));
+            Assert.Null(state.Change(() => state.CoveringTracker(Hana, 1)));
+
+            state.Cards.Accept = true;
+            try
+            {
+                Assert.True((bool)Post("MakeStripePayment", card));
+            }
+            finally
+            {
+                state.Cards.Accept = false;
+            }
+            // Two injections a month are covered, the third is not; wound care is not in the plan.
+            var visits = new List<bool>();
+            for (var i = 0; i < 3; i++)
+                visits.Add(state.Change(() => { var t = state.CoveringTracker(Hana, 1); if (t != null) t.Visited++; return t != null; }));
+            Assert.Equal(new[] { true, true, false }, visits);
+            Assert.Null(state.Change(() => state.CoveringTracker(Hana, 2)));
+        }
+    }
+}

@@ -1,0 +1,181 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Xamarin.Forms;
+using Xamarin.Plugin.Calendar.Controls;
+using Xunit;
+using ZenteTo.Host;
+using ZenteTo.Services;
+
+namespace ZenteTo.Tests
+{
+    [Collection("Phone")]
+    public class RecordTests
+    {
+        readonly PhoneFixture phone;
+
+        public RecordTests(PhoneFixture phone) => this.phone = phone;
+
+        void SignIn(string userName = "demo", string password = "Demo123")
+        {
+            phone.StartApp();
+            phone.Do("tap \"Sign in\"");
+            phone.Do("type UserName " + userName);
+            phone.Do("type Password " + password);
+            phone.Do("tap \"Sign in\"");
+        }
+
+        string Screen => phone.Phone.Show();
+
+        // What the phone's browser was asked to open while the command ran.
+        string Opened(string command)
+        {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                phone.Do(command);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString().Split('\n').Select(l => l.Trim()).Last(l => l.StartsWith("[browser] ")).Substring(10);
+        }
+
+        static HttpResponseMessage Fetch(string url, string token = null)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, url);
+            if (token != null)
+                request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+            return new HttpClient().SendAsync(request).GetAwaiter().GetResult();
+        }
+
+        string Post(string method, string json) =>
+            new HttpClient().PostAsync(phone.Api + "/" + method, new StringContent(json, System.Text.Encoding.UTF8, "application/json"))
+                .Result.Content.ReadAsStringAsync().Result;
+
+        [Fact]
+        public void HealthRecordsOfferYourselfAndYourFamilyMembers()
+        {
+            SignIn();
+            phone.Do("menu \"Health Records\"");
+
+            Assert.Equal("Abebe Kebede", phone.Find<Label>("FullName").Text);
+            phone.Do("tap \"Sara Abebe\"");
+            Assert.Equal("Sara Abebe Medical Records", phone.Find<Label>("lblTitle").Text);
+            Assert.Equal("Assigned HCP: Nurse Selam Girma", phone.Find<Label>("CheckedBy").Text);
+        }
+
+        [Fact]
+        public void TilesCountTheRecordsOfTheChosenVisit()
+        {
+            SignIn();
+            phone.Do("menu \"Health Records\"");
+            phone.Do("tap \"Abebe Kebede\"");
+
+            Assert.Equal("Assigned HCP: Dr. Yonas Bekele", phone.Find<Label>("CheckedBy").Text);
+            Assert.Contains("Vital Sign\"\n        Label: \"1 Entries", Screen);
+            phone.Do("select MedicalHistoryView 1");
+            Assert.Equal("Assigned HCP: Dr. Meron Alemu", phone.Find<Label>("CheckedBy").Text);
+            Assert.Contains("Vital Sign\"\n        Label: \"2 Entries", Screen);
+            Assert.Contains("Laboratory\"\n        Label: \"2 Entries", Screen);
+        }
+
+        [Fact]
+        public void RecordDetailShowsTheBmiAndOpensTheImagingAttachment()
+        {
+            SignIn();
+            phone.Do("menu \"Health Records\"");
+            phone.Do("tap \"Abebe Kebede\"");
+            phone.Do("select MedicalHistoryView 1");
+            phone.Do("tap \"Vital Sign\"");
+            Assert.Contains("Label: \"BMI: 26.78\"", Screen);
+            phone.Do("back");
+            phone.Do("tap \"Imaging\"");
+
+            var link = Opened("tap \"Download\"");
+            Assert.EndsWith("/Images/Imaging/chest-xray-1.svg", link);
+            Assert.Equal(HttpStatusCode.OK, Fetch(link).StatusCode);
+        }
+
+        [Fact]
+        public void DownloadModeOpensTheVisitsPrescriptionsAsAPdf()
+        {
+            SignIn();
+            phone.Do("menu \"Prescriptions\"");
+            Assert.Contains("Label: \"Salbutamol Inhaler\"", Screen);
+            phone.Do("tap lblDownloadMode");
+
+            var link = Opened("tap \"Download PDF\"");
+            Assert.Equal(phone.Api + "/PrescriptionGeneratePdf/Print?medicalHistoryId=3", link);
+            var pdf = Fetch(link);
+            Assert.Equal("application/pdf", pdf.Content.Headers.ContentType.MediaType);
+            Assert.StartsWith("%PDF-", pdf.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void ImagingResultsMergeTheClinicAndThePartnerPortal()
+        {
+            SignIn();
+            phone.Do("menu \"Imaging Results\"");
+            Assert.Contains("Label: \"Chest X-Ray\"", Screen);
+            Assert.Contains("Label: \"PDC\"\n  Image: " + phone.Api + "/Pdc/ct.svg\n  Label: \"CT Head\"", Screen);
+
+            var link = Opened("tap \"Download\"");
+            Assert.Equal(HttpStatusCode.OK, Fetch(link).StatusCode);
+        }
+
+        [Fact]
+        public void AppointmentsMarkTheirDaysAndListNewestFirst()
+        {
+            SignIn();
+            phone.Do("menu \"Appointments\"");
+
+            var days = phone.Get(() => phone.Find<Calendar>("calanderView").Events.Keys.Cast<DateTime>().OrderBy(d => d).ToList());
+            Assert.Equal(new[] { new DateTime(2026, 12, 18), new DateTime(2026, 12, 22), new DateTime(2027, 1, 12) }, days);
+            var screen = Screen;
+            Assert.True(screen.IndexOf("Ultrasound review") < screen.IndexOf("Asthma check-up"));
+            Assert.True(screen.IndexOf("Asthma check-up") < screen.IndexOf("Blood pressure follow-up"));
+        }
+
+        [Fact]
+        public void AnotherUsersRecordsAreRefused()
+        {
+            SignIn();
+            var token = phone.Stored("token");
+
+            Assert.Equal(HttpStatusCode.Forbidden, Fetch(phone.Api + "/RetrieveVitalSign?medicalHistoryId=4", token).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, Fetch(phone.Api + "/RetriveUserMedicalHistories?patientId=00000000-0000-0000-0000-000000000002", token).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, Fetch(phone.Api + "/RetrieveVitalSign?medicalHistoryId=1").StatusCode);
+            Assert.Equal(2, new ApiServices().RetrieveVitalSign(1).Result.Count);
+        }
+
+        [Fact]
+        public void ANewAccountHasNoRecords()
+        {
+            phone.StartApp();
+            var tag = (DateTime.Now.Ticks % 100000000).ToString("D8");
+            var phoneNumber = "+251-9" + tag;
+            var model = "{\"UserName\":\"records" + tag + "\",\"FirstName\":\"Lensa\",\"LastName\":\"Tadesse\",\"Country\":\"Ethiopia\",\"Gender\":\"Female\","
+                + "\"DateOfBirth\":\"1990-01-01T00:00:00\",\"Password\":\"Lensa123\",\"PhoneNumber\":\"" + phoneNumber + "\"";
+            Assert.Equal("\"ok\"", Post("RegistrationCheck", model + "}"));
+            Assert.Equal("true", Post("PhoneVerificationRequest", "{\"phoneNumber\":\"" + phoneNumber + "\"}"));
+            var state = Server.ServerHost.StateOf(AppStart.Server);
+            var code = state.Read(() => state.Codes.Last(c => c.Phone == phoneNumber).Code);
+            Assert.Equal("\"ok\"", Post("RegisterAsync", model + ",\"verificationCode\":\"" + code + "\"}"));
+
+            SignIn("records" + tag, "Lensa123");
+            phone.Do("menu \"Health Records\"");
+            phone.Do("tap \"Lensa Tadesse\"");
+            Assert.True(phone.Get(() => phone.Find<Label>("NoRecords").IsVisible));
+            phone.Do("menu \"Prescriptions\"");
+            Assert.True(phone.Get(() => phone.Find<Label>("lblNoData").IsVisible));
+            phone.Do("menu \"Imaging Results\"");
+            Assert.True(phone.Get(() => phone.Find<Label>("lblNoData").IsVisible));
+        }
+    }
+}

@@ -1,0 +1,325 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+using ZenteTo.Host;
+using ZenteTo.Services;
+using ZenteTo.Views.Home;
+using ZenteTo.Views.Service;
+using ZenteTo.Views.Services;
+
+namespace ZenteTo.Tests
+{
+    [Collection("Phone")]
+    public class RequestTests
+    {
+        const string Demo = "00000000-0000-0000-0000-000000000001";
+        const string Hana = "00000000-0000-0000-0000-000000000002";
+        static string Hcp(int n) => "00000000-0000-0000-0000-0000000000a" + n;
+        readonly PhoneFixture phone;
+        readonly Server.State state = Server.ServerHost.StateOf(AppStart.Server);
+        readonly ApiServices api = new ApiServices();
+
+        public RequestTests(PhoneFixture phone) => this.phone = phone;
+
+        void SignIn()
+        {
+            phone.StartApp();
+            phone.Do("tap \"Sign in\"");
+            phone.Do("type UserName demo");
+            phone.Do("type Password Demo123");
+            phone.Do("tap \"Sign in\"");
+            phone.Run(() => PopupNavigation.Instance.PopAllAsync());
+        }
+
+        string Alert => phone.LastAlert?.Message;
+
+        bool Shows(string text) => phone.Get(() => Screen.Walk(phone.Page).Any(e => Screen.TextOf(e)?.Trim() == text));
+
+        Server.ServiceRequest Newest => state.Read(() => state.ServiceRequests.OrderBy(r => r.Id).Last());
+
+        // The success page keeps polling after the test; without its request the polling stops quietly.
+        void Forget(Server.ServiceRequest request) => state.Change(() => state.ServiceRequests.Remove(request));
+
+        // What the dialer stand-in prints while the command runs.
+        string Dial(string command)
+        {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try { phone.Do(command); }
+            finally { Console.SetOut(console); }
+            return output.ToString();
+        }
+
+        // CreateServiceRequest through the app's client (the app's models share their names with the
+        // Server's copies, hence the target-typed news and dynamic).
+        dynamic Request(double lat, double lng, string patient = Demo, string requester = null, int visits = 1) =>
+            api.CreateServiceRequest(new()
+            {
+                medicalServiceRequest = new() { MedicalServiceId = 1, PatientUserId = patient, RequesterUserId = requester, PatientLatitude = lat, PatientLongitude = lng },
+                NumberOfVisit = visits,
+            }).Result;
+
+        // The history from the Services tab, all of it shown.
+        void OpenHistory()
+        {
+            phone.Do("tap history.png");
+            while (phone.Get(() => phone.Find<Button>("btnSeeMore").IsVisible))
+                phone.Do("tap \"See More\"");
+        }
+
+        [Fact]
+        public void DashboardTilesAndTabsOpenAndBackReturnsToTheFirstTab()
+        {
+            SignIn();
+            var tiles = new (string Title, Type Page)[]
+            {
+                ("Wellness Packages", typeof(WellnessPackagesPage)), ("Eldery Care", typeof(HomeCarePackagesPage)),
+                ("Medical Services", typeof(MedicalServiceCategoriesPage)), ("Family members", typeof(Views.DashboardMenus.FamilyMembersMenuPage)),
+                ("Beneficiary", typeof(Views.DashboardMenus.BeneficiariesPage)), ("Appointments", typeof(Views.DashboardMenus.AppointmentMenuPage)),
+            };
+            foreach (var tile in tiles)
+            {
+                phone.Do("tap \"" + tile.Title + "\"");
+                phone.Run(() => PopupNavigation.Instance.PopAllAsync());
+                Assert.IsType(tile.Page, phone.Page);
+                phone.Do("back");
+            }
+            foreach (var tab in new[] { "Services", "Notifications", "Wallet" })
+            {
+                phone.Do("tab " + tab);
+                Assert.Equal(tab, phone.Page.Title);
+                phone.Do("back");
+                Assert.IsType<DashboardPage>(phone.Page);
+            }
+        }
+
+        [Fact]
+        public void DashboardShowsThePromotions()
+        {
+            SignIn();
+            var banners = phone.Get(() => phone.Find<PanCardView.CarouselView>("packagesLayout").ItemsSource.Cast<dynamic>().Select(b => (string)b.ImageUrl).ToList());
+            Assert.Equal(new[] { "/Images/promos/promo1.png", "/Images/promos/promo2.png" },
+                banners.Select(b => b.Substring(App.baseUrl.Length)));
+        }
+
+        [Fact]
+        public void MedicalServicesTileBrowsesCategoriesToARequest()
+        {
+            SignIn();
+            phone.Do("tap \"Medical Services\"");
+            phone.Do("tap \"Check-ups\"");
+            Assert.True(Shows("Blood Sample Collection"));
+            phone.Do("tap \"Request Now\"");
+            Assert.Equal("Blood Pressure Check", phone.Find<Label>("Name").Text);
+        }
+
+        [Fact]
+        public void ServicesTabShowsServicesPlansCallNumbersAndActiveCount()
+        {
+            SignIn();
+            phone.Do("tab Services");
+            Assert.Equal(6, phone.Get(() => phone.Find<PanCardView.CarouselView>("requestList").ItemsSource.Count));
+            Assert.NotEmpty(phone.Get(() => phone.Find<PanCardView.CarouselView>("subscriptionList").ItemsSource.Cast<object>()));
+            Assert.True(int.Parse(phone.Find<Label>("ActiveRequestCount").Text) >= 2);
+            phone.Do("tap \"Call Us\"");
+            Assert.Contains("[dialer] +251-911000200", Dial("tap \"+251-911000200\""));
+        }
+
+        [Fact]
+        public void RequestForYourselfAtTheDevicePositionGoesToTheNearestHcp()
+        {
+            SignIn();
+            phone.Do("tab Services");
+            phone.Do("tap \"Request Now\"");
+            phone.Do("type NumberOfVisit");
+            phone.Do("tap \"For yourself\"");
+            Assert.Equal("Please enter the number of visits.", Alert);
+            phone.Do("answer Ok");
+            phone.Do("type NumberOfVisit 2");
+            phone.Do("tap \"For yourself\"");
+
+            Assert.IsType<RequestSuccessPage>(phone.Page);
+            Assert.Equal(3, phone.Get(() => phone.Find<Xamarin.Forms.GoogleMaps.Map>("map").Pins.Count));
+            var request = Newest;
+            Assert.Equal((Demo, 2, Hcp(1)), (request.PatientUserId, request.NumberOfVisit, request.HcpUserId));
+            Assert.Equal(9.0108, request.PatientLatitude, 4);
+            Forget(request);
+        }
+
+        [Fact]
+        public void PollingPassesTheRequestOnUntilNoHcpIsLeft()
+        {
+            SignIn();
+            phone.Run(() =>
+            {
+                var page = new RequestSuccessPage(new() { MedicalServiceId = 1, Name = "Injection" }, Demo, null, null, null, -1, 1);
+                // No 45 seconds between refreshes here.
+                typeof(RequestSuccessPage).GetField("WaitingRefreshSeconds", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(page, 0);
+                phone.Page.Navigation.PushAsync(page);
+            });
+            phone.Phone.Ui.WaitIdle();
+
+            Assert.StartsWith("Unable to find online nearby HCP for your request. Your request is recorded", Alert);
+            Assert.Equal(new[] { Hcp(1), Hcp(2) }, Newest.RejectedHcps);
+            Assert.Null(Newest.HcpUserId);
+        }
+
+        [Fact]
+        public void FamilyMemberRequestFindsThePlaceAndKeepsRecentSearches()
+        {
+            SignIn();
+            phone.Do("tab Services");
+            phone.Do("tap \"Request Now\"");
+            phone.Do("tap \"For Family Member\"");
+            phone.Do("tap \"Sara Abebe\"");
+            phone.Do("type SearchBar bo");
+            Assert.False(Shows("Bole Medhanialem"));
+            phone.Do("type SearchBar bole");
+            phone.Do("select list 0");
+            Assert.Contains("place-bole-medhanialem", Preferences.Get("search_history", ""));
+            Assert.Equal(8.996, phone.Get(() => phone.Find<Xamarin.Forms.GoogleMaps.Map>("map").Pins[0].Position.Latitude));
+            phone.Do("tap Confirm");
+
+            Assert.IsType<RequestSuccessPage>(phone.Page);
+            var request = Newest;
+            Assert.Equal((1, 8.996, Hcp(1)), (request.FamilyMemberId, request.PatientLatitude, request.HcpUserId));
+            Forget(request);
+
+            phone.Do("back");
+            phone.Do("tap \"Request Now\"");
+            phone.Do("tap \"For Family Member\"");
+            phone.Do("tap \"Sara Abebe\"");
+            Assert.True(Shows("Bole Medhanialem"));
+            phone.Do("tap Clear");
+            Assert.False(Shows("Bole Medhanialem"));
+            Assert.Null(Preferences.Get("search_history", null));
+        }
+
+        [Fact]
+        public void DependantRequestFarFromEveryHcpStaysPending()
+        {
+            SignIn();
+            phone.Do("tab Services");
+            phone.Do("tap \"Request Now\"");
+            phone.Do("tap \"For Dependant\"");
+            phone.Do("tap \"Hana Tesfaye\"");
+            phone.Do("type SearchBar sendafa");
+            phone.Do("select list 0");
+            phone.Do("tap Confirm");
+
+            Assert.Equal("Unable to find active Health care provider in your dependants nearby. We will assign and contact you as soon as available. Thank you.", Alert);
+            var request = Newest;
+            Assert.Equal((Hana, Demo, "Pending", (string)null), (request.PatientUserId, request.RequesterUserId, request.Status.ToString(), request.HcpUserId));
+        }
+
+        [Fact]
+        public void HistoryShowsTenAtATimeWithSeeMore()
+        {
+            SignIn();
+            for (int i = 0; i < 8; i++)
+                Assert.NotNull(Request(9.02, 38.76));
+            var total = api.GetListOfRequestHistory().Result.Count;
+            phone.Do("tab Services");
+            phone.Do("tap history.png");
+            int Shown() => phone.Get(() => phone.Find<StackLayout>("listRequests").Children.Count);
+
+            Assert.Equal(10, Shown());
+            phone.Do("tap \"See More\"");
+            Assert.Equal(Math.Min(total, 20), Shown());
+        }
+
+        [Fact]
+        public void AcceptedRequestShowsTheRouteArrivalAndCallsTheHcp()
+        {
+            SignIn();
+            phone.Do("tab Services");
+            OpenHistory();
+            phone.Do("tap Accepted");
+
+            Assert.IsType<ActiveRequestPage>(phone.Page);
+            Assert.Equal("Arriving in 7 Minutes", phone.Find<Label>("ArrivalTime").Text);
+            Assert.Single(phone.Get(() => phone.Find<Xamarin.Forms.GoogleMaps.Map>("map").Polylines));
+            Assert.Contains("[dialer] +251-911100002", Dial("tap call_green.png"));
+        }
+
+        [Fact]
+        public void CompletedVisitTakesOneFeedback()
+        {
+            SignIn();
+            phone.Do("tab Services");
+            OpenHistory();
+            phone.Do("tap \"Meron Alemu\"");
+            phone.Do("type Feedback Careful and on time.");
+            phone.Do("tap Submit");
+            Assert.Equal("Feedback saved successfully!. Thank you.", Alert);
+            phone.Do("answer Ok");
+            var feedback = state.Read(() => state.Feedbacks.Single(f => f.MedicalHistoryId == 1));
+            Assert.Equal((3, "Careful and on time.", Hcp(1)), (feedback.Rating, feedback.Feedback, feedback.HcpUserId));
+
+            OpenHistory();
+            phone.Do("tap \"Meron Alemu\"");
+            phone.Do("tap Submit");
+            Assert.Equal("Submitting feedback failed. Please try again.", Alert);
+        }
+
+        [Fact]
+        public void AssignmentTakesTheNearestActiveHcpWithinTheRadius()
+        {
+            SignIn();
+            // Beside the off-duty HCP: the nearest one on duty.
+            Assert.True(Request(9.0110, 38.7615).assignStatus);
+            Assert.Equal(Hcp(1), Newest.HcpUserId);
+            Assert.True(Request(9.0310, 38.7390).assignStatus);
+            Assert.Equal(Hcp(2), Newest.HcpUserId);
+            Assert.True(Request(8.7520, 38.9780).assignStatus);
+            Assert.Equal(Hcp(4), Newest.HcpUserId);
+            // About 28 km from the nearest: recorded, no HCP.
+            var far = Request(9.1500, 39.0230);
+            Assert.Equal(0, (int)far.MedicalRequestId);
+            Assert.False((bool)far.assignStatus);
+            Assert.Equal("Pending", Newest.Status.ToString());
+        }
+
+        [Fact]
+        public void RefreshPassesTheRequestToTheNextHcpNotYetTried()
+        {
+            SignIn();
+            var first = api.CreateFamilyMemberServiceRequest(new()
+            {
+                familyMedicalServiceRequest = new() { MedicalServiceId = 6, PatientUserId = Demo, FamilyMemberId = 1, PatientLatitude = 9.02, PatientLongitude = 38.802 },
+                NumberOfVisit = 1,
+            }).Result;
+            Assert.Equal(Hcp(1), Newest.HcpUserId);
+            var second = api.RefreshFMRequest(first).Result;
+            Assert.True(second.assignStatus);
+            Assert.Equal(new[] { Hcp(1) }, second.RejectedHCPs);
+            Assert.Equal(Hcp(2), Newest.HcpUserId);
+            Assert.False(api.RefreshFMRequest(second).Result.assignStatus);
+            // An accepted request is no longer passed on.
+            Assert.True(api.RefreshRequest(new() { MedicalRequestId = 3, RejectedHCPs = new() }).Result.assignStatus);
+            Assert.Equal(Hcp(2), state.Read(() => state.ServiceRequests.Single(r => r.Id == 3).HcpUserId));
+        }
+
+        [Fact]
+        public void RequestsForOthersNeedTheLinkAndAVisitCount()
+        {
+            SignIn();
+            // Not the caller, not a dependant of the caller, not the caller's family member, no visits.
+            Assert.Null(Request(9.02, 38.76, Hana));
+            Assert.Null(Request(9.02, 38.76, Demo, Hana));
+            Assert.Null(api.CreateFamilyMemberServiceRequest(new()
+            {
+                familyMedicalServiceRequest = new() { MedicalServiceId = 1, PatientUserId = Demo, FamilyMemberId = 999 },
+                NumberOfVisit = 1,
+            }).Result);
+            Assert.Null(Request(9.02, 38.76, visits: 0));
+            Assert.NotNull(Request(9.02, 38.76, Hana, Demo));
+        }
+    }
+}
