@@ -58,6 +58,9 @@ namespace Server
                     var other = ByUserName(state, user.UserName);
                     if (string.IsNullOrWhiteSpace(user.UserName) || (other != null && other.User.Id != user.Id))
                         return "takenusername";
+                    var phoneOwner = ByPhone(state, user.PhoneNumber);
+                    if (phoneOwner != null && phoneOwner.User.Id != user.Id)
+                        return "takenphone";
                     var stored = state.UserById(user.Id).User;
                     stored.UserName = user.UserName;
                     stored.FirstName = user.FirstName;
@@ -273,6 +276,7 @@ namespace Server
                 return Http.Json(state.Change(() =>
                 {
                     patient.CardNumber = stored.CardNumber;
+                    patient.AdditionalContactId = stored.AdditionalContactId;
                     patient.IsDependant = stored.IsDependant;
                     patient.IsSponser = stored.IsSponser;
                     state.Patients[state.Patients.IndexOf(stored)] = patient;

@@ -320,6 +320,7 @@ namespace Server
                         s.EndDate = now.AddMonths(s.NumberOfMonths);
                         s.LastModified = now;
                     }
+                    state.Notify(userId, NotificationType.UserSubscription_Notification, "Your card payment is approved and your plan is active.");
                     return true;
                 }));
             });
@@ -346,6 +347,7 @@ namespace Server
                         u.ActivationDate = now;
                         u.LastModified = now;
                     }
+                    state.Notify(userId, NotificationType.UserSubscription_Notification, "Your card payment is approved and your package is active.");
                     return true;
                 }));
             });
@@ -406,6 +408,8 @@ namespace Server
                     payment.TransactionStatus = TransactionStatus.Waiting_For_Approval;
                     payment.LastModified = record.Received;
                 }
+                state.Notify(userId, NotificationType.UserSubscription_Notification,
+                    "Your bank payment (transaction " + deposit.TransactionId + ") is recorded and waits for approval.");
                 return true;
             }));
         }

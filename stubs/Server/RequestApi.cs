@@ -246,6 +246,9 @@ namespace Server
             var tracker = state.CoveringTracker(request.PatientUserId, request.MedicalServiceId);
             if (tracker != null)
                 tracker.Visited++;
+            if (request.HcpUserId != null)
+                state.Notify(request.RequesterUserId ?? request.PatientUserId, NotificationType.Service_Notification,
+                    "A health care provider is assigned to your request number " + request.Id + ".");
             return request;
         }
 

@@ -167,6 +167,11 @@ namespace ZenteTo.Views.Account
 
                        
                     }
+                    // The other tabs are filled now too, so a save from any tab sends their loaded
+                    // values back instead of empty fields.
+                    setAddress();
+                    setIllness();
+                    setAdditionalContact();
 
 
 
