@@ -76,7 +76,7 @@ namespace ZenteTo.Host
         }
 
         /// <summary>Creates the App, starts it and waits until its first screen settles.</summary>
-        public static App StartApp(Phone phone, string apiAddress)
+        public static App StartApp(Phone phone, string apiAddress, bool printFirstScreen = false)
         {
             PointAt(apiAddress);
             var app = (App)phone.Start(() =>
@@ -86,7 +86,7 @@ namespace ZenteTo.Host
                 // address given here stays the one in use.
                 PointAt(apiAddress);
                 return created;
-            });
+            }, printFirstScreen);
             // As the phone head's back key does: DoBack says 0 (let the pages pop), 1 (handled) or 2
             // (nothing to go back to: the app goes to the background).
             phone.Commands.AppBack = () =>

@@ -53,8 +53,17 @@ namespace ZenteTo.Host
                 error = null;
             else
             {
-                try { error = Ui.Invoke(() => Run(verb, words)); }
-                catch (Exception ex) { error = ex.GetType().Name + ": " + ex.Message; }
+                // What is not on the screen yet may still be on its way (a reply being read): the
+                // command is tried again a few times before it is refused.
+                for (int tries = 0; ; tries++)
+                {
+                    try { error = Ui.Invoke(() => Run(verb, words)); }
+                    catch (Exception ex) { error = ex.GetType().Name + ": " + ex.Message; break; }
+                    if (error == null || tries == 4 || !(error.StartsWith("no ") || error.StartsWith("nothing ")))
+                        break;
+                    Ui.WaitIdle();
+                    Thread.Sleep(250);
+                }
             }
             Ui.WaitIdle();
             return error;

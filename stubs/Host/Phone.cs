@@ -26,8 +26,9 @@ namespace ZenteTo.Host
         /// <summary>Installs the platform (once a process) with its isolated store in storeFolder.</summary>
         public static Phone Install(string storeFolder) => _instance ?? (_instance = new Phone(storeFolder));
 
-        /// <summary>Creates the application on the UI thread, starts it and waits until the screen settles.</summary>
-        public Application Start(Func<Application> create)
+        /// <summary>Creates the application on the UI thread, starts it and waits until the screen settles;
+        /// printFirstScreen prints the first screen (the splash) before that wait.</summary>
+        public Application Start(Func<Application> create, bool printFirstScreen = false)
         {
             var app = Ui.Invoke(() =>
             {
@@ -36,6 +37,8 @@ namespace ZenteTo.Host
                 created.SendStart();
                 return created;
             });
+            if (printFirstScreen)
+                Console.Write(Show());
             Ui.WaitIdle();
             return app;
         }

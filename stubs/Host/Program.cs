@@ -7,6 +7,6 @@ var dataFolder = AppStart.DataFolder();
 var api = AppStart.StartBackend(dataFolder);
 var phone = AppStart.InstallPhone(dataFolder);
 Console.WriteLine("Backend: " + api + "  data: " + dataFolder);
-AppStart.StartApp(phone, api);
+AppStart.StartApp(phone, api, printFirstScreen: true);
 phone.RunTerminal(Console.In);
 AppStart.Server?.StopAsync().GetAwaiter().GetResult();
