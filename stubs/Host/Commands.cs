@@ -85,7 +85,7 @@ namespace ZenteTo.Host
             switch (verb)
             {
                 case "type": return Type(Arg(words, 1), string.Join(" ", words.Skip(2)));
-                case "tap": return Tap(Arg(words, 1));
+                case "tap": return Tap(Arg(words, 1), int.TryParse(Arg(words, 2), out _) ? Arg(words, 2) : null);
                 case "pick": return Pick(Arg(words, 1), Arg(words, 2));
                 case "select": return Select(Arg(words, 1), Arg(words, 2));
                 case "check": return Check(Arg(words, 1));
@@ -132,10 +132,11 @@ namespace ZenteTo.Host
                 ?? names.Where(kv => kv.Value == name).Select(kv => kv.Key).FirstOrDefault();
         }
 
-        /// <summary>The element with this x:Name, else the visible element showing this text (exact, then partial).</summary>
-        public Element FindByNameOrText(string key)
+        /// <summary>The element with this x:Name, else the visible element showing this text (exact, then partial);
+        /// with an index, the one of that number (from 0) among the visible elements showing exactly this text.</summary>
+        public Element FindByNameOrText(string key, string index = null)
         {
-            var found = Find(key);
+            var found = index == null ? Find(key) : null;
             if (found != null || key == null)
                 return found;
             var page = Screen.Current;
@@ -149,6 +150,8 @@ namespace ZenteTo.Host
                     return false;
                 return exact ? string.Equals(text, key, StringComparison.OrdinalIgnoreCase) : text.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0;
             }
+            if (index != null)
+                return all.Where(e => Matches(e, true)).ElementAtOrDefault(int.Parse(index, CultureInfo.InvariantCulture));
             return all.FirstOrDefault(e => Matches(e, true) && Screen.IsTappable(e))
                 ?? all.FirstOrDefault(e => Matches(e, true))
                 ?? all.FirstOrDefault(e => Matches(e, false));
@@ -181,9 +184,9 @@ namespace ZenteTo.Host
             return null;
         }
 
-        public string Tap(string key)
+        public string Tap(string key, string index = null)
         {
-            var element = FindByNameOrText(key);
+            var element = FindByNameOrText(key, index);
             if (element == null)
                 return "nothing named or showing \"" + key + "\"";
             if (element is VisualElement ve && !ve.IsEnabled)
@@ -314,7 +317,9 @@ namespace ZenteTo.Host
             return "no list named " + name;
         }
 
-        public string Check(string name) => Check(Find(name));
+        /// <summary>The check box, switch or radio button with this x:Name, or the one of this number (from 0) on the screen.</summary>
+        public string Check(string name) => Check(Find(name) ?? (int.TryParse(name, out int i)
+            ? Screen.Walk(Screen.Current).Where(e => e is CheckBox || e is Switch || e is RadioButton).ElementAtOrDefault(i) : null));
 
         string Check(Element element)
         {

@@ -67,11 +67,7 @@ namespace ZenteTo.Tests
             claims: new[] { new Claim("unique_name", userId) }, notBefore: DateTime.UtcNow.AddHours(hours - 2), expires: DateTime.UtcNow.AddHours(hours),
             signingCredentials: new SigningCredentials(new SymmetricSecurityKey(Convert.FromBase64String(key)), SecurityAlgorithms.HmacSha256)));
 
-        void SignIn(string user, string password = "Pass123")
-        {
-            phone.StartApp();
-            Do("tap \"Sign in\"", "type UserName " + user, "type Password " + password, "tap \"Sign in\"");
-        }
+        void SignIn(string user, string password = "Pass123") => phone.SignIn(user, password);
 
         void Do(params string[] commands)
         {

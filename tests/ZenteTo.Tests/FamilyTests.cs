@@ -22,14 +22,7 @@ namespace ZenteTo.Tests
 
         public FamilyTests(PhoneFixture phone) => this.phone = phone;
 
-        void SignIn()
-        {
-            phone.StartApp();
-            phone.Do("tap \"Sign in\"");
-            phone.Do("type UserName demo");
-            phone.Do("type Password Demo123");
-            phone.Do("tap \"Sign in\"");
-        }
+        void SignIn() => phone.SignIn();
 
         string Screen => phone.Phone.Show();
 

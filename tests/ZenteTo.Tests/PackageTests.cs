@@ -6,7 +6,6 @@ using System.Net.Http.Headers;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
 using ZenteTo.Host;
@@ -27,15 +26,7 @@ namespace ZenteTo.Tests
 
         public PackageTests(PhoneFixture phone) => this.phone = phone;
 
-        void SignIn()
-        {
-            phone.StartApp();
-            phone.Do("tap \"Sign in\"");
-            phone.Do("type UserName demo");
-            phone.Do("type Password Demo123");
-            phone.Do("tap \"Sign in\"");
-            phone.Run(() => PopupNavigation.Instance.PopAllAsync());
-        }
+        void SignIn() => phone.SignIn();
 
         string Alert => phone.LastAlert.Message;
 

@@ -39,6 +39,16 @@ namespace ZenteTo.Tests
             return AppStart.StartApp(Phone, Api);
         }
 
+        /// <summary>Starts the app anew and signs in through the sign-in page.</summary>
+        public void SignIn(string userName = "demo", string password = "Demo123")
+        {
+            StartApp();
+            Do("tap \"Sign in\"");
+            Do("type UserName " + userName);
+            Do("type Password " + password);
+            Do("tap \"Sign in\"");
+        }
+
         /// <summary>Runs one Host command (type, tap, ...) and fails the test if the Host refuses it.</summary>
         public void Do(string command)
         {

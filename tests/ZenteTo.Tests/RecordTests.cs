@@ -18,14 +18,7 @@ namespace ZenteTo.Tests
 
         public RecordTests(PhoneFixture phone) => this.phone = phone;
 
-        void SignIn(string userName = "demo", string password = "Demo123")
-        {
-            phone.StartApp();
-            phone.Do("tap \"Sign in\"");
-            phone.Do("type UserName " + userName);
-            phone.Do("type Password " + password);
-            phone.Do("tap \"Sign in\"");
-        }
+        void SignIn(string userName = "demo", string password = "Demo123") => phone.SignIn(userName, password);
 
         string Screen => phone.Phone.Show();
 

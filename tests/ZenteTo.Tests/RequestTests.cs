@@ -26,15 +26,7 @@ namespace ZenteTo.Tests
 
         public RequestTests(PhoneFixture phone) => this.phone = phone;
 
-        void SignIn()
-        {
-            phone.StartApp();
-            phone.Do("tap \"Sign in\"");
-            phone.Do("type UserName demo");
-            phone.Do("type Password Demo123");
-            phone.Do("tap \"Sign in\"");
-            phone.Run(() => PopupNavigation.Instance.PopAllAsync());
-        }
+        void SignIn() => phone.SignIn();
 
         string Alert => phone.LastAlert?.Message;
 

@@ -11,14 +11,7 @@ namespace ZenteTo.Tests
 
         public SignInTests(PhoneFixture phone) => this.phone = phone;
 
-        void SignIn(string password)
-        {
-            phone.StartApp();
-            phone.Do("tap \"Sign in\"");
-            phone.Do("type UserName demo");
-            phone.Do("type Password " + password);
-            phone.Do("tap \"Sign in\"");
-        }
+        void SignIn(string password) => phone.SignIn("demo", password);
 
         [Fact]
         public void DemoAccountReachesHomeTabsAndStoresTheSession()

@@ -16,14 +16,7 @@ namespace ZenteTo.Tests
 
         public WalletTests(PhoneFixture phone) => this.phone = phone;
 
-        void SignIn()
-        {
-            phone.StartApp();
-            phone.Do("tap \"Sign in\"");
-            phone.Do("type UserName demo");
-            phone.Do("type Password Demo123");
-            phone.Do("tap \"Sign in\"");
-        }
+        void SignIn() => phone.SignIn();
 
         string Text(string name) => phone.Get(() => phone.Find<Label>(name).Text);
 
