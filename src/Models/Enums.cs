@@ -8,10 +8,5 @@ namespace ZenteTo.Models
         public enum MedicalHistoryPatientType
         {
         }
-
-        public enum APIStatus
-        {
-            Active
-        }
     }
 }
