@@ -197,13 +197,24 @@ namespace Server
                         var members = state.UserMedicalPackages.Where(u => u.UserMedicalPackagePaymentId == p.UserMedicalPackagePaymentId).ToList();
                         return new SingleUserPackageInformation
                         {
-                            MedicalPackage = state.Packages.FirstOrDefault(x => x.PackageId == members.FirstOrDefault()?.MedicalPackageId),
+                            MedicalPackage = Priced(state.Packages.FirstOrDefault(x => x.PackageId == members.FirstOrDefault()?.MedicalPackageId), p.Currency),
                             UserMedicalPackagePayment = p,
                             Members = members.Select(u => u.PatientId).ToList(),
                         };
                     })
                     .ToList()));
             });
+
+            // The package as it was bought: a copy priced in the purchase's currency.
+            static PackageInformation Priced(PackageInformation package, string currency)
+            {
+                if (package == null)
+                    return null;
+                var copy = JsonConvert.DeserializeObject<PackageInformation>(JsonConvert.SerializeObject(package));
+                copy.SelectedCurrency = currency;
+                copy.SelectedPrice = currency == "ETB" ? copy.Price : copy.PriceInUSD;
+                return copy;
+            }
 
             api.MapGet("GetSubscriptionPlans", () => Http.Json(state.Read(() => state.SubscriptionPlanFees
                 .Select(f =>

@@ -177,6 +177,9 @@ namespace ZenteTo.Tests
             Assert.Equal("true", Call("AddDependant", Token(1), Link(1, 3)));
             phone.Do("menu \"Dependents\"");
             TapDeleteOf("Meron Alemu");
+            phone.Do("answer No");
+            Assert.Equal("Are You sure you want to delete Dependant Meron Alemu?", phone.LastAlert.Message);
+            TapDeleteOf("Meron Alemu");
             phone.Do("answer Yes");
             Assert.Equal("Dependant Meron Alemu Removed Successfully.", phone.LastAlert.Message);
             phone.Do("answer Ok");

@@ -102,6 +102,8 @@ namespace ZenteTo.Tests
         {
             SignIn();
             var id = (int)Buy(1, "ETB", (1, 0))["UserMedicalPackagePayment"]["UserMedicalPackagePaymentId"];
+            // The details page opened from My packages shows the price in the purchase's currency.
+            Assert.Equal("ETB", api.GetUserPackages().Result.Single(p => p.UserMedicalPackagePayment.UserMedicalPackagePaymentId == id).MedicalPackage.SelectedCurrency);
             phone.Do("menu Plans");
             phone.Do("tap Packages");
             Assert.True(Shows("In-Active", true));

@@ -51,8 +51,8 @@ namespace ZenteTo.Views.SponserDependant
             var selectedDependant = dep.CommandParameter as DependantInformation;
 
             bool result = await DisplayAlert("Confirm Delete", "Are You sure you want to delete Dependant " + selectedDependant.FullName + "?", "Yes", "No");
-            // Stays false when the user answers No, so the failure alert below also shows after a
-            // cancelled delete.
+            // Stays false when the user answers No; only a confirmed delete that failed shows the
+            // failure alert.
             bool deleted = false;
             if (result)
             {
@@ -83,7 +83,7 @@ namespace ZenteTo.Views.SponserDependant
                 await DisplayAlert("Dependant Removed", "Dependant " + selectedDependant.FullName + " Removed Successfully.", "Ok");
                 setDependants();
             }
-            else
+            else if (result)
             {
                 await DisplayAlert("Dependant Removal failed", "Removing Dependant " + selectedDependant.FullName + " Failed. Please Try again.", "Ok");
             }
