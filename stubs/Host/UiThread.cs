@@ -104,9 +104,10 @@ namespace ZenteTo.Host
 
         /// <summary>
         /// Waits until the UI thread has had nothing to do, no HTTP request was open and no animation
-        /// ran for <paramref name="quietMs"/> milliseconds, or until maxMs passed. True when idle.
+        /// ran for <paramref name="quietMs"/> milliseconds, or until maxMs passed. True when idle. The
+        /// quiet time also covers the pages' short Task.Delay pauses, which nothing here can see.
         /// </summary>
-        public bool WaitIdle(int quietMs = 300, int maxMs = 30000)
+        public bool WaitIdle(int quietMs = 500, int maxMs = 30000)
         {
             if (IsCurrent)
                 throw new InvalidOperationException("WaitIdle cannot run on the UI thread");
