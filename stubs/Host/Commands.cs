@@ -59,7 +59,7 @@ namespace ZenteTo.Host
                 {
                     try { error = Ui.Invoke(() => Run(verb, words)); }
                     catch (Exception ex) { error = ex.GetType().Name + ": " + ex.Message; break; }
-                    if (error == null || tries == 4 || !(error.StartsWith("no ") || error.StartsWith("nothing ")))
+                    if (error == null || tries == 4 || !(error.StartsWith("no ") || error.StartsWith("nothing ") || error.EndsWith(" is not shown")))
                         break;
                     Ui.WaitIdle();
                     Thread.Sleep(250);
@@ -120,17 +120,25 @@ namespace ZenteTo.Host
 
         // ----- finding -----
 
-        /// <summary>The visible element with this x:Name on the page in front, or null.</summary>
+        /// <summary>The visible element with this x:Name on the page in front, or null: a user reaches only what is shown.</summary>
         public Element Find(string name)
         {
             var page = Screen.Current;
             if (page == null || name == null)
                 return null;
-            var names = Screen.Names(page);
             var visible = new HashSet<Element>(Screen.Walk(page));
-            return names.Where(kv => kv.Value == name && visible.Contains(kv.Key)).Select(kv => kv.Key).FirstOrDefault()
-                ?? names.Where(kv => kv.Value == name).Select(kv => kv.Key).FirstOrDefault();
+            return Screen.Names(page).Where(kv => kv.Value == name && visible.Contains(kv.Key)).Select(kv => kv.Key).FirstOrDefault();
         }
+
+        /// <summary>The element with this x:Name on the page in front, shown or hidden, or null.</summary>
+        public Element Named(string name)
+        {
+            var page = Screen.Current;
+            return page == null || name == null ? null : Screen.Names(page).Where(kv => kv.Value == name).Select(kv => kv.Key).FirstOrDefault();
+        }
+
+        /// <summary>The refusal for a name that finds nothing on the screen: hidden, else unknown.</summary>
+        string NotFound(string name, string unknown) => Find(name) == null && Named(name) != null ? name + " is not shown" : unknown;
 
         /// <summary>The element with this x:Name, else the visible element showing this text (exact, then partial);
         /// with an index, the one of that number (from 0) among the visible elements showing exactly this text.</summary>
@@ -173,7 +181,7 @@ namespace ZenteTo.Host
         {
             var element = Find(name);
             if (!(element is InputView input) && !(element is SearchBar))
-                return "no entry named " + name;
+                return NotFound(name, "no entry named " + name);
             if (!((VisualElement)element).IsEnabled || (element is InputView i && i.IsReadOnly))
                 return name + " is disabled";
             Focus((VisualElement)element);
@@ -188,7 +196,10 @@ namespace ZenteTo.Host
         {
             var element = FindByNameOrText(key, index);
             if (element == null)
-                return "nothing named or showing \"" + key + "\"";
+            {
+                var nothing = "nothing named or showing \"" + key + "\"";
+                return index == null ? NotFound(key, nothing) : nothing;
+            }
             if (element is VisualElement ve && !ve.IsEnabled)
                 return key + " is disabled";
             Focus(null);
@@ -290,7 +301,7 @@ namespace ZenteTo.Host
         public string Pick(string name, string index)
         {
             if (!(Find(name) is Picker picker))
-                return "no picker named " + name;
+                return NotFound(name, "no picker named " + name);
             if (!int.TryParse(index, out int i) || i < -1 || i >= picker.Items.Count)
                 return "pick NAME INDEX, INDEX from 0 to " + (picker.Items.Count - 1);
             Focus(picker);
@@ -314,12 +325,16 @@ namespace ZenteTo.Host
             }
             if (element is ItemsView items)
                 return SelectIndex(items, i);
-            return "no list named " + name;
+            return NotFound(name, "no list named " + name);
         }
 
         /// <summary>The check box, switch or radio button with this x:Name, or the one of this number (from 0) on the screen.</summary>
-        public string Check(string name) => Check(Find(name) ?? (int.TryParse(name, out int i)
-            ? Screen.Walk(Screen.Current).Where(e => e is CheckBox || e is Switch || e is RadioButton).ElementAtOrDefault(i) : null));
+        public string Check(string name)
+        {
+            var element = Find(name) ?? (int.TryParse(name, out int i)
+                ? Screen.Walk(Screen.Current).Where(e => e is CheckBox || e is Switch || e is RadioButton).ElementAtOrDefault(i) : null);
+            return element == null ? NotFound(name, "no check box, switch or radio button named " + name) : Check(element);
+        }
 
         string Check(Element element)
         {
@@ -336,7 +351,7 @@ namespace ZenteTo.Host
         public string Date(string name, string value)
         {
             if (!(Find(name) is DatePicker picker))
-                return "no date picker named " + name;
+                return NotFound(name, "no date picker named " + name);
             if (!DateTime.TryParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
                 return "date NAME YYYY-MM-DD";
             Focus(picker);

@@ -146,7 +146,8 @@ namespace ZenteTo.Host
                 case ListView list:
                     return Header(list.Header).Concat(ListCells(list).Select(c => (Element)c.Cell)).Concat(Header(list.Footer));
                 case ItemsView items:
-                    return ItemsOf(items).Select(i => (Element)i.View);
+                    var structured = items as StructuredItemsView;
+                    return Header(structured?.Header).Concat(ItemsOf(items).Select(i => (Element)i.View)).Concat(Header(structured?.Footer));
                 case Picker _:
                 case Label _:
                     return Enumerable.Empty<Element>();
@@ -305,6 +306,9 @@ namespace ZenteTo.Host
             }
             if (e is ItemsView items)
             {
+                var structured = items as StructuredItemsView;
+                foreach (var header in Header(structured?.Header))
+                    Describe(header, inner, names, text);
                 var all = ItemsOf(items);
                 if (all.Count == 0 && items.EmptyView != null)
                     text.Append(new string(' ', inner * 2)).Append("(empty) ").Append(items.EmptyView is Element ev ? "" : items.EmptyView.ToString()).Append('\n');
@@ -316,6 +320,8 @@ namespace ZenteTo.Host
                     text.Append(new string(' ', inner * 2)).Append("[" + i + "]").Append(selected ? " (selected)" : "").Append('\n');
                     Describe(all[i].View, inner + 1, names, text);
                 }
+                foreach (var footer in Header(structured?.Footer))
+                    Describe(footer, inner, names, text);
                 return;
             }
             foreach (var child in Children(e))

@@ -162,6 +162,8 @@ namespace Server
                         DateCreated = now,
                         CreatedBy = userId,
                     };
+                    if (saved.Currency == "ETB" && TelebirrCheckout.On)
+                        saved.TelebirrPaymentUrl = TelebirrCheckout.Address(ctx, saved.UserMedicalPackagePaymentId);
                     state.UserMedicalPackagePayments.Add(saved);
                     var firstId = state.UserMedicalPackages.Select(u => u.UserMedicalPackageId).DefaultIfEmpty(0).Max() + 1;
                     var enrolled = members.Select((m, i) => new UserMedicalPackage

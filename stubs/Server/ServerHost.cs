@@ -35,6 +35,7 @@ namespace Server
             RecordApi.MapPartnerPortal(app);
             RequestApi.Map(api, state);
             PackageApi.Map(api, state);
+            TelebirrCheckout.Map(app, state);
             MapsApi.Map(app, state);
             app.StartAsync().GetAwaiter().GetResult();
             return app;

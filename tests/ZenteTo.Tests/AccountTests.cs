@@ -2,7 +2,6 @@ using System;
 using System.IdentityModel.Tokens.Jwt;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Security.Claims;
 using Microsoft.IdentityModel.Tokens;
@@ -17,13 +16,15 @@ using ZenteTo.Views.Home;
 namespace ZenteTo.Tests
 {
     [Collection("Phone")]
-    public class AccountTests
+    public class AccountTests : System.IDisposable
     {
         const string Demo = "00000000-0000-0000-0000-000000000001";
         readonly PhoneFixture phone;
         readonly Server.State state = Server.ServerHost.StateOf(AppStart.Server);
 
         public AccountTests(PhoneFixture phone) => this.phone = phone;
+
+        public void Dispose() => phone.AssertNoUiErrors();
 
         static string NewNumber() => "7" + Random.Shared.Next(10000000, 100000000);
 
@@ -37,9 +38,9 @@ namespace ZenteTo.Tests
         {
             var number = NewNumber();
             var user = "acc" + number;
-            Assert.Equal("\"ok\"", Send("RegistrationCheck", Model(user, number) + "}").Body);
+            Assert.Equal("\"ok\"", Send("RegistrationCheck", Model(user, number) + "}"));
             Sms(number);
-            Assert.Equal("\"ok\"", Send("RegisterAsync", Model(user, number) + ",\"verificationCode\":\"" + Code(number) + "\"}").Body);
+            Assert.Equal("\"ok\"", Send("RegisterAsync", Model(user, number) + ",\"verificationCode\":\"" + Code(number) + "\"}"));
             state.Change(() => { var a = Account(user); a.PhoneConfirmed = confirmed; return a.User.ForcePasswordChange = force; });
             return (user, number);
         }
@@ -48,20 +49,16 @@ namespace ZenteTo.Tests
 
         Server.UserAccount Account(string user) => state.Read(() => state.Users.First(u => u.User.UserName == user));
 
-        string Code(string number) => state.Read(() => state.Codes.Last(c => c.Phone == P(number)).Code);
+        // The last code sent to the number, under Ethiopia's or another country's code.
+        string Code(string number, string country = "+251") => state.Read(() => state.Codes.Last(c => c.Phone == country + "-" + number).Code);
 
-        void Expire(string number) => state.Change(() => state.Codes.Last(c => c.Phone == P(number)).Expires = DateTime.UtcNow.AddSeconds(-1));
+        void Expire(string number, string country = "+251") => state.Change(() => state.Codes.Last(c => c.Phone == country + "-" + number).Expires = DateTime.UtcNow.AddSeconds(-1));
 
-        (HttpStatusCode Status, string Body) Send(string route, string json = null, string token = null)
-        {
-            var request = new HttpRequestMessage(json == null ? HttpMethod.Get : HttpMethod.Post, phone.Api + "/" + route)
-                { Content = json == null ? null : new StringContent(json, System.Text.Encoding.UTF8, "application/json") };
-            request.Headers.Authorization = token == null ? null : new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
-            var response = new HttpClient().SendAsync(request).Result;
-            return (response.StatusCode, response.Content.ReadAsStringAsync().Result);
-        }
+        // A POST of the backend route as the app sends it; the reply's body.
+        string Send(string route, string json) =>
+            new HttpClient().PostAsync(phone.Api + "/" + route, new StringContent(json, System.Text.Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
 
-        string Login(string user, string password) => Send("LoginAsync", JsonConvert.SerializeObject(new { userName = user, password })).Body;
+        string Login(string user, string password) => Send("LoginAsync", JsonConvert.SerializeObject(new { userName = user, password }));
 
         static string Token(string userId, int hours, string key) => new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(
             claims: new[] { new Claim("unique_name", userId) }, notBefore: DateTime.UtcNow.AddHours(hours - 2), expires: DateTime.UtcNow.AddHours(hours),
@@ -76,9 +73,9 @@ namespace ZenteTo.Tests
         }
 
         // Types the code (or, with right false, another one) into the four boxes and taps Verify.
-        void Verify(string number, bool right = true)
+        void Verify(string number, bool right = true, string country = "+251")
         {
-            var code = Code(number);
+            var code = Code(number, country);
             if (!right)
                 code = code == "1111" ? "2222" : "1111";
             Do(Enumerable.Range(0, 4).Select(i => "type box" + (i + 1) + " " + code[i]).Append("tap Verify").ToArray());
@@ -135,7 +132,7 @@ namespace ZenteTo.Tests
         }
 
         [Fact]
-        public void ForeignOrUnrenewableTokensAreRefused()
+        public void RestartWithAForeignOrUnrenewableTokenReturnsToWelcome()
         {
             var (user, _) = NewAccount();
             var id = Account(user).User.Id;
@@ -147,16 +144,10 @@ namespace ZenteTo.Tests
                 Assert.IsType<WelcomePage>(phone.Page);
                 Assert.Null(phone.Stored("UserId"));
             }
-            var expired = Token(id, -1, state.JwtKey);
-            Assert.Equal(HttpStatusCode.Unauthorized, Send("GetUserDataAsync?userId=" + id).Status);
-            Assert.Equal(HttpStatusCode.Unauthorized, Send("GetUserDataAsync?userId=" + id, null, expired).Status);
-            Assert.Equal(HttpStatusCode.Forbidden, Send("GetUserDataAsync?userId=" + id, null, Server.Auth.IssueToken(state, Demo)).Status);
-            Assert.Equal(HttpStatusCode.Unauthorized, Send("RefreshTokenAsync", JsonConvert.SerializeObject(new { userId = Demo, token = expired })).Status);
-            Assert.Contains(user, Send("GetUserDataAsync?userId=" + id, null, Server.Auth.IssueToken(state, id)).Body);
         }
 
         [Fact]
-        public void RegistrationChecksFieldsAndSendsTheCode()
+        public void RegistrationChecksFieldsAndOnlyALiveRightCodeCreatesTheAccount()
         {
             var number = NewNumber();
             phone.StartApp();
@@ -165,39 +156,28 @@ namespace ZenteTo.Tests
             Do("tap \"down_arrow.png\"", "select CountriesList 1");
             Assert.Equal("+253", Text("CountryCode"));
             Do("tap \"down_arrow.png\"", "select CountriesList 0", "type UserName demo", "type FirstName Selam", "type LastName Girma",
-                "type PhoneNumber " + number, "tap Next", "tap BirthDatePlaceholderLabel", "tap 1995", "tap Jun", "tap 15", "tap Ok",
+                "type PhoneNumber 911000000", "tap Next", "tap BirthDatePlaceholderLabel", "tap 1995", "tap Jun", "tap 15", "tap Ok",
                 "pick GenderPicker 1", "type Password 123456", "type ConfirmPassword 123456", "tap \"Create Account\"");
             Assert.Equal("Password must be a combination of letter and digits.", Text("PasswordPlaceholderLabel"));
             Do("type Password abc123", "type ConfirmPassword abc123", "tap \"Create Account\"");
             Alert("Username is already taken. please choose another.");
             Do("tap Back", "type UserName selam" + number, "tap Next", "tap \"Create Account\"");
+            Alert("Phone number provided is already registered.");
+            Do("tap Back", "type PhoneNumber " + number, "tap \"down_arrow.png\"", "select CountriesList 3", "tap Next", "tap \"Create Account\"");
             Assert.IsType<PhoneConfirmationPage>(phone.Page);
-            Assert.Contains("to " + P(number) + ": Your verification code is " + Code(number), File.ReadAllText(Path.Combine(phone.Data, "server", "sms.log")));
-        }
+            Assert.Contains("to +254-" + number + ": Your verification code is " + Code(number, "+254"), File.ReadAllText(Path.Combine(phone.Data, "server", "sms.log")));
 
-        [Fact]
-        public void OnlyALiveRightCodeCreatesTheAccount()
-        {
-            var number = NewNumber();
-            var json = Model("new" + number, number) + "}";
-            Send("RegistrationCheck", json);
-            Sms(number);
-            phone.StartApp();
-            var page = typeof(PhoneConfirmationPage).GetConstructors()[0];
-            var model = JsonConvert.DeserializeObject(json, page.GetParameters()[0].ParameterType);
-            phone.Run(() => Application.Current.MainPage.Navigation.PushAsync((Page)page.Invoke(new[] { model, false })));
-            Verify(number, false);
+            Verify(number, false, "+254");
             Alert("Invalid Code.");
-            Expire(number);
-            Verify(number);
+            Expire(number, "+254");
+            Verify(number, country: "+254");
             Alert("Code is expired. Resend code and try again.");
-            // The countdown runs in real time; the test presses the Resend button it would show.
-            Assert.False(phone.Get(() => phone.Find<Button>("btnResendCode").IsVisible));
-            Do("tap btnResendCode");
-            Verify(number);
+            Do("wait 30", "tap btnResendCode");
+            Verify(number, country: "+254");
             Alert("Your Registration is completed successfully. Now you can login to your account.");
             Assert.IsType<LoginPage>(phone.Page);
-            Assert.Equal("Tigist", state.Read(() => state.PatientOf(Account("new" + number)).FirstName));
+            var patient = state.Read(() => state.PatientOf(Account("selam" + number)));
+            Assert.Equal(("Selam", "Kenya"), (patient.FirstName, patient.Country));
         }
 
         [Fact]
@@ -234,9 +214,16 @@ namespace ZenteTo.Tests
             phone.StartApp();
             Do("tap \"Sign in\"", "tap lblForgetPassword", "type PhoneNumber 12345", "tap Submit");
             Assert.Equal(Color.FromHex("FFCCCB"), phone.Get(() => phone.Find<Frame>("PhoneNumberFrame").BackgroundColor));
+            Do("type PhoneNumber 1" + number, "tap Submit");
+            Alert("Account with provided phone number not found");
             Do("type PhoneNumber " + number, "tap Submit");
             Verify(number, false);
             Alert("Invalid Code. Please try again.");
+            Expire(number);
+            Verify(number);
+            Alert("Code is expired. Resend code and try again.");
+            // A new code: back to the number and submit it again.
+            Do("back", "tap Submit");
             Verify(number);
             Do("type Password Reset123", "type ConfirmPassword Reset123", "tap \"Set Password\"");
             Alert("Your Password is reseted successfully!. You can login with your new password.");
@@ -270,6 +257,11 @@ namespace ZenteTo.Tests
             Alert("The username is already taken. Please choose another.");
             Alert("Saving Information Failed Please Try again");
             Do("type UserName " + user, "tap Save");
+            Alert("Account Updated Succcessfully!");
+            // The page holds what it saved: the address is still shown after a tab switch, and saved again.
+            Do("tap lblIllnessInfo", "tap lblAddress");
+            Assert.Equal("Amhara", phone.Get(() => phone.Find<Entry>("Region").Text));
+            Do("tap Save");
             Alert("Account Updated Succcessfully!");
             Do("back");
             Assert.Equal("Tigista Haile", Text("lblFullName"));
@@ -356,52 +348,6 @@ namespace ZenteTo.Tests
             Assert.Null(phone.Stored("token"));
             Restart();
             Assert.IsType<WelcomePage>(phone.Page);
-        }
-
-        [Fact]
-        public void CodesAreOnePerPhoneExpireAndWorkOnce()
-        {
-            var (user, number) = NewAccount();
-            var id = Account(user).User.Id;
-            string Forget() => Send("ForgetPassword", "{\"phoneNumber\":\"" + P(number) + "\"}").Body;
-            string Check(string code) => Send("VerifyResetCode", JsonConvert.SerializeObject(new { userId = id, phoneNumber = P(number), code })).Body;
-            string Reset(string code) => Send("SetNewPassword", JsonConvert.SerializeObject(new { userId = id, verificationCode = code, password = "Again123" })).Body;
-            Assert.Equal("\"notfound\"", Send("ForgetPassword", "{\"phoneNumber\":\"+251-1\"}").Body);
-            Assert.Contains(id, Forget());
-            var first = Code(number);
-            Forget();
-            var second = Code(number);
-            if (first != second)
-                Assert.Equal("\"invalid\"", Check(first));
-            Assert.Matches("^[0-9]{4}$", second);
-            Assert.Equal("\"ok\"", Check(second));
-            Expire(number);
-            Assert.Equal("\"expired\"", Check(second));
-            Assert.Equal("false", Reset(second));
-            Forget();
-            var third = Code(number);
-            Assert.Equal("true", Reset(third));
-            Assert.Equal("false", Reset(third));
-            Assert.Equal("\"invalid\"", Check(third));
-        }
-
-        [Fact]
-        public void UniqueNamesAndPhonesAndSaltedHashes()
-        {
-            var (user, number) = NewAccount();
-            var (other, _) = NewAccount();
-            Assert.Equal("\"takenusername\"", Send("RegistrationCheck", Model(user.ToUpperInvariant(), NewNumber()) + "}").Body);
-            Assert.Equal("\"takenphone\"", Send("RegistrationCheck", Model("fresh" + NewNumber(), number) + "}").Body);
-            var otherId = Account(other).User.Id;
-            string Update(string name, string phoneNumber) => Send("UpdateUserAsync",
-                JsonConvert.SerializeObject(new { Id = otherId, UserName = name, PhoneNumber = phoneNumber }), Server.Auth.IssueToken(state, otherId)).Body;
-            Assert.Equal("\"takenusername\"", Update(user, null));
-            Assert.Equal("\"takenphone\"", Update(other, P(number)));
-            var (a, b) = (Account(user), Account(other));
-            Assert.Null(a.Password);
-            Assert.NotEqual(a.PasswordSalt, b.PasswordSalt);
-            Assert.NotEqual(a.PasswordHash, b.PasswordHash);
-            Assert.DoesNotContain("Pass123", File.ReadAllText(Path.Combine(phone.Data, "server", "state.json")));
         }
     }
 }

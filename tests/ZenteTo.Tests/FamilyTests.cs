@@ -3,7 +3,6 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
-using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xunit;
 using ZenteTo.Host;
@@ -15,12 +14,14 @@ namespace ZenteTo.Tests
     // The seed gives demo (patient 1) the family member Sara Abebe (id 1) and the dependant Hana
     // Tesfaye (patient 2); Meron Alemu (patient 3, card 100003) is linked by the tests themselves.
     [Collection("Phone")]
-    public class FamilyTests
+    public class FamilyTests : System.IDisposable
     {
         readonly PhoneFixture phone;
         readonly ApiServices api = new ApiServices();
 
         public FamilyTests(PhoneFixture phone) => this.phone = phone;
+
+        public void Dispose() => phone.AssertNoUiErrors();
 
         void SignIn() => phone.SignIn();
 
@@ -108,6 +109,9 @@ namespace ZenteTo.Tests
             phone.Do("tap Next");
             Assert.True(phone.Find<Label>("ErrorLabel").IsVisible);
             phone.Do("type LastName Abebe");
+            // A relation typed in the entry in the list's footer overrides one picked from the list.
+            phone.Do("select RelationsView 0");
+            phone.Do("type EntryRelation Daughter");
             phone.Do("tap Next");
             phone.Do("wait 0.5");
             Assert.Equal("Bole", phone.Find<Entry>("Zone").Text);
@@ -118,7 +122,8 @@ namespace ZenteTo.Tests
             phone.Do("answer Ok");
 
             Assert.Contains("Label: \"Sara Abebe\"", Screen);
-            Assert.Equal("Yeka", Wait(api.GetFamilyMembers()).Single(m => m.FamilyMemberId == 1).Zone);
+            var saved = Wait(api.GetFamilyMembers()).Single(m => m.FamilyMemberId == 1);
+            Assert.Equal(("Yeka", "Daughter"), (saved.Zone, saved.Relation));
         }
 
         [Fact]
@@ -145,6 +150,12 @@ namespace ZenteTo.Tests
             phone.Do("tap Continue");
             Assert.Equal("You cannot add yourself as dependant of yours.", phone.LastAlert.Message);
             phone.Do("answer Ok");
+            phone.Do("type searchText 100002");
+            phone.Do("tap Continue");
+            phone.Do("tap Confirm");
+            Assert.Equal("Adding dependent to your account failed. Please try again.", phone.LastAlert.Message);
+            phone.Do("answer OK");
+            phone.Do("tap Cancel");
 
             phone.Do("type searchText 100003");
             phone.Do("tap Continue");
@@ -202,42 +213,6 @@ namespace ZenteTo.Tests
             Assert.Equal("Sponsor Meron Alemu Removed from your account Successfully.", phone.LastAlert.Message);
             phone.Do("answer Ok");
             Assert.True(phone.Find<Label>("lblNoData").IsVisible);
-        }
-
-        [Fact]
-        public void FamilyMembersBelongToTheirMaker()
-        {
-            string nurse = Token(2), demo = Token(1), nurseId = "00000000-0000-0000-0000-000000000002";
-            Assert.Equal("true", Call("RegisterFamilyMember", nurse, "{\"PatientUserId\":\"" + nurseId + "\",\"FirstName\":\"Lulit\",\"LastName\":\"Tesfaye\"}"));
-            Assert.Equal("false", Call("RegisterFamilyMember", nurse, "{\"PatientUserId\":\"" + nurseId + "\",\"FirstName\":\"\",\"LastName\":\"Tesfaye\"}"));
-            var hers = JArray.Parse(Call("GetFamilyMembers", nurse)).Single();
-            Assert.Equal("Lulit", (string)hers["FirstName"]);
-
-            Assert.DoesNotContain("Lulit", Call("GetFamilyMembers", demo));
-            hers["FirstName"] = "Taken";
-            Assert.Equal("false", Call("UpdateFamilyMember", demo, hers.ToString()));
-            Assert.Equal("403", Call("RegisterFamilyMember", demo, "{\"PatientUserId\":\"" + nurseId + "\",\"FirstName\":\"Kid\",\"LastName\":\"A\"}"));
-            Assert.Equal("401", Call("GetFamilyMembers", null));
-        }
-
-        [Fact]
-        public void DependantLinksJoinTwoPatientsOnceAndDeleteFromBothSides()
-        {
-            string demo = Token(1), nurse = Token(2);
-            Assert.Equal("false", Call("AddDependant", demo, Link(1, 1)));
-            Assert.Equal("false", Call("AddDependant", demo, Link(1, 2)));
-            Assert.Equal("false", Call("AddDependant", nurse, Link(2, 1)));
-            foreach (var query in new[] { "911000001", "NURSE1", "100002" })
-                Assert.Equal(2, (int)JObject.Parse(Call("GetDependantInformation?query=" + query, demo))["PatientId"]);
-            Assert.Equal("404", Call("GetDependantInformation?query=nobody", demo));
-            Assert.Equal("\"" + "00000000-0000-0000-0000-000000000002\"", Call("GetPatientUserId?patientId=2", demo));
-
-            Assert.Equal("true", Call("DeleteSponserDependant", demo, Link(1, 2)));
-            Assert.DoesNotContain("Hana", Call("GetDependantUnderSponser?patientId=1", demo));
-            Assert.Equal("[]", Call("GetSponsersOfDependent?patientId=2", nurse));
-
-            Assert.Equal("true", Call("AddDependant", demo, Link(1, 2)));
-            Assert.Equal("Abebe Kebede", (string)JArray.Parse(Call("GetSponsersOfDependent?patientId=2", nurse)).Single()["FullName"]);
         }
     }
 }

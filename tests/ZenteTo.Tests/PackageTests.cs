@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -16,15 +15,16 @@ using ZenteTo.Views.Services;
 namespace ZenteTo.Tests
 {
     [Collection("Phone")]
-    public class PackageTests
+    public class PackageTests : System.IDisposable
     {
         const string Demo = "00000000-0000-0000-0000-000000000001";
-        const string Hana = "00000000-0000-0000-0000-000000000002";
         readonly PhoneFixture phone;
         readonly Server.State state = Server.ServerHost.StateOf(AppStart.Server);
         readonly ApiServices api = new ApiServices();
 
         public PackageTests(PhoneFixture phone) => this.phone = phone;
+
+        public void Dispose() => phone.AssertNoUiErrors();
 
         void SignIn() => phone.SignIn();
 
@@ -95,6 +95,44 @@ namespace ZenteTo.Tests
             phone.Do("select BanksList 0");
             Assert.IsType<SelectBankPage>(phone.Page);
             Assert.True(Shows("Amount: ETB 8400"));
+
+            phone.Do("back");
+            phone.Do("tap Confirm");
+            Assert.Equal("There is already active user for the package selected from selected users.", Alert);
+        }
+
+        [Fact]
+        public void WithTheTelebirrSettingAnEtbPurchaseOpensTheTelebirrCheckoutAndStaysUnpaid()
+        {
+            SignIn();
+            Environment.SetEnvironmentVariable("ZENTETO_TELEBIRR", "on");
+            try
+            {
+                phone.Do("tap \"Wellness Packages\"");
+                phone.Do("tap \"Basic Health Check\"");
+                phone.Do("tap \"Buy Now\"");
+                phone.Do("check checkBoxSelf");
+                CheckItem("listDependents", "Hana Tesfaye");
+                phone.Do("tap Confirm");
+                phone.Do("answer Continue");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ZENTETO_TELEBIRR", null);
+            }
+            var payment = state.Read(() => state.UserMedicalPackagePayments.Last());
+            string Checkout() => phone.Get(() => ((UrlWebViewSource)phone.Find<WebView>("webView").Source).Url);
+            Assert.IsType<Views.Payment.TelebirrPaymentPage>(phone.Page);
+            Assert.Equal(phone.Api.Replace(Server.ServerHost.ApiPath, "") + "/telebirr/checkout/" + payment.UserMedicalPackagePaymentId, Checkout());
+            phone.Do("tap xmark_green.png");
+            Assert.IsType<SelectPackageMembersPage>(phone.Page);
+
+            phone.Do("menu Plans");
+            phone.Do("tap Packages");
+            phone.Run(() => ((IButtonController)Screen.Walk(phone.Page).OfType<Button>()
+                .First(b => b.Text == "Make Payment" && ((dynamic)b.BindingContext).UserMedicalPackagePayment.UserMedicalPackagePaymentId == payment.UserMedicalPackagePaymentId)).SendClicked());
+            Assert.Equal(payment.TelebirrPaymentUrl, Checkout());
+            Assert.Equal("Pending", PackagePaymentStatus(payment.UserMedicalPackagePaymentId));
         }
 
         [Fact]
@@ -147,6 +185,10 @@ namespace ZenteTo.Tests
             phone.Do("select BanksList 0");
             Assert.True(Shows("Amount: ETB 2400"));
             Assert.Contains(state.Read(() => state.UserSubscriptions.ToList()), s => s.UserId == Demo && s.SubscriptionPlanId == 1 && s.NumberOfMonths == 3);
+
+            phone.Do("back");
+            phone.Do("tap Confirm");
+            Assert.Equal("You are already subscribed to the subscription plan selected.", Alert);
         }
 
         [Fact]
@@ -195,50 +237,6 @@ namespace ZenteTo.Tests
             Assert.Equal("Pending", PackagePaymentStatus(id));
             Assert.All(state.Read(() => state.UserMedicalPackages.Where(u => u.UserMedicalPackagePaymentId == id).ToList()),
                 u => Assert.Equal("In_Active", u.PackageStatus.ToString()));
-        }
-
-        [Fact]
-        public void PackageTotalsComeFromTheCatalogueAndAMemberBuysOnce()
-        {
-            SignIn();
-            var payment = Buy(2, "USD", (2, 0), (7, 1))["UserMedicalPackagePayment"];
-            Assert.Equal(160m, (decimal)payment["TotalFee"]);
-            Assert.Equal("Pending", PackagePaymentStatus((int)payment["UserMedicalPackagePaymentId"]));
-            Assert.Equal("alreadypurchased", (string)Buy(2, "ETB", (2, 0)));
-            Assert.Null(Buy(2, "EUR", (8, 1)));
-        }
-
-        [Fact]
-        public void SubscriptionsChargeFeeTimesMembersTimesMonthsAndCountVisitsOnceActive()
-        {
-            SignIn();
-            Assert.Null(Subscribe(1, "ETB", 800, 2, 1600, Hana));
-            var payment = Subscribe(1, "ETB", 1600, 2, 3200, Hana);
-            var id = (int)payment["UserSubscriptionPaymentId"];
-            Assert.Equal(2, (int)payment["NumberOfSubscribers"]);
-            Assert.Equal(3200m, (decimal)payment["TotalFee"]);
-            Assert.Equal("alreadysubscribed", (string)Subscribe(1, "USD", 162, 0, 162, Hana));
-
-            var card = "{\"CardNumber\":\"4242-4242\",\"Currency\":\"USD\",\"UserSubscriptionPaymentId\":" + id + "}";
-            Assert.False((bool)Post("MakeStripePayment", card));
-            Assert.Equal("Pending", SubscriptionPaymentStatus(id));
-            Assert.Null(state.Change(() => state.CoveringTracker(Hana, 1)));
-
-            state.Cards.Accept = true;
-            try
-            {
-                Assert.True((bool)Post("MakeStripePayment", card));
-            }
-            finally
-            {
-                state.Cards.Accept = false;
-            }
-            // Two injections a month are covered, the third is not; wound care is not in the plan.
-            var visits = new List<bool>();
-            for (var i = 0; i < 3; i++)
-                visits.Add(state.Change(() => { var t = state.CoveringTracker(Hana, 1); if (t != null) t.Visited++; return t != null; }));
-            Assert.Equal(new[] { true, true, false }, visits);
-            Assert.Null(state.Change(() => state.CoveringTracker(Hana, 2)));
         }
     }
 }

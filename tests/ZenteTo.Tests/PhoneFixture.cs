@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -17,6 +18,7 @@ namespace ZenteTo.Tests
         public string Data { get; } = Path.Combine(Path.GetTempPath(), "zenteto-tests-" + Guid.NewGuid().ToString("N"));
         public string Api { get; }
         public Phone Phone { get; }
+        int uiErrorsSeen;
 
         public PhoneFixture()
         {
@@ -49,25 +51,35 @@ namespace ZenteTo.Tests
             Do("tap \"Sign in\"");
         }
 
-        /// <summary>Runs one Host command (type, tap, ...) and fails the test if the Host refuses it.</summary>
+        /// <summary>Runs one Host command (type, tap, ...) and fails the test if the Host refuses it or the app throws.</summary>
         public void Do(string command)
         {
             var error = Phone.Commands.Execute(command);
             Assert.True(error == null, command + ": " + error + "\n" + Phone.Show());
+            AssertNoUiErrors();
         }
 
-        /// <summary>Runs an action on the UI thread and waits until the app is idle.</summary>
+        /// <summary>Runs an action on the UI thread, waits until the app is idle and fails the test if the app threw.</summary>
         public void Run(Action action)
         {
             Phone.Ui.Invoke(action);
             Phone.Ui.WaitIdle();
+            AssertNoUiErrors();
+        }
+
+        /// <summary>Fails the test when the app threw on the UI thread since the last check: a phone would crash.</summary>
+        public void AssertNoUiErrors()
+        {
+            var errors = Get(() => Phone.Ui.Errors.Skip(uiErrorsSeen).ToList());
+            uiErrorsSeen += errors.Count;
+            Assert.True(errors.Count == 0, "the app threw on the UI thread:\n" + string.Join("\n", errors));
         }
 
         /// <summary>Reads something on the UI thread.</summary>
         public T Get<T>(Func<T> read) => Phone.Ui.Invoke(read);
 
-        /// <summary>The element with this x:Name on the screen in front.</summary>
-        public T Find<T>(string name) where T : Element => Get(() => (T)Phone.Commands.Find(name));
+        /// <summary>The element with this x:Name on the screen in front, shown or hidden.</summary>
+        public T Find<T>(string name) where T : Element => Get(() => (T)Phone.Commands.Named(name));
 
         /// <summary>The page in front (popup, modal, tab, navigation top).</summary>
         public Page Page => Get(() => Phone.Screen.Current);

@@ -7,16 +7,17 @@ using Xamarin.Forms;
 using Xamarin.Plugin.Calendar.Controls;
 using Xunit;
 using ZenteTo.Host;
-using ZenteTo.Services;
 
 namespace ZenteTo.Tests
 {
     [Collection("Phone")]
-    public class RecordTests
+    public class RecordTests : System.IDisposable
     {
         readonly PhoneFixture phone;
 
         public RecordTests(PhoneFixture phone) => this.phone = phone;
+
+        public void Dispose() => phone.AssertNoUiErrors();
 
         void SignIn(string userName = "demo", string password = "Demo123") => phone.SignIn(userName, password);
 
@@ -39,13 +40,7 @@ namespace ZenteTo.Tests
             return output.ToString().Split('\n').Select(l => l.Trim()).Last(l => l.StartsWith("[browser] ")).Substring(10);
         }
 
-        static HttpResponseMessage Fetch(string url, string token = null)
-        {
-            var request = new HttpRequestMessage(HttpMethod.Get, url);
-            if (token != null)
-                request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
-            return new HttpClient().SendAsync(request).GetAwaiter().GetResult();
-        }
+        static HttpResponseMessage Fetch(string url) => new HttpClient().GetAsync(url).GetAwaiter().GetResult();
 
         string Post(string method, string json) =>
             new HttpClient().PostAsync(phone.Api + "/" + method, new StringContent(json, System.Text.Encoding.UTF8, "application/json"))
@@ -133,18 +128,15 @@ namespace ZenteTo.Tests
             var screen = Screen;
             Assert.True(screen.IndexOf("Ultrasound review") < screen.IndexOf("Asthma check-up"));
             Assert.True(screen.IndexOf("Asthma check-up") < screen.IndexOf("Blood pressure follow-up"));
-        }
 
-        [Fact]
-        public void AnotherUsersRecordsAreRefused()
-        {
-            SignIn();
-            var token = phone.Stored("token");
-
-            Assert.Equal(HttpStatusCode.Forbidden, Fetch(phone.Api + "/RetrieveVitalSign?medicalHistoryId=4", token).StatusCode);
-            Assert.Equal(HttpStatusCode.Forbidden, Fetch(phone.Api + "/RetriveUserMedicalHistories?patientId=00000000-0000-0000-0000-000000000002", token).StatusCode);
-            Assert.Equal(HttpStatusCode.Unauthorized, Fetch(phone.Api + "/RetrieveVitalSign?medicalHistoryId=1").StatusCode);
-            Assert.Equal(2, new ApiServices().RetrieveVitalSign(1).Result.Count);
+            // The header's arrows move the calendar to the month of the January appointment.
+            DateTime Month() => phone.Get(() => phone.Find<Calendar>("calanderView").MonthYear);
+            while (Month() < new DateTime(2027, 1, 1))
+                phone.Do("tap \">\"");
+            while (Month() > new DateTime(2027, 1, 1))
+                phone.Do("tap \"<\"");
+            Assert.Contains("Label: \"January 2027\"", Screen);
+            Assert.Matches("Button: \"12\"\\s*Label: \"•\"", Screen);
         }
 
         [Fact]

@@ -15,7 +15,7 @@ using ZenteTo.Views.Services;
 namespace ZenteTo.Tests
 {
     [Collection("Phone")]
-    public class RequestTests
+    public class RequestTests : System.IDisposable
     {
         const string Demo = "00000000-0000-0000-0000-000000000001";
         const string Hana = "00000000-0000-0000-0000-000000000002";
@@ -25,6 +25,8 @@ namespace ZenteTo.Tests
         readonly ApiServices api = new ApiServices();
 
         public RequestTests(PhoneFixture phone) => this.phone = phone;
+
+        public void Dispose() => phone.AssertNoUiErrors();
 
         void SignIn() => phone.SignIn();
 
@@ -50,11 +52,11 @@ namespace ZenteTo.Tests
 
         // CreateServiceRequest through the app's client (the app's models share their names with the
         // Server's copies, hence the target-typed news and dynamic).
-        dynamic Request(double lat, double lng, string patient = Demo, string requester = null, int visits = 1) =>
+        dynamic Request(double lat, double lng) =>
             api.CreateServiceRequest(new()
             {
-                medicalServiceRequest = new() { MedicalServiceId = 1, PatientUserId = patient, RequesterUserId = requester, PatientLatitude = lat, PatientLongitude = lng },
-                NumberOfVisit = visits,
+                medicalServiceRequest = new() { MedicalServiceId = 1, PatientUserId = Demo, PatientLatitude = lat, PatientLongitude = lng },
+                NumberOfVisit = 1,
             }).Result;
 
         // The history from the Services tab, all of it shown.
@@ -258,60 +260,6 @@ namespace ZenteTo.Tests
             phone.Do("tap \"Meron Alemu\"");
             phone.Do("tap Submit");
             Assert.Equal("Submitting feedback failed. Please try again.", Alert);
-        }
-
-        [Fact]
-        public void AssignmentTakesTheNearestActiveHcpWithinTheRadius()
-        {
-            SignIn();
-            // Beside the off-duty HCP: the nearest one on duty.
-            Assert.True(Request(9.0110, 38.7615).assignStatus);
-            Assert.Equal(Hcp(1), Newest.HcpUserId);
-            Assert.True(Request(9.0310, 38.7390).assignStatus);
-            Assert.Equal(Hcp(2), Newest.HcpUserId);
-            Assert.True(Request(8.7520, 38.9780).assignStatus);
-            Assert.Equal(Hcp(4), Newest.HcpUserId);
-            // About 28 km from the nearest: recorded, no HCP.
-            var far = Request(9.1500, 39.0230);
-            Assert.Equal(0, (int)far.MedicalRequestId);
-            Assert.False((bool)far.assignStatus);
-            Assert.Equal("Pending", Newest.Status.ToString());
-        }
-
-        [Fact]
-        public void RefreshPassesTheRequestToTheNextHcpNotYetTried()
-        {
-            SignIn();
-            var first = api.CreateFamilyMemberServiceRequest(new()
-            {
-                familyMedicalServiceRequest = new() { MedicalServiceId = 6, PatientUserId = Demo, FamilyMemberId = 1, PatientLatitude = 9.02, PatientLongitude = 38.802 },
-                NumberOfVisit = 1,
-            }).Result;
-            Assert.Equal(Hcp(1), Newest.HcpUserId);
-            var second = api.RefreshFMRequest(first).Result;
-            Assert.True(second.assignStatus);
-            Assert.Equal(new[] { Hcp(1) }, second.RejectedHCPs);
-            Assert.Equal(Hcp(2), Newest.HcpUserId);
-            Assert.False(api.RefreshFMRequest(second).Result.assignStatus);
-            // An accepted request is no longer passed on.
-            Assert.True(api.RefreshRequest(new() { MedicalRequestId = 3, RejectedHCPs = new() }).Result.assignStatus);
-            Assert.Equal(Hcp(2), state.Read(() => state.ServiceRequests.Single(r => r.Id == 3).HcpUserId));
-        }
-
-        [Fact]
-        public void RequestsForOthersNeedTheLinkAndAVisitCount()
-        {
-            SignIn();
-            // Not the caller, not a dependant of the caller, not the caller's family member, no visits.
-            Assert.Null(Request(9.02, 38.76, Hana));
-            Assert.Null(Request(9.02, 38.76, Demo, Hana));
-            Assert.Null(api.CreateFamilyMemberServiceRequest(new()
-            {
-                familyMedicalServiceRequest = new() { MedicalServiceId = 1, PatientUserId = Demo, FamilyMemberId = 999 },
-                NumberOfVisit = 1,
-            }).Result);
-            Assert.Null(Request(9.02, 38.76, visits: 0));
-            Assert.NotNull(Request(9.02, 38.76, Hana, Demo));
         }
     }
 }

@@ -5,11 +5,13 @@ using ZenteTo.Views.Home;
 namespace ZenteTo.Tests
 {
     [Collection("Phone")]
-    public class SignInTests
+    public class SignInTests : System.IDisposable
     {
         readonly PhoneFixture phone;
 
         public SignInTests(PhoneFixture phone) => this.phone = phone;
+
+        public void Dispose() => phone.AssertNoUiErrors();
 
         void SignIn(string password) => phone.SignIn("demo", password);
 

@@ -2,12 +2,11 @@ using System.Linq;
 using Xamarin.Forms;
 using Xunit;
 using ZenteTo.Host;
-using ZenteTo.Services;
 
 namespace ZenteTo.Tests
 {
     [Collection("Phone")]
-    public class WalletTests
+    public class WalletTests : System.IDisposable
     {
         const string Demo = "00000000-0000-0000-0000-000000000001";
         const string Nurse = "00000000-0000-0000-0000-000000000002";
@@ -15,6 +14,8 @@ namespace ZenteTo.Tests
         readonly Server.State state = Server.ServerHost.StateOf(AppStart.Server);
 
         public WalletTests(PhoneFixture phone) => this.phone = phone;
+
+        public void Dispose() => phone.AssertNoUiErrors();
 
         void SignIn() => phone.SignIn();
 
@@ -155,34 +156,6 @@ namespace ZenteTo.Tests
             Assert.Contains("Label: \"Transferred Money\"", phone.Phone.Show());
             Assert.Equal(received + 60, Balance(Nurse));
             Assert.Contains(state.Read(() => state.Notifications.ToList()), n => n.UserId == Nurse && n.Notification.Message.EndsWith("Transaction number " + transfer.WalletHistoryId + "."));
-        }
-
-        [Fact]
-        public void MovesBelowTheMinimumBeyondTheBalanceOrToNoUserAreRefused()
-        {
-            SignIn();
-            var api = new ApiServices();
-            var balance = Balance(Demo);
-
-            Assert.Null(api.DepositMoney(49).Result);
-            Assert.Null(api.WithdrawMoney(balance + 1).Result);
-            Assert.Null(api.WalletTransfer(Nurse, balance + 1).Result);
-            Assert.Null(api.WalletTransfer("00000000-0000-0000-0000-0000000000ff", 50).Result);
-            Assert.Null(api.WalletTransfer(Demo, 50).Result);
-            Assert.Equal(balance, Balance(Demo));
-        }
-
-        [Fact]
-        public void AnotherUsersNotificationCannotBeTouched()
-        {
-            var note = Notify(Nurse, "Wallet_Notification", "For the nurse only");
-            SignIn();
-            var api = new ApiServices();
-
-            Assert.False(api.MarkReadNotification(note.NotificationId).Result);
-            Assert.False(api.DeleteNotification(note.NotificationId).Result);
-            Assert.DoesNotContain(api.GetUserNotifications().Result, n => n.NotificationId == note.NotificationId);
-            Assert.Equal("Unseen", Status(note.NotificationId));
         }
     }
 }

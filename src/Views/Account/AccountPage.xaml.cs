@@ -215,7 +215,7 @@ namespace ZenteTo.Views.Account
             }
         }
         /// <summary>
-        /// The tab fields are filled on demand from the already loaded patient; the short delay
+        /// The tab fields are filled from the patient loaded or last saved; the short delay
         /// lets the newly shown layout appear before the placeholders are animated.
         /// </summary>
         public async void setAddress()
@@ -479,6 +479,8 @@ namespace ZenteTo.Views.Account
                     if (additionalContact != null)
                         pat.AdditionalContactId = additionalContact.AdditionalContactId;
                     patientSuccess = await _apiServices.UpdatePatientAsync(pat);
+                    if (patientSuccess)
+                        patient = pat;
 
                 }
                 // The waiting popup is closed before any result alert is shown.

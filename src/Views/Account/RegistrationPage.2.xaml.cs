@@ -99,9 +99,8 @@ namespace ZenteTo.Views.Account
                 // The waiting popup stays open until one of the branches below calls PopAllAsync.
                 await PopupNavigation.Instance.PushAsync(new WaitingPopup("Please Wait ..."), true);
 
-                var vm = new RegistrationViewModel();
+                var vm = (RegistrationViewModel)BindingContext;
 
-                // The country comes from a new view model, not from anything bound to this page.
                 string country = vm.SelectedCountry.CountryName;
 
                 var numberWithoutZero = PhoneNumber.Text;
