@@ -121,20 +121,16 @@ namespace ZenteTo.Host
         // ----- finding -----
 
         /// <summary>The visible element with this x:Name on the page in front, or null: a user reaches only what is shown.</summary>
-        public Element Find(string name)
+        public Element Find(string name) => Named(name, true);
+
+        /// <summary>The element with this x:Name on the page in front, or null; with shownOnly, only a visible one.</summary>
+        public Element Named(string name, bool shownOnly = false)
         {
             var page = Screen.Current;
             if (page == null || name == null)
                 return null;
-            var visible = new HashSet<Element>(Screen.Walk(page));
-            return Screen.Names(page).Where(kv => kv.Value == name && visible.Contains(kv.Key)).Select(kv => kv.Key).FirstOrDefault();
-        }
-
-        /// <summary>The element with this x:Name on the page in front, shown or hidden, or null.</summary>
-        public Element Named(string name)
-        {
-            var page = Screen.Current;
-            return page == null || name == null ? null : Screen.Names(page).Where(kv => kv.Value == name).Select(kv => kv.Key).FirstOrDefault();
+            var shown = shownOnly ? new HashSet<Element>(Screen.Walk(page)) : null;
+            return Screen.Names(page).Where(kv => kv.Value == name && (shown == null || shown.Contains(kv.Key))).Select(kv => kv.Key).FirstOrDefault();
         }
 
         /// <summary>The refusal for a name that finds nothing on the screen: hidden, else unknown.</summary>
