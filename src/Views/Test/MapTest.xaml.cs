@@ -31,6 +31,10 @@ namespace ZenteTo.Views.Test
         /// Distance in km at the last MapBox redraw. 0 means no route has been drawn yet.
         /// </summary>
         double distanceUpdate;
+        /// <summary>
+        /// The waypoint pin of the last MapBox redraw, replaced by the next one.
+        /// </summary>
+        Pin waypoint;
     
         /// <summary>
         /// Running sum of rhumb-line bearings in degrees. getCurrentAngel wraps it back below 360.
@@ -52,18 +56,19 @@ namespace ZenteTo.Views.Test
             // Camera bearing in degrees. It stays 0 when neither fix reports a course.
             double Course = 0;
             var location = await Geolocation.GetLastKnownLocationAsync();
-            if (location.Course != null)
+            if (location?.Course != null)
                 Course = (double)location.Course;
 
            
             // A cached fix often has no course, so one fresh high-accuracy fix is tried just for
-            // the heading.
-            if (location.Course == null)
+            // the heading. With no cached fix at all, the fresh one also gives the position.
+            if (location?.Course == null)
             {
                 var locationRequest = new GeolocationRequest(GeolocationAccuracy.Best);
                 var locationNext = await Geolocation.GetLocationAsync(locationRequest);
-                if (locationNext.Course != null)
+                if (locationNext?.Course != null)
                     Course = (double)locationNext.Course;
+                location = location ?? locationNext;
             }
 
 
@@ -95,10 +100,15 @@ new Xamarin.Forms.GoogleMaps.CameraPosition(new Xamarin.Forms.GoogleMaps.Positio
             map.UiSettings.MyLocationButtonEnabled = true;
             map.UiSettings.RotateGesturesEnabled = true;
 
+            // The route needs both ends: no position or no active professional leaves the map as it is.
+            if (location == null || active == null)
+                return;
             // Straight-line km to the professional. Used only below to size the visible region.
             var distance = new Coordinates(location.Latitude, location.Longitude).DistanceTo(new Coordinates(active.Latitude , active.Longitude), UnitOfLength.Kilometers);
             var polyline = new Polyline { StrokeColor = Color.Green, StrokeWidth = 5 };
             var direction = await mapBoxApiServices.GetDirections(location.Latitude.ToString() , location.Longitude.ToString(), active.Latitude.ToString(), active.Longitude.ToString());
+            if (direction.Item1 == null || direction.Item1.Count == 0)
+                return;
             foreach (var position in direction.Item1)
             {
                 polyline.Positions.Add(position);
@@ -266,7 +276,8 @@ new Xamarin.Forms.GoogleMaps.CameraPosition(new Xamarin.Forms.GoogleMaps.Positio
 
         /// <summary>
         /// Returns false when within 80 m of the target or when no route comes back, clearing the
-        /// line in both cases. Returns true when a route is shown or still current.
+        /// line in both cases, and when there is no position or no active professional. Returns
+        /// true when a route is shown or still current.
         /// </summary>
         public async Task<bool> UpdateRouteWithMapBox()
         {
@@ -276,6 +287,8 @@ new Xamarin.Forms.GoogleMaps.CameraPosition(new Xamarin.Forms.GoogleMaps.Positio
                 var request = new GeolocationRequest(GeolocationAccuracy.Best);
                 location = await Geolocation.GetLocationAsync(request);
             }
+            if (location == null || active == null)
+                return false;
             var distance = new Coordinates(location.Latitude, location.Longitude).DistanceTo(new Coordinates(active.Latitude, active.Longitude), UnitOfLength.Kilometers);
             // 0.08 km means arrival, so the route is removed.
             if (distance < 0.08)
@@ -314,7 +327,9 @@ new Xamarin.Forms.GoogleMaps.CameraPosition(new Xamarin.Forms.GoogleMaps.Positio
                     Label = "",
 
                 };
+                map.Pins.Remove(waypoint);
                 map.Pins.Add(pin);
+                waypoint = pin;
                 Xamarin.Essentials.Location loc2 = new Xamarin.Essentials.Location();
                 loc2.Latitude = polyline.Positions[1].Latitude;
                 loc2.Longitude = polyline.Positions[1].Longitude;
@@ -354,6 +369,8 @@ new Xamarin.Forms.GoogleMaps.CameraPosition(new Xamarin.Forms.GoogleMaps.Positio
                 var request = new GeolocationRequest(GeolocationAccuracy.Best);
                 location = await Geolocation.GetLocationAsync(request);
             }
+            if (location == null || active == null)
+                return false;
            
             var distance = new Coordinates(location.Latitude, location.Longitude).DistanceTo(new Coordinates(active.Latitude, active.Longitude), UnitOfLength.Kilometers);
 
@@ -385,7 +402,7 @@ new Xamarin.Forms.GoogleMaps.CameraPosition(new Xamarin.Forms.GoogleMaps.Positio
                 // distance.
                 map.MoveToRegion(
                 MapSpan.FromCenterAndRadius(
-                    new Position(polyline.Positions[0].Latitude, polyline.Positions[0].Longitude), Distance.FromMiles(distance)));
+                    new Position(polyline.Positions[0].Latitude, polyline.Positions[0].Longitude), Distance.FromKilometers(distance)));
                 return true;
             }
             map.Polylines.Clear();

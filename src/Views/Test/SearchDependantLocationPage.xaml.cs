@@ -36,9 +36,12 @@ namespace ZenteTo.Views.Test {
 		{
             // Three or more characters trigger the maps lookup; anything shorter falls back to the
             // stored history.
-            if (SearchBar.Text.Length > 2) {
+            if (SearchBar.Text?.Length > 2) {
                 //hide history ui
 				var getPlaces = await googleMapsApi.GetPlaces(SearchBar.Text);
+				// A lookup for text that has changed since is out of date.
+				if (SearchBar.Text != e.NewTextValue)
+					return;
                 var getPlace = getPlaces.AutoCompletePlaces;
 
                 // A null or empty result leaves the previous list on screen instead of blanking
