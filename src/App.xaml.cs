@@ -40,8 +40,8 @@ namespace ZenteTo
         {
             try
             {
-               HttpClientHandler clientHandler = new HttpClientHandler();
-               HttpClient client = new HttpClient(clientHandler);
+               using HttpClientHandler clientHandler = new HttpClientHandler();
+               using HttpClient client = new HttpClient(clientHandler);
                 var content = JsonConvert.DeserializeObject<ConfigData>(await client.GetStringAsync(configUrl));
                 var baseUrlFrmContent = content.EMRBaseUrl;
 

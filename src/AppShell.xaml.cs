@@ -6,6 +6,7 @@ using ZenteTo.Views.SponserDependant;
 using ZenteTo.Views.Services;
 using ZenteTo.Views.Templates;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -33,10 +34,10 @@ namespace ZenteTo
                 {
                     await Navigation.PushAsync(new ConnectionDropped());
                 }
-                else
+                else if (Navigation.NavigationStack.LastOrDefault() is ConnectionDropped)
                 {
-                    // Runs on every change that has internet access, so it pops a page even when
-                    // no notice page was pushed; exceptions are swallowed.
+                    // Runs when internet access returns and pops only the notice page pushed
+                    // above; exceptions are swallowed.
                     await Navigation.PopAsync();
                 }
             }
@@ -72,6 +73,7 @@ namespace ZenteTo
             Application.Current.Properties.Clear();
             Preferences.Clear();
             SecureStorage.RemoveAll();
+            Connectivity.ConnectivityChanged -= ConnectivityChangeHandler;
             await HubService.StopHub();
             Application.Current.MainPage = new NavigationPage(new LoginPage());
         }

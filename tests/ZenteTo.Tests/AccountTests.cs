@@ -1,5 +1,6 @@
 using System;
 using System.IdentityModel.Tokens.Jwt;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -99,6 +100,7 @@ namespace ZenteTo.Tests
         public void SplashRetriesAndOffersAnUpdate()
         {
             phone.StartApp();
+            var culture = phone.Get(() => CultureInfo.CurrentCulture);
             try
             {
                 AppStart.PointAt("http://127.0.0.1:1/api/1.7");
@@ -110,11 +112,21 @@ namespace ZenteTo.Tests
                 Assert.Equal("New Version Available", phone.LastAlert.Title);
                 Do("answer Later");
                 Assert.IsType<WelcomePage>(phone.Page);
+                // A three-part version on a phone whose language writes decimals with a comma.
+                Environment.SetEnvironmentVariable("ZENTETO_APP_VERSION", "0.9.5");
+                phone.Run(() =>
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                    Application.Current.MainPage = new NavigationPage(new SplashPage());
+                });
+                Assert.Equal("New Version Available", phone.LastAlert.Title);
+                Do("answer Later");
             }
             finally
             {
                 AppStart.PointAt(phone.Api);
                 Environment.SetEnvironmentVariable("ZENTETO_APP_VERSION", null);
+                phone.Run(() => CultureInfo.CurrentCulture = culture);
             }
         }
 
@@ -156,7 +168,7 @@ namespace ZenteTo.Tests
             Do("tap \"down_arrow.png\"", "select CountriesList 1");
             Assert.Equal("+253", Text("CountryCode"));
             Do("tap \"down_arrow.png\"", "select CountriesList 0", "type UserName demo", "type FirstName Selam", "type LastName Girma",
-                "type PhoneNumber 911000000", "tap Next", "tap BirthDatePlaceholderLabel", "tap 1995", "tap Jun", "tap 15", "tap Ok",
+                "type PhoneNumber 0911000000", "tap Next", "tap BirthDatePlaceholderLabel", "tap 1995", "tap Jun", "tap 15", "tap Ok",
                 "pick GenderPicker 1", "type Password 123456", "type ConfirmPassword 123456", "tap \"Create Account\"");
             Assert.Equal("Password must be a combination of letter and digits.", Text("PasswordPlaceholderLabel"));
             Do("type Password abc123", "type ConfirmPassword abc123", "tap \"Create Account\"");
@@ -196,6 +208,7 @@ namespace ZenteTo.Tests
         public void ForcedPasswordChange()
         {
             var (user, _) = NewAccount(force: true);
+            state.Change(() => state.PatientOf(Account(user)).Image = "");
             SignIn(user);
             Assert.IsType<ChangePasswordPage>(phone.Page);
             Do("type OldPassword Pass123", "type NewPassword Fresh123", "type ConfirmNewPassword Fresh12", "tap \"Change Password\"");
@@ -223,9 +236,11 @@ namespace ZenteTo.Tests
             Verify(number);
             Alert("Code is expired. Resend code and try again.");
             // A new code: back to the number and submit it again.
-            Do("back", "tap Submit");
+            Do("back", "type PhoneNumber 0" + number, "tap Submit");
             Verify(number);
-            Do("type Password Reset123", "type ConfirmPassword Reset123", "tap \"Set Password\"");
+            Do("type Password Reset123", "tap \"Set Password\"");
+            Assert.Equal("Password doesn't match", Text("ConfirmPasswordPlaceholderLabel"));
+            Do("type ConfirmPassword Reset123", "tap \"Set Password\"");
             Alert("Your Password is reseted successfully!. You can login with your new password.");
             Assert.IsType<LoginPage>(phone.Page);
             Assert.Contains("forbidden", Login(user, "Pass123"));
@@ -251,12 +266,23 @@ namespace ZenteTo.Tests
             SignIn(user);
             Do("menu Settings", "tap \"Account Settings\"");
             Assert.Equal(number, phone.Get(() => phone.Find<Entry>("PhoneNumber").Text));
+            // The backend out of reach while saving: nothing is saved and the failure is shown.
+            AppStart.PointAt("http://127.0.0.1:1/api/1.7");
+            try
+            {
+                Do("tap Save");
+            }
+            finally
+            {
+                AppStart.PointAt(phone.Api);
+            }
+            Alert("Saving Information Failed Please Try again");
             Do("tap lblAddress", "type Region Amhara", "tap lblAdditionalContact", "type PhoneNumberOne 0911000099", "tap lblPersonalInfo", "type FirstName", "tap Save");
             Assert.StartsWith("*First Name is required", Text("FirstNamePlaceholderLabel"));
             Do("type FirstName Tigista", "type UserName demo", "tap Save");
             Alert("The username is already taken. Please choose another.");
             Alert("Saving Information Failed Please Try again");
-            Do("type UserName " + user, "tap Save");
+            Do("type UserName " + user, "type PhoneNumber 0" + number, "tap Save");
             Alert("Account Updated Succcessfully!");
             // The page holds what it saved: the address is still shown after a tab switch, and saved again.
             Do("tap lblIllnessInfo", "tap lblAddress");
@@ -265,6 +291,9 @@ namespace ZenteTo.Tests
             Alert("Account Updated Succcessfully!");
             Do("back");
             Assert.Equal("Tigista Haile", Text("lblFullName"));
+            // Saved again from a fresh page whose other tabs were never opened.
+            Do("tap \"Account Settings\"", "tap Save");
+            Alert("Account Updated Succcessfully!");
             var patient = state.Read(() => state.PatientOf(Account(user)));
             Assert.Equal("Amhara", patient.Region);
             Assert.Equal("0911000099", state.Read(() => state.AdditionalContacts.First(c => c.AdditionalContactId == patient.AdditionalContactId).PhoneNumberOne));

@@ -54,8 +54,8 @@ namespace ZenteTo.Views.Account
             await placeHolder.TranslateTo(0, -distance, 250);
         }
         /// <summary>
-        /// Runs from the constructor as async void: exceptions cannot reach the caller and are
-        /// swallowed by the catch below.
+        /// Runs from the constructor as async void: exceptions cannot reach the caller; the catch
+        /// below tells the user and closes the page.
         /// </summary>
         public async void setupFields()
         {
@@ -79,7 +79,7 @@ namespace ZenteTo.Views.Account
                     if (patient != null && applicationUser != null)
                     {
                        string tempImage= patient.Image;
-                        if(tempImage != null)
+                        if(!string.IsNullOrEmpty(tempImage))
                         {
                             // The server path uses backslashes and a leading separator; it is
                             // turned into forward slashes and its first character dropped so it
@@ -121,9 +121,9 @@ namespace ZenteTo.Views.Account
                     if (!string.IsNullOrEmpty(Email.Text)) { TranslateLabelToTitle(EmailPlaceholderLabel); }
 
                         // The stored number must hold a '-' between country code and local number;
-                        // with no '-' str[1] throws, the outer catch swallows it and the rest of
-                        // the fields stay unfilled. Example: "251-911223344" gives CountryCode
-                        // "251" and PhoneNumber "911223344".
+                        // with no '-' str[1] throws, and the outer catch closes the page rather than
+                        // leave the rest of the fields unfilled. Example: "251-911223344" gives
+                        // CountryCode "251" and PhoneNumber "911223344".
                         var str =applicationUser.PhoneNumber.Split('-');
 
                         PhoneNumber.Text = str[1];
@@ -200,7 +200,16 @@ namespace ZenteTo.Views.Account
             }
             catch (Exception e)
             {
+                try
+                {
+                    await PopupNavigation.Instance.PopAllAsync(true);
+                }
+                catch
+                {
 
+                }
+                await DisplayAlert("", "Unable to get account information. Please try again.", "Ok");
+                await Navigation.PopAsync();
             }
 
             // Reached on success, on error and after the early exit, so the loading popup is
@@ -434,11 +443,11 @@ namespace ZenteTo.Views.Account
                     userSuccess = true;
                 }
 
-                if (userSuccess)
+                // The patient is saved only after the user update succeeded, so a rejected
+                // username leaves the patient record unchanged; a failed fetch saves nothing.
+                var pat = userSuccess ? await _apiServices.GetAllPatientDataAsync(patientId) : null;
+                if (pat != null)
                 {
-                    // The patient is saved only after the user update succeeded, so a rejected
-                    // username leaves the patient record unchanged.
-                    var pat = await _apiServices.GetAllPatientDataAsync(patientId);
 
                     AdditionalContact acc;
 
@@ -495,9 +504,9 @@ namespace ZenteTo.Views.Account
 
                     await SecureStorage.SetAsync("FullName", FirstName.Text + " " + LastName.Text);
 
-                    // Rebuilt in the same "code-number" form as stored, so an unchanged number
-                    // compares equal to DbPhoneNumber.
-                    var pNew = CountryCode.Text + "-" + PhoneNumber.Text;
+                    // Rebuilt in the same "code-number" form as stored, without the local number's
+                    // leading zero, so an unchanged number compares equal to DbPhoneNumber.
+                    var pNew = CountryCode.Text + "-" + PhoneNumber.Text.TrimStart('0');
 
                     // A changed number is not saved here; a verification is requested and the new
                     // number is kept in SecureStorage for the confirmation page.

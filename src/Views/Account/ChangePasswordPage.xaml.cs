@@ -132,7 +132,12 @@ namespace ZenteTo.Views.Account
             }
             catch
             {
-                //do nothing
+                try
+                {
+                    await PopupNavigation.PopAllAsync(true);
+                }
+                catch { }
+                await DisplayAlert("Passwod Change Failed", "Changing Password failed. Please try again.", "OK");
             }
 
         }

@@ -78,7 +78,12 @@ namespace ZenteTo.Views.Account
 			}
 			catch
 			{
-
+				try
+				{
+					await PopupNavigation.PopAllAsync(true);
+				}
+				catch { }
+				await DisplayAlert("Failed", "Password Reset failed. Please try again.", "OK");
 			}
 		}
 

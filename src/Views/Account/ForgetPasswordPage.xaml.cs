@@ -44,9 +44,9 @@ namespace ZenteTo.Views.Account
             {
 
                 PhoneNumberFrame.BackgroundColor = Color.White;
-                // CountryCode shows the bound code with a "+" prefix, so a code of 44 and number
-                // 12345678 gives "+44-12345678".
-                phoneNumber = CountryCode.Text + "-" + PhoneNumber.Text;
+                // CountryCode shows the bound code with a "+" prefix and the local number's leading
+                // zero is dropped, so a code of 44 and number 012345678 gives "+44-12345678".
+                phoneNumber = CountryCode.Text + "-" + PhoneNumber.Text.TrimStart('0');
 
                 await PopupNavigation.Instance.PushAsync(new Templates.WaitingPopup("Please Wait ..."), true);
 

@@ -217,8 +217,8 @@ namespace ZenteTo.Views.Account
                         {
                                 int patientId = userProfile.PatientId;
                                 // These values are written before the main page is built, since it
-                                // runs right after. Any exception here is swallowed, which also
-                                // skips the "logged" flag below. A null PhoneNumber, FirstName,
+                                // runs right after. Any exception here ends the sign-in with the failure
+                                // alert and skips the "logged" flag below. A null PhoneNumber, FirstName,
                                 // LastName or CardNumber throws and stops the remaining writes.
                                 try
                                 {
@@ -256,10 +256,9 @@ namespace ZenteTo.Views.Account
                                     // become slashes, and the first character is dropped before
                                     // appending to the base URL. For example, "\img\a.png" becomes
                                     // "img/a.png", so the result is baseURL + "img/a.png". An
-                                    // empty string would throw at Remove, and that exception is
-                                    // swallowed by the catch.
+                                    // empty path is skipped like a missing one.
                                     string userProfileImage = userProfile.Image;
-                                    if (userProfileImage != null) {
+                                    if (!string.IsNullOrEmpty(userProfileImage)) {
                                         userProfileImage = userProfileImage.Replace(@"\", @"/");
                                         userProfileImage = userProfileImage.Remove(0, 1);
 
@@ -286,7 +285,8 @@ namespace ZenteTo.Views.Account
                                 }
                                 catch
                                 {
-
+                                    await DisplayAlert("", "Login Failed. Please try again.", "Ok");
+                                    return;
                                 }
 
 

@@ -76,7 +76,15 @@ namespace ZenteTo.Views.Account
                     await DisplayAlert("Failed", "Phone Number verification failed. Try again.", "Ok");
                 }
             }
-            catch { }
+            catch
+            {
+                try
+                {
+                    await PopupNavigation.PopAllAsync();
+                }
+                catch { }
+                await DisplayAlert("Failed", "Phone Number verification failed. Try again.", "Ok");
+            }
         }
 
         //method which gets invoked when the resend button is clicked
@@ -86,16 +94,14 @@ namespace ZenteTo.Views.Account
             bool vStatus = await _apiServices.PhoneVerificationRequest(phone);
             if (vStatus)
             {
+                lblTryAgain.IsVisible = true;
+                lblTimer.IsVisible = true;
                 StartTimer(1, 59);
             }
             else
             {
                 await DisplayAlert("Failed", "Unable to send verification code. Try again.", "OK");
             }
-
-            lblTryAgain.IsVisible = true;
-            lblTimer.IsVisible = true;
-            StartTimer(1, 59);
         }
 
         private void box1_changed(object sender, TextChangedEventArgs e)

@@ -104,7 +104,15 @@ namespace ZenteTo.Views.Account
                     await DisplayAlert("Failed", "Phone Number verification failed. Try again.", "OK"); 
                 }
             }
-            catch { }
+            catch
+            {
+                try
+                {
+                    await PopupNavigation.PopAllAsync();
+                }
+                catch { }
+                await DisplayAlert("Failed", "Phone Number verification failed. Try again.", "OK");
+            }
 
         }
 

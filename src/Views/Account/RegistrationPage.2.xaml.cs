@@ -39,6 +39,7 @@ namespace ZenteTo.Views.Account
             }
             else
             {
+                GenderFrame.BackgroundColor = Color.White;
                 validGender = true;
             }
 
@@ -103,11 +104,11 @@ namespace ZenteTo.Views.Account
 
                 string country = vm.SelectedCountry.CountryName;
 
-                var numberWithoutZero = PhoneNumber.Text;
+                var numberWithoutZero = PhoneNumber.Text.TrimStart('0');
 
-                // The country code and the local number are joined with a hyphen, for example "44"
-                // and "7700900123" give "44-7700900123". The same string is sent for the SMS
-                // check, so both calls see the same number.
+                // The country code and the local number without its leading zero are joined with a
+                // hyphen, for example "44" and "07700900123" give "44-7700900123". The same string is
+                // sent for the SMS check, so both calls see the same number.
                 string phoneNumber = CountryCode.Text + "-" + numberWithoutZero;
 
                 var registrationmodel = new RegistrationModel

@@ -461,9 +461,8 @@ namespace ZenteTo.Views.Account
 
 			//PhoneNumber
 			bool valid4 = false;
-			// This check asks only for length 8 or more, so a value that passes here can still be
-			// marked by the unfocus check above.
-			if (!string.IsNullOrEmpty(PhoneNumber.Text) && PhoneNumber.Text.Length >= 8)
+			// Digits only and length 8 or more, the same rule as the unfocus check above.
+			if (!string.IsNullOrEmpty(PhoneNumber.Text) && PhoneNumber.Text.Length >= 8 && PhoneNumber.Text.All(char.IsDigit))
             {
 				PhoneNumberFrame.BackgroundColor = Color.White;
 				valid4 = true;

@@ -66,7 +66,7 @@ namespace ZenteTo.Views.Account
 
             bool CPassCheck = false;
 
-            if (Password.Text != ConfirmPassword.Text && !string.IsNullOrEmpty(ConfirmPassword.Text))
+            if (Password.Text != ConfirmPassword.Text || string.IsNullOrEmpty(ConfirmPassword.Text))
             {
                 ConfirmPasswordPlaceholderLabel.Text = "Password doesn't match";
                 ConfimPasswordFrame.BackgroundColor = Color.FromHex("FFCCCB");

@@ -32,6 +32,7 @@ namespace ZenteTo.Views.Account {
             if (FullName == null || PhoneNumber == null) {
                 headerProfileLayout.IsVisible = false;
             } else {
+                headerProfileLayout.IsVisible = true;
                 lblFullName.Text = FullName;
                 lblPhoneNumber.Text = PhoneNumber;
                 lblCardNumber.Text = CardNumber;

@@ -97,10 +97,10 @@ namespace ZenteTo.Views.Account
                 var AppVision = AppInfo.VersionString;
                 try
                 {
-                    // Parsing the version string as a float means "1.2.3" fails and jumps to the
-                    // empty catch, so the version check is skipped and startup carries on. "1.10"
-                    // parses as 1.1, so it compares below "1.9".
-                    float thisAppversion = float.Parse(AppVision);
+                    // The backend gives versions as numbers, so only the first two parts of the
+                    // version string are compared, read with a '.' whatever the device's language:
+                    // "1.2.3" is 1.2. "1.10" parses as 1.1, so it compares below "1.9".
+                    float thisAppversion = float.Parse(string.Join(".", AppVision.Split('.').Take(2)), System.Globalization.CultureInfo.InvariantCulture);
                     AppVersion appVersionCheck = await _apiServices.GetPatientAppVersion();
                     if (appVersionCheck != null)
                     {
