@@ -119,7 +119,7 @@ namespace ZenteTo.Tests
                     CultureInfo.CurrentCulture = new CultureInfo("de-DE");
                     Application.Current.MainPage = new NavigationPage(new SplashPage());
                 });
-                Assert.Equal("New Version Available", phone.LastAlert.Title);
+                Assert.Equal("New Version Available", phone.Phone.Dialogs.Top?.Title);
                 Do("answer Later");
             }
             finally
