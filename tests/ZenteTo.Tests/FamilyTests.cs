@@ -77,6 +77,9 @@ namespace ZenteTo.Tests
             phone.Do("type PhoneNumberEntry 911222333");
             phone.Do("pick GenderPicker 0");
             phone.Do("tap lblDateOfBirth");
+            // The 31st of February in a leap year comes back as its last day.
+            phone.Do("tap \"31\"");
+            phone.Do("tap \"Feb\"");
             phone.Do("tap \"2016\"");
             phone.Do("tap Ok");
             phone.Do("type EntryRelation Nephew");
@@ -92,7 +95,7 @@ namespace ZenteTo.Tests
             Assert.Contains("Label: \"+251-911222333\"", Screen);
             Assert.Contains("Your Relation: Nephew", Screen);
             var added = Wait(api.GetFamilyMembers()).Last();
-            Assert.Equal(("Male", 2016, "Oromia", "Dust"), (added.Gender, added.DateOfBirth.Year, added.Region, added.Allergies));
+            Assert.Equal(("Male", "2016-02-29", "Oromia", "Dust"), (added.Gender, added.DateOfBirth.ToString("yyyy-MM-dd"), added.Region, added.Allergies));
         }
 
         [Fact]
@@ -117,13 +120,24 @@ namespace ZenteTo.Tests
             Assert.Equal("Bole", phone.Find<Entry>("Zone").Text);
             phone.Do("type Zone Yeka");
             phone.Do("tap Next");
+            phone.Do("wait 0.5");
+            phone.Do("type Allergies Pollen");
+            // Going back to the first step and forward again keeps what was typed on the others.
+            phone.Do("tap Back");
+            phone.Do("tap Back");
+            phone.Do("tap Next");
+            phone.Do("wait 0.5");
+            Assert.Equal("Yeka", phone.Find<Entry>("Zone").Text);
+            phone.Do("tap Next");
+            phone.Do("wait 0.5");
+            Assert.Equal("Pollen", phone.Find<Editor>("Allergies").Text);
             phone.Do("tap Save");
             Assert.Equal("Family Member Information Updated Successfully.", phone.LastAlert.Message);
             phone.Do("answer Ok");
 
             Assert.Contains("Label: \"Sara Abebe\"", Screen);
             var saved = Wait(api.GetFamilyMembers()).Single(m => m.FamilyMemberId == 1);
-            Assert.Equal(("Yeka", "Daughter"), (saved.Zone, saved.Relation));
+            Assert.Equal(("Yeka", "Daughter", "Pollen"), (saved.Zone, saved.Relation, saved.Allergies));
         }
 
         [Fact]

@@ -71,6 +71,19 @@ namespace ZenteTo.Tests
             Assert.Equal("Assigned HCP: Dr. Meron Alemu", phone.Find<Label>("CheckedBy").Text);
             Assert.Contains("Vital Sign\"\n        Label: \"2 Entries", Screen);
             Assert.Contains("Laboratory\"\n        Label: \"2 Entries", Screen);
+
+            // A visit with no clinician named shows none, not the one of the visit seen before.
+            var state = Server.ServerHost.StateOf(AppStart.Server);
+            state.Change(() => state.VisitById(2).HCPName = null);
+            try
+            {
+                phone.Do("select MedicalHistoryView 0");
+                Assert.Equal("", phone.Find<Label>("CheckedBy").Text);
+            }
+            finally
+            {
+                state.Change(() => state.VisitById(2).HCPName = "Dr. Yonas Bekele");
+            }
         }
 
         [Fact]
@@ -88,6 +101,8 @@ namespace ZenteTo.Tests
             var link = Opened("tap \"Download\"");
             Assert.EndsWith("/Images/Imaging/chest-xray-1.svg", link);
             Assert.Equal(HttpStatusCode.OK, Fetch(link).StatusCode);
+            // The download icon opens the same file.
+            Assert.Equal(link, Opened("tap \"download.png\""));
         }
 
         [Fact]
@@ -111,10 +126,13 @@ namespace ZenteTo.Tests
             SignIn();
             phone.Do("menu \"Imaging Results\"");
             Assert.Contains("Label: \"Chest X-Ray\"", Screen);
-            Assert.Contains("Label: \"PDC\"\n  Image: " + phone.Api + "/Pdc/ct.svg\n  Label: \"CT Head\"", Screen);
+            // The partner's files come from the partner portal's address, not the clinic's API.
+            var portal = phone.Api.Substring(0, phone.Api.Length - Server.ServerHost.ApiPath.Length);
+            Assert.Contains("Label: \"PDC\"\n  Image: " + portal + "/Pdc/ct.svg\n  Label: \"CT Head\"", Screen);
 
             var link = Opened("tap \"Download\"");
             Assert.Equal(HttpStatusCode.OK, Fetch(link).StatusCode);
+            Assert.Equal(portal + "/Pdc/ct-head-1.svg", Opened("tap \"Download\" 1"));
         }
 
         [Fact]
@@ -137,6 +155,26 @@ namespace ZenteTo.Tests
                 phone.Do("tap \"<\"");
             Assert.Contains("Label: \"January 2027\"", Screen);
             Assert.Matches("Button: \"12\"\\s*Label: \"•\"", Screen);
+
+            // Once the appointments are gone, both appointment pages show none when they appear again.
+            phone.Do("menu Home");
+            phone.Do("tap \"Appointments\"");
+            var state = Server.ServerHost.StateOf(AppStart.Server);
+            var appointments = state.Read(() => state.Appointments.ToList());
+            state.Change(() => { state.Appointments.Clear(); return 0; });
+            try
+            {
+                phone.Do("menu Appointments");
+                Assert.Empty(phone.Get(() => phone.Find<Calendar>("calanderView").Events.Keys.Cast<DateTime>().ToList()));
+                Assert.DoesNotContain("Ultrasound review", Screen);
+                phone.Do("menu Home");
+                Assert.Empty(phone.Get(() => phone.Find<Calendar>("calanderView").Events.Keys.Cast<DateTime>().ToList()));
+                Assert.DoesNotContain("Ultrasound review", Screen);
+            }
+            finally
+            {
+                state.Change(() => { state.Appointments.AddRange(appointments); return 0; });
+            }
         }
 
         [Fact]

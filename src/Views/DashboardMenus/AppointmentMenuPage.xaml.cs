@@ -30,7 +30,7 @@ namespace ZenteTo.Views.DashboardMenus
         public async void setData()
         {
 
-            Appointments = await _apiServices.GetUserAppointments();
+            Appointments = await _apiServices.GetUserAppointments() ?? new ObservableCollection<AppointmentModel>();
 
             List<DateTime> eventDates = new List<DateTime>();
 
@@ -47,7 +47,8 @@ namespace ZenteTo.Views.DashboardMenus
                 }
             }
 
-            if (eventDates != null && eventDates.Count > 0)
+            // With no appointments (or none fetched) the calendar and list are emptied too.
+            if (eventDates != null)
             {
 
 
@@ -96,7 +97,7 @@ namespace ZenteTo.Views.DashboardMenus
                 }
                 try
                 {
-                    // Any open popups are closed once loading succeeds; a failure here is ignored
+                    // Any open popups are closed once loading ends; a failure here is ignored
                     // so the page still shows.
                     await PopupNavigation.Instance.PopAllAsync();
                 }

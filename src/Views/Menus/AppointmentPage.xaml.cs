@@ -26,7 +26,7 @@ namespace ZenteTo.Views.Menus
 
         public async void setData()
         {
-            Appointments = await _apiServices.GetUserAppointments();
+            Appointments = await _apiServices.GetUserAppointments() ?? new ObservableCollection<AppointmentModel>();
             List<DateTime> appointmentsDays = new List<DateTime>();
             if (Appointments != null && Appointments.Count > 0)
             {
@@ -42,9 +42,9 @@ namespace ZenteTo.Views.Menus
 
 
             }
-            // With no appointments, nothing below runs: the calendar and list keep what they
-            // showed before, and open popups stay open.
-            if (appointmentsDays != null && appointmentsDays.Count > 0)
+            // With no appointments (or none fetched) the calendar and list are emptied too, and
+            // open popups are closed.
+            if (appointmentsDays != null)
             {
                 Events = new EventCollection();
                 if (appointmentsDays != null)

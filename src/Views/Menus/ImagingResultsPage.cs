@@ -64,7 +64,7 @@ namespace ZenteTo.Views.Menus
             {
                 foreach (ImagingResultInfo ImageInfo in welrenexImages)
                 {
-                    ImageInfo.ImagingOrder.Logo = FormatLink(ImageInfo.ImagingOrder.Logo);
+                    ImageInfo.ImagingOrder.Logo = FormatLink(ImageInfo.ImagingOrder.Logo, pdcUrl);
 
                     if (!string.IsNullOrEmpty(ImageInfo.ImageOrderRequest.Result))
                     {
@@ -76,7 +76,7 @@ namespace ZenteTo.Views.Menus
                     }
                     if (!string.IsNullOrEmpty(ImageInfo.AttachmentLink))
                     {
-                        ImageInfo.AttachmentLink = FormatLink(ImageInfo.AttachmentLink);
+                        ImageInfo.AttachmentLink = FormatLink(ImageInfo.AttachmentLink, pdcUrl);
                     }
                     ImageInfo.provider = "PDC";
                     AllImages.Add(ImageInfo);
@@ -98,17 +98,17 @@ namespace ZenteTo.Views.Menus
        
         /// <summary>
         /// Turns a server-relative path into a full address: backslashes become slashes and the
-        /// first character is dropped before baseUrl is prepended. For example "\files\a.png"
-        /// becomes "files/a.png" and then baseUrl + "files/a.png". A null link gives null, but an
-        /// empty string makes Remove throw.
+        /// first character is dropped before baseUrl (or the given address) is prepended. For
+        /// example "\files\a.png" becomes "files/a.png" and then baseUrl + "files/a.png". A null
+        /// or empty link gives null.
         /// </summary>
-        public string FormatLink(string link)
+        public string FormatLink(string link, string address = null)
         {
-            if(link != null)
+            if(!string.IsNullOrEmpty(link))
             {
                 link = link.Replace(@"\", "/");
                 link = link.Remove(0, 1);
-                return baseUrl + link;
+                return (address ?? baseUrl) + link;
             }
             return null;
             

@@ -118,8 +118,8 @@ namespace ZenteTo.Views.Menus
             // Binding "." passes the whole record as CommandParameter, which is how DownloadFile
             // receives the record for this card rather than a single field.
             downloadTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
-            // Tapped is hooked on the surrounding layout, not on the ImageButton; an ImageButton
-            // can take the touch itself, so a tap on the icon may not reach this recognizer.
+            // Tapped is hooked on the surrounding layout. The ImageButton takes the touch itself,
+            // so its Clicked hands the layout to the same handler.
             downloadTap.Tapped += DownloadFile;
             downloadLayout.GestureRecognizers.Add(downloadTap);
 
@@ -128,6 +128,7 @@ namespace ZenteTo.Views.Menus
                 HeightRequest = 20,
                 Source = "download.png"
             };
+            downloadImage.Clicked += (sender, e) => DownloadFile(downloadLayout, e);
             downloadLayout.Children.Add(downloadImage);
 
             var downloadLabel = new Label

@@ -63,17 +63,17 @@ namespace ZenteTo.Views.Menus
         }
 
         /// <summary>
-        /// Null passes through as null so a missing logo or attachment leaves the bound Image or
+        /// Null or empty gives null so a missing logo or attachment leaves the bound Image or
         /// link empty.
         /// </summary>
         public string FormatLink(string link)
         {
-            if (link != null)
+            if (!String.IsNullOrEmpty(link))
             {
                 link = link.Replace("\\", "/");
                 // Drops the first character after the slashes are turned, so a stored path
                 // "\files\a.pdf" becomes "files/a.pdf" and joins App.pdcUrl without a doubled
-                // slash. An empty string would make Remove throw here.
+                // slash.
                 link = link.Remove(0, 1);
                 return pdcUrl + link;
             }

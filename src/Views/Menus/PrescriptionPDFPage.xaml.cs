@@ -26,9 +26,6 @@ namespace ZenteTo.Views.Menus
             InitializeComponent();
             if (!string.IsNullOrEmpty(_link))
                 link = _link;
-            // Subscribed once per page instance and never removed, so the downloader keeps this
-            // page alive.
-            downloader.OnFileDownloaded += OnFileDownloaded;
             // Android shows the file through Uri with pinch zoom on and the on-screen zoom buttons
             // hidden; other platforms load it through Source.
             if (Device.RuntimePlatform == "Android")
@@ -44,7 +41,16 @@ namespace ZenteTo.Views.Menus
         protected async override void OnAppearing()
         {
             DependencyService.Get<IStatusBarStyleManager>().SetStatusBarColor(Color.White);
+            // Subscribed while the page shows and removed when it goes, so the shared downloader
+            // neither keeps closed pages alive nor has them show the result too.
+            downloader.OnFileDownloaded += OnFileDownloaded;
             base.OnAppearing();
+        }
+
+        protected override void OnDisappearing()
+        {
+            downloader.OnFileDownloaded -= OnFileDownloaded;
+            base.OnDisappearing();
         }
 
         private void OnFileDownloaded(object sender, DownloadEventArgs e)

@@ -220,6 +220,10 @@ namespace ZenteTo.Views.Menus
                 {
                     CheckedBy.Text = "Assigned HCP: " + checkedBy;
                 }
+                else
+                {
+                    CheckedBy.Text = "";
+                }
 
                 // The calls run one after another, each awaited in turn, so the loading popup
                 // stays up for the total of all eight requests.

@@ -52,7 +52,7 @@ namespace ZenteTo.Views.SponserDependant
 
             busyIndicatorLayout.IsVisible = false;
             busyIndicator.IsRunning = false;
-            popupPageLayout.Opacity = .9;
+            popupPageLayout.Opacity = 1;
 
             if (result)
             {

@@ -20,6 +20,7 @@ namespace ZenteTo.Views.SponserDependant
         FamilyMember familyMember;
         public ObservableCollection<Relation> Relations = new ObservableCollection<Relation>();
         string relation = "";
+        bool addressFilled, illnessFilled;
         #endregion
 
         #region constructor
@@ -194,12 +195,11 @@ namespace ZenteTo.Views.SponserDependant
         }
 
         /// <summary>
-        /// This checks the label's own Text, not the entry's text. A label with caption text
-        /// therefore never moves back down through this method.
+        /// Callers use this for an empty field; a label that was raised moves back down over it.
         /// </summary>
         private async Task TranslateLabelToPlaceHolder(Label placeHolder)
         {
-            if (string.IsNullOrEmpty(placeHolder.Text))
+            if (placeHolder.TranslationY != 0)
             {
                 await placeHolder.TranslateTo(0, 0, 250);
             }
@@ -355,10 +355,14 @@ namespace ZenteTo.Views.SponserDependant
                 ErrorLabel.IsVisible = false;
                 BasicInfoLayout.IsVisible = false;
                 AddressLayout.IsVisible = true;
-                // Address fields are filled from the saved member each time this step is entered.
-                // Edits made on the address step are replaced if the user goes back and then
-                // forward again. btnNextAddress does the same for the illness fields.
-                setAddressInfo();
+                // Address fields are filled from the saved member the first time this step is
+                // entered, so edits made on it survive going back and forward again.
+                // btnNextAddress does the same for the illness fields.
+                if (!addressFilled)
+                {
+                    addressFilled = true;
+                    setAddressInfo();
+                }
             }
             else
             {
@@ -393,7 +397,11 @@ namespace ZenteTo.Views.SponserDependant
         {
             AddressLayout.IsVisible = false;
             IllnessLayout.IsVisible = true;
-            setIllness();
+            if (!illnessFilled)
+            {
+                illnessFilled = true;
+                setIllness();
+            }
         }
         private void Select_BirthDate(object sender, EventArgs e)
         {

@@ -19,7 +19,7 @@ namespace ZenteTo.Views.Templates
         /// (for example "5"), while list items are padded ("05").
         /// </summary>
         string selectedDate = DateTime.Now.Day.ToString();
-        string selectedMonth = DateTime.Now.ToString("MMM");
+        string selectedMonth = DateTime.Now.ToString("MMM", System.Globalization.CultureInfo.InvariantCulture);
         string selectedYear = DateTime.Now.Year.ToString();
         /// <summary>
         /// Static, so it is fixed when the type is first used and the year range stays the same for
@@ -51,8 +51,11 @@ namespace ZenteTo.Views.Templates
 
         public void setDay()
         {
-            // Produces text like "Mar 05 2024". This exact string is what DateConfirmed sends.
-            this.lblSelectedDay.Text = selectedMonth + " " + selectedDate + " " + selectedYear;
+            // Produces text like "Mar 05 2024". This exact string is what DateConfirmed sends. A
+            // day past the month's end (Feb 31) is shown as the month's last day (Feb 28).
+            int monthDays = DateTime.DaysInMonth(int.Parse(selectedYear), Months.IndexOf(selectedMonth) + 1);
+            string day = int.Parse(selectedDate) > monthDays ? monthDays.ToString() : selectedDate;
+            this.lblSelectedDay.Text = selectedMonth + " " + day + " " + selectedYear;
         }
 
         private void OnSelectedDay(object sender, ItemTappedEventArgs e)
