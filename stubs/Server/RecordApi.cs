@@ -239,8 +239,8 @@ namespace Server
             });
         }
 
-        // The partner portal's files, at its own address (App.pdcUrl, the server's root) and, as the
-        // imaging results page joins them to App.baseUrl, under the API too.
+        // The partner portal's files, at its own address (App.pdcUrl, the server's root) and under
+        // the API too.
         public static void MapPartnerPortal(IEndpointRouteBuilder app)
         {
             app.MapGet("/Pdc/{name}", (string name) => PdcFile(name));

@@ -124,7 +124,19 @@ namespace ZenteTo.Tests
         public void ImagingResultsMergeTheClinicAndThePartnerPortal()
         {
             SignIn();
-            phone.Do("menu \"Imaging Results\"");
+            // A result whose logo is empty is listed too, without a logo.
+            var state = Server.ServerHost.StateOf(AppStart.Server);
+            var ultrasound = state.Read(() => state.ImagingOrders.Single(r => r.MedicalHistoryId == 2));
+            var logo = state.Change(() => { var old = ultrasound.Logo; ultrasound.Logo = ""; return old; });
+            try
+            {
+                phone.Do("menu \"Imaging Results\"");
+            }
+            finally
+            {
+                state.Change(() => ultrasound.Logo = logo);
+            }
+            Assert.Contains("Label: \"Abdominal Ultrasound\"", Screen);
             Assert.Contains("Label: \"Chest X-Ray\"", Screen);
             // The partner's files come from the partner portal's address, not the clinic's API.
             var portal = phone.Api.Substring(0, phone.Api.Length - Server.ServerHost.ApiPath.Length);
