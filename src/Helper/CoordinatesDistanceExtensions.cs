@@ -26,7 +26,9 @@ namespace ZenteTo.Helper
             double dist =
                 Math.Sin(baseRad) * Math.Sin(targetRad) + Math.Cos(baseRad) *
                 Math.Cos(targetRad) * Math.Cos(thetaRad);
-            dist = Math.Acos(dist);
+            // Rounding can push the cosine just past 1 (or -1) for the same or opposite points,
+            // where Acos gives NaN, so it is kept within range.
+            dist = Math.Acos(Math.Max(-1, Math.Min(1, dist)));
 
             // Radians to degrees, then 60 nautical miles per degree times 1.1515 statute miles
             // each, so 1 degree is about 69.09 miles.

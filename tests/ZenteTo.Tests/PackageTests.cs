@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Reflection;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -18,6 +19,7 @@ namespace ZenteTo.Tests
     public class PackageTests : System.IDisposable
     {
         const string Demo = "00000000-0000-0000-0000-000000000001";
+        const string Hana = "00000000-0000-0000-0000-000000000002";
         readonly PhoneFixture phone;
         readonly Server.State state = Server.ServerHost.StateOf(AppStart.Server);
         readonly ApiServices api = new ApiServices();
@@ -86,6 +88,8 @@ namespace ZenteTo.Tests
             phone.Do("tap \"Senior Wellness\"");
             Assert.True(Shows("◉ Lipid profile"));
             phone.Do("tap \"Buy Now\"");
+            // Unchanged boxes: the total sent is the price shown for you alone.
+            Assert.Equal(4200m, phone.Get(() => typeof(SelectPackageMembersPage).GetField("TOTAL_AMOUNT", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(phone.Page)));
             CheckItem("listFamilyMembers", "Sara Abebe");
             Assert.True(Shows("Total Price: ETB 8400"));
 
@@ -189,6 +193,16 @@ namespace ZenteTo.Tests
             phone.Do("back");
             phone.Do("tap Confirm");
             Assert.Equal("You are already subscribed to the subscription plan selected.", Alert);
+
+            // Without the "you" box only the checked beneficiary is subscribed.
+            phone.Do("answer Ok");
+            phone.Do("check checkBoxSelf");
+            CheckItem("listDependents", "Hana Tesfaye");
+            phone.Do("tap Confirm");
+            Assert.StartsWith("Subscription Plan is created Successfully.", Alert);
+            phone.Do("answer Continue");
+            var paymentId = state.Read(() => state.UserSubscriptionPayments.Last().UserSubscriptionPaymentId);
+            Assert.Equal(new[] { Hana }, state.Read(() => state.UserSubscriptions.Where(s => s.UserSubscriptionPaymentId == paymentId).Select(s => s.UserId).ToList()));
         }
 
         [Fact]
@@ -196,6 +210,8 @@ namespace ZenteTo.Tests
         {
             SignIn();
             var id = (int)Subscribe(2, "USD", 90, 2, 90, Demo)["UserSubscriptionPaymentId"];
+            // A subscription without a payment record also shows "Pay Now"; its tap (below) opens nothing.
+            state.Change(() => { state.UserSubscriptions.Add(new() { UserSubscriptionId = 9000, UserId = Demo, SubscriptionPlanId = 1, UserSubscriptionPaymentId = 9000, EndDate = DateTime.Now.AddMonths(1) }); return 0; });
             phone.Do("menu Plans");
             phone.Do("tap \"Pay Now\"");
             Assert.True(Shows("Pay USD 90"));
@@ -216,6 +232,10 @@ namespace ZenteTo.Tests
             Assert.True(Shows("Days Left"));
             Assert.True(Shows("# Wound Care: 0/4"));
             Assert.Equal("Approved", SubscriptionPaymentStatus(id));
+            phone.Run(() => ((IButtonController)Screen.Walk(phone.Page).OfType<Button>()
+                .First(b => b.Text == "Pay Now" && ((dynamic)b.BindingContext).userSubscriptionPayment == null)).SendClicked());
+            state.Change(() => state.UserSubscriptions.RemoveAll(s => s.UserSubscriptionId == 9000));
+            Assert.IsType<UserSubscriptionsPage>(phone.Page);
         }
 
         [Fact]
@@ -229,9 +249,19 @@ namespace ZenteTo.Tests
             phone.Do("tap btnPay");
             Assert.Equal("Payment failed. Check your information and try again.", Alert);
             phone.Do("answer Ok");
+            // The package's mask puts the slash in after two digits, so "12/" can be left with no year.
+            phone.Run(() => { var expiry = (Entry)phone.Phone.Commands.Named("ExpiryDate"); expiry.Behaviors.Clear(); expiry.Text = "12/"; });
+            phone.Do("tap btnPay");
+            Assert.Equal("Payment failed. Check your information and try again.", Alert);
+            phone.Do("answer Ok");
 
             PayByCard();
             Assert.Equal("Payment failed. Check your information and try again.", Alert);
+            phone.Do("answer Ok");
+            // A second tap while the payment is under way sends nothing more.
+            var shown = phone.Get(() => phone.Phone.Dialogs.Shown.Count);
+            phone.Run(() => { var pay = (IButtonController)phone.Phone.Commands.Named("btnPay"); pay.SendClicked(); pay.SendClicked(); });
+            Assert.Equal(1, phone.Get(() => phone.Phone.Dialogs.Shown.Count) - shown);
             phone.Do("answer Ok");
             Assert.IsType<StripePaymentPage>(phone.Page);
             Assert.Equal("Pending", PackagePaymentStatus(id));

@@ -150,6 +150,21 @@ namespace ZenteTo.Tests
         public void PollingPassesTheRequestOnUntilNoHcpIsLeft()
         {
             SignIn();
+            // Leaving the page with back stops its polling.
+            phone.Run(() =>
+            {
+                var page = new RequestSuccessPage(new() { MedicalServiceId = 1, Name = "Injection" }, Demo, null, null, null, -1, 1);
+                typeof(RequestSuccessPage).GetField("WaitingRefreshSeconds", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(page, 6);
+                phone.Page.Navigation.PushAsync(page);
+            });
+            phone.Phone.Ui.WaitIdle();
+            var left = Newest;
+            phone.Do("back");
+            phone.Do("wait 7");
+            Assert.Empty(state.Read(() => left.RejectedHcps.ToList()));
+            Assert.Null(phone.Phone.Dialogs.Top);
+            Forget(left);
+
             phone.Run(() =>
             {
                 var page = new RequestSuccessPage(new() { MedicalServiceId = 1, Name = "Injection" }, Demo, null, null, null, -1, 1);
@@ -172,6 +187,9 @@ namespace ZenteTo.Tests
             phone.Do("tap \"Request Now\"");
             phone.Do("tap \"For Family Member\"");
             phone.Do("tap \"Sara Abebe\"");
+            // A reply for text that was typed over since is dropped.
+            phone.Run(() => { var bar = (SearchBar)phone.Phone.Commands.Named("SearchBar"); bar.Text = "bole"; bar.Text = "bo"; });
+            Assert.False(Shows("Bole Medhanialem"));
             phone.Do("type SearchBar bo");
             Assert.False(Shows("Bole Medhanialem"));
             phone.Do("type SearchBar bole");
@@ -190,6 +208,10 @@ namespace ZenteTo.Tests
             phone.Do("tap \"For Family Member\"");
             phone.Do("tap \"Sara Abebe\"");
             Assert.True(Shows("Bole Medhanialem"));
+            // The search box's cancel button leaves no text: the history shows.
+            phone.Do("type SearchBar bol");
+            phone.Run(() => ((SearchBar)phone.Phone.Commands.Named("SearchBar")).Text = null);
+            Assert.True(Shows("Bole Medhanialem"));
             phone.Do("tap Clear");
             Assert.False(Shows("Bole Medhanialem"));
             Assert.Null(Preferences.Get("search_history", null));
@@ -204,6 +226,19 @@ namespace ZenteTo.Tests
             phone.Do("tap \"For Dependant\"");
             phone.Do("tap \"Hana Tesfaye\"");
             phone.Do("type SearchBar sendafa");
+            // Confirm before the place is looked up sends nothing.
+            var requests = state.Read(() => state.ServiceRequests.Count);
+            phone.Run(() =>
+            {
+                var list = (ListView)phone.Phone.Commands.Named("list");
+                object Field(string name) => typeof(SearchLocationPage).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(phone.Page);
+                var page = (ConfirmLocationPage)Activator.CreateInstance(typeof(ConfirmLocationPage), list.ItemsSource.Cast<object>().First(), Field("medicalService"), Hana, -1, 1);
+                phone.Page.Navigation.PushAsync(page);
+                ((IButtonController)Screen.Walk(page).OfType<Button>().First(b => b.Text == "Confirm")).SendClicked();
+            });
+            Assert.IsType<ConfirmLocationPage>(phone.Page);
+            Assert.Equal(requests, state.Read(() => state.ServiceRequests.Count));
+            phone.Do("back");
             phone.Do("select list 0");
             phone.Do("tap Confirm");
 
@@ -211,6 +246,10 @@ namespace ZenteTo.Tests
             var request = Newest;
             Assert.Equal((Hana, Demo, "Pending", (string)null), (request.PatientUserId, request.RequesterUserId, request.Status.ToString(), request.HcpUserId));
         }
+
+        [Fact]
+        public void TheDistanceFromAPlaceToItselfIsZero() =>
+            Assert.Equal(0, Helper.CoordinatesDistanceExtensions.DistanceTo(new Helper.Coordinates(8.9029, 38.7613), new Helper.Coordinates(8.9029, 38.7613)));
 
         [Fact]
         public void HistoryShowsTenAtATimeWithSeeMore()

@@ -25,6 +25,14 @@ namespace ZenteTo.Tests
 
         decimal Shown => decimal.Parse(Text("lblBalance").Replace(" ETB", ""));
 
+        // Two quick taps on the button with this text, the second before the first one's calls return.
+        void TapTwice(string text) => phone.Run(() =>
+        {
+            var button = (IButtonController)Screen.Walk(phone.Page).OfType<Button>().First(b => b.Text == text);
+            button.SendClicked();
+            button.SendClicked();
+        });
+
         // The Server compiles the app's models into itself, so its enums are named through its own assembly.
         dynamic Notify(string userId, string type, string message) => ((dynamic)state).Notify(userId,
             (dynamic)System.Enum.Parse(typeof(Server.State).Assembly.GetType("ZenteTo.Models.NotificationType"), type), message);
@@ -122,7 +130,7 @@ namespace ZenteTo.Tests
             phone.Do("tap \"Continue\"");
             Assert.Equal("Invalid Value.", Text("AmountError"));
             phone.Do("type Amount 100");
-            phone.Do("tap \"Continue\"");
+            TapTwice("Continue");
             Assert.StartsWith("Your Withdraw for amount 100", Text("lblSuccess"));
             phone.Do("tap \"Go Back\"");
 
@@ -146,7 +154,7 @@ namespace ZenteTo.Tests
             Assert.Equal("Hana Tesfaye", Text("FullName"));
             phone.Do("type Amount 60");
             phone.Do("tap \"Continue\"");
-            phone.Do("tap \"Confirm\"");
+            TapTwice("Confirm");
 
             var transfer = state.Read(() => state.WalletHistories.Last());
             Assert.Equal((Demo, Nurse, 60m), (transfer.SenderId, transfer.ReceiverId, transfer.Amount));

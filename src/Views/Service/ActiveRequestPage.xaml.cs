@@ -134,8 +134,8 @@ namespace ZenteTo.Views.Service
         {
             try
             {
-                // Opening the dialer may throw when the device has no phone support; that case is
-                // reported to the patient.
+                // Opening the dialer may throw when the device has no phone support or for another
+                // reason; either failure is reported to the patient.
                 PhoneDialer.Open(number);
             }
             catch (FeatureNotSupportedException ex)
@@ -146,6 +146,7 @@ namespace ZenteTo.Views.Service
             catch (Exception ex)
             {
                 // Other error has occurred.
+                await DisplayAlert("", "Unable to open the phone dialer. copy the phone number and call manually please.", "Ok");
             }
         }
 

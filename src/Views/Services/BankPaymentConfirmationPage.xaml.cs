@@ -124,6 +124,7 @@ namespace ZenteTo.Views.Services
             {
                 // This stream is what gets uploaded, and it is held apart from the one the preview
                 // opens, because the preview's factory disposes the media file once it has run.
+                this.stream?.Dispose();
                 this.stream = file.GetStream();
                 preview.Source = ImageSource.FromStream(() =>
                 {
@@ -159,8 +160,9 @@ namespace ZenteTo.Views.Services
             }
             else
             {
-                // A later pick or capture replaces the stream that is held, so only the newest
-                // photo is sent.
+                // A later pick or capture replaces (and closes) the stream that is held, so only
+                // the newest photo is sent.
+                this.stream?.Dispose();
                 this.stream = file.GetStream();
                 preview.Source = ImageSource.FromStream(() =>
                 {

@@ -14,7 +14,7 @@ namespace ZenteTo.Views.Services
         GooglePlaceAutoCompletePrediction selectedLocation;
         MedicalService medicalService;
         GoogleMapsApiService googleMapsApi = new GoogleMapsApiService();
-        Pin pin = new Pin();
+        Pin pin;
         string dependantId;
         int familyMemberId = -1;
         int numberOfVisit = -1;
@@ -58,8 +58,8 @@ namespace ZenteTo.Views.Services
 
         async void LocationConfirmed(System.Object sender, System.EventArgs e)
         {
-            // pin starts as an empty Pin and is replaced once place details load, so a tap before
-            // then sends its default position.
+            // pin stays null until place details load, so a tap before then, or after a failed
+            // lookup, sends nothing.
             if (pin != null)
             {
                 // The position is read at confirm time, so it includes any drag of the marker.

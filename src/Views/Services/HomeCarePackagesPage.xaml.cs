@@ -90,6 +90,7 @@ namespace ZenteTo.Views.Services
             catch (Exception ex)
             {
                 // Other error has occurred.
+                await DisplayAlert("", "Unable to open the phone dialer. Please call to " + number, "Ok");
             }
         }
 

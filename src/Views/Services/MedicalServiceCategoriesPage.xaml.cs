@@ -90,6 +90,7 @@ namespace ZenteTo.Views.Services
             catch (Exception)
             {
                 // Other error has occurred.
+                await this.DisplayAlert("", "Unable to open the phone dialer. Please call to " + number, "Ok");
             }
         }
 

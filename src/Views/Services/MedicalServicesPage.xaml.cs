@@ -59,6 +59,7 @@ namespace ZenteTo.Views.Services
         {
             DependencyService.Get<IStatusBarStyleManager>().SetStatusBarColor((Color)Application.Current.Resources["PrimaryDarkColor"]);
             setData();            
+            SetActiveRequestCount();
             base.OnAppearing();  
         }
 
@@ -341,8 +342,8 @@ namespace ZenteTo.Views.Services
         {
             try
             {
-                // When the device can't dial, the user is shown the number to call by hand. Any
-                // other failure is ignored without a message.
+                // When the device can't dial, or opening the dialer fails, the user is shown the
+                // number to call by hand.
                 PhoneDialer.Open(number);
             }
             catch (FeatureNotSupportedException ex)
@@ -351,6 +352,7 @@ namespace ZenteTo.Views.Services
             }
             catch (Exception ex)
             {
+                await DisplayAlert("", "Unable to open the phone dialer. Please call to " + number, "Ok");
             }
         }
 

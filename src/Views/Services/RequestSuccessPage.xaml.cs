@@ -181,19 +181,19 @@ namespace ZenteTo.Views.Services
         /// <summary>
         /// Polls the server for an assignment. The loop keeps going, replacing currentRequestInfo
         /// with each reply, for as long as the server answers with assignStatus true. A false reply
-        /// stops it with an alert and a pop to root. A null reply stops it silently. Nothing here
-        /// stops the loop when the page is left.
+        /// stops it with an alert and a pop to root. A null reply stops it silently, and so does
+        /// leaving the page (it then has no parent).
         /// </summary>
         private async void RefreshTheRequest()
         {
             bool status = true;
             await Task.Delay(TimeSpan.FromSeconds(WaitingRefreshSeconds));
-            while (status)
+            while (status && Parent != null)
             {
                 // Each call sends the latest reply back, so the server sees the most recent state
                 // of the request.
                 var requestInfo = await _apiServices.RefreshRequest(currentRequestInfo);
-                if (requestInfo != null)
+                if (requestInfo != null && Parent != null)
                 {
                     if (requestInfo.assignStatus)
                     {
@@ -227,10 +227,10 @@ namespace ZenteTo.Views.Services
         {
             bool status = true;
             await Task.Delay(TimeSpan.FromSeconds(WaitingRefreshSeconds));
-            while (status)
+            while (status && Parent != null)
             {
                 var requestInfo = await _apiServices.RefreshFMRequest(currentRequestInfo);
-                if (requestInfo != null)
+                if (requestInfo != null && Parent != null)
                 {
                     if (requestInfo.assignStatus)
                     {

@@ -55,11 +55,14 @@ namespace ZenteTo.Views.Services
         {
             // Suggestions are fetched only from the third character on; shorter text, including a
             // cleared box, falls back to the saved history.
-            if (SearchBar.Text.Length > 2)
+            if (SearchBar.Text?.Length > 2)
             {
-                // Each keystroke past two characters starts its own request, and whichever
-                // finishes last sets the list.
-                List<GooglePlaceAutoCompletePrediction> Searchplaces = (await googleMapsApi.GetPlaces(SearchBar.Text)).AutoCompletePlaces;
+                // Each keystroke past two characters starts its own request; a reply for text that
+                // has changed since is dropped, so the list follows the current text.
+                var query = SearchBar.Text;
+                List<GooglePlaceAutoCompletePrediction> Searchplaces = (await googleMapsApi.GetPlaces(query)).AutoCompletePlaces;
+                if (query != SearchBar.Text)
+                    return;
                 if (Searchplaces != null)
                     if(Searchplaces.Count > 0 )
                     {
@@ -157,8 +160,8 @@ namespace ZenteTo.Views.Services
         private void ClearHistory(object sender, EventArgs e)
         {
             Preferences.Remove("search_history");
-            // Clearing empties the list at once, though the PreferencePlaces cache still holds the
-            // old entries.
+            // Clearing empties the list and the PreferencePlaces cache at once.
+            PreferencePlaces = null;
             list.ItemsSource = null;
         }
 

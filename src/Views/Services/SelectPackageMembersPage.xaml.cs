@@ -28,7 +28,8 @@ namespace ZenteTo.Views.Services
             InitializeComponent();
             packageInformation = _packageInformation;
             // setPrice and setData are async void, so each returns to the constructor at its first
-            // await. AdjustPrice runs without waiting for either one to finish.
+            // await. AdjustPrice runs without waiting for either one to finish; setPrice runs it
+            // again once the fee is known.
             setPrice();
             setData();
             AdjustPrice();
@@ -60,6 +61,7 @@ namespace ZenteTo.Views.Services
                 Total_fee.Text = packageInformation.PriceInUSD.ToString();
                 FEE_AMOUNT = packageInformation.PriceInUSD;
             }
+            AdjustPrice();
         }
         protected override async void OnAppearing()
         {

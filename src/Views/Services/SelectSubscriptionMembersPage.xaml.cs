@@ -212,9 +212,10 @@ namespace ZenteTo.Views.Services
             await PopupNavigation.PushAsync(new WaitingPopup("Please wait ..."), false);
             string loggedId = await SecureStorage.GetAsync("UserId");
             List<string> users = new List<string>();
-            // The logged-in user is always the first subscriber and the payer, whether or not the
-            // "self" box is checked.
-            users.Add(loggedId);
+            // The logged-in user is the payer, and the first subscriber when the "self" box is
+            // checked.
+            if (checkBoxSelf.IsChecked)
+                users.Add(loggedId);
             foreach (var user in selectedDependants)
             {
                 users.Add(user.UserId);

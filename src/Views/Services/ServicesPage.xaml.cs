@@ -348,6 +348,7 @@ namespace ZenteTo.Views.Services
             catch (Exception ex)
             {
                 // Other error has occurred.
+                await DisplayAlert("", $"Unable to open the phone dialer. Please call to {number}", "Ok");
             }
         }
         void CallTapped(object sender, EventArgs e)

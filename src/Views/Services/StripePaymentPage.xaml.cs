@@ -18,6 +18,7 @@ namespace ZenteTo.Views.Services
         decimal TOTAL_FEE; string SELECTED_CURRENCY; 
         UserSubscriptionPayment userSubscriptionPayment;
         UserMedicalPackagePayment userMedicalPackagePayment;
+        bool paying;
 
         /// <summary>
         /// If both arguments are null, the title stays "Pay", no view model is bound, and paying
@@ -92,16 +93,18 @@ namespace ZenteTo.Views.Services
         }
         public async void PayViaStripe()
         {
+            if (paying) return;
             var expiry = ExpiryDate.Text;
-            if (string.IsNullOrEmpty(expiry) || !expiry.Contains("/") || CurrencyPicker.SelectedItem == null)
+            if (string.IsNullOrEmpty(expiry) || !expiry.Contains("/") || CurrencyPicker.SelectedItem == null
+                || !long.TryParse(expiry.Split('/')[0], out _) || !long.TryParse(expiry.Split('/')[1], out _))
             {
                 await DisplayAlert("", "Payment failed. Check your information and try again.", "Ok");
                 return;
             }
             var ccnumber = CardNumber.Text;
             // This assumes the "##/##" mask, so the month is before the slash and the year is a
-            // two-digit value after it. Convert.ToInt64 throws on non-digit text; a bare "/"
-            // passes the check above and then fails here.
+            // two-digit value after it. Convert.ToInt64 would throw on empty or non-digit text, so
+            // such a month or year is refused above.
             var exp_month = expiry.Split('/')[0];
             var exp_year = expiry.Split('/')[1];
             var cvv = CVV.Text;
@@ -109,6 +112,7 @@ namespace ZenteTo.Views.Services
 
             // The waiting popup opens before the request is sent. The try at the end closes every
             // popup whichever branch runs, including when neither payment object was given.
+            paying = true;
             await PopupNavigation.PushAsync(new WaitingPopup("Please wait ..."), false);
             var stripeInfo = new StripeInformation()
             {
@@ -157,12 +161,12 @@ namespace ZenteTo.Views.Services
             }
            
             try { await PopupNavigation.PopAllAsync(true); } catch { }
+            paying = false;
         }
 
 
         /// <summary>
-        /// The payment runs fire-and-forget. A second tap before the popup appears can start
-        /// another payment.
+        /// The payment runs fire-and-forget. A tap while a payment is under way is ignored.
         /// </summary>
         private void PayButton_Clicked(object sender, EventArgs e)
         {
@@ -170,11 +174,10 @@ namespace ZenteTo.Views.Services
         }
         public static Regex visaRegex = new Regex("^4[0-9]{6,}$");
         /// <summary>
-        /// Only the first alternative is anchored at the start and only the last at the end. The
-        /// middle alternatives can therefore match anywhere in the digits. Keep this test after the
-        /// Visa and Amex checks, because their order decides which icon wins.
+        /// The alternatives are grouped, so each one is anchored at both ends. Keep this test after
+        /// the Visa and Amex checks, because their order decides which icon wins.
         /// </summary>
-        public static Regex masterRegex = new Regex("^5[1-5][0-9]{5,}|222[1-9][0-9]{3,}|22[3-9][0-9]{4,}|2[3-6][0-9]{5,}|27[01][0-9]{4,}|2720[0-9]{3,}$");
+        public static Regex masterRegex = new Regex("^(?:5[1-5][0-9]{5,}|222[1-9][0-9]{3,}|22[3-9][0-9]{4,}|2[3-6][0-9]{5,}|27[01][0-9]{4,}|2720[0-9]{3,})$");
         public static Regex dinnersRegex = new Regex("^3(?:0[0-5]|[68][0-9])[0-9]{4,}$");
         public static Regex discoverRegex = new Regex("^6(?:011|5[0-9]{2})[0-9]{3,}$");
         public static Regex jcbRegex = new Regex("^(?:2131|1800|35[0-9]{3})[0-9]{3,}$");

@@ -280,8 +280,8 @@ namespace ZenteTo.Views.Services
             UserSubscriptionInformation data = (UserSubscriptionInformation)((sender as Button).BindingContext);
 
             // Only unset (0) or Waiting_For_Approval payments open a payment screen; Disapproved
-            // or Approved taps do nothing.
-            if (data.userSubscriptionPayment.TransactionStatus == 0 || data.userSubscriptionPayment.TransactionStatus == TransactionStatus.Waiting_For_Approval)
+            // or Approved taps, or a subscription without a payment record, do nothing.
+            if (data.userSubscriptionPayment != null && (data.userSubscriptionPayment.TransactionStatus == 0 || data.userSubscriptionPayment.TransactionStatus == TransactionStatus.Waiting_For_Approval))
             {
                 if(data.userSubscriptionPayment.Currency == "ETB")
                 {

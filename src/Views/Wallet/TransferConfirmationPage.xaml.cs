@@ -13,6 +13,7 @@ namespace ZenteTo.Views.Wallet
         string dependantId;
         decimal _amount;
         DependantInformation _dependantInformation;
+        bool transferring;
         private ApiServices _apiServices = new ApiServices();
         /// <summary>
         /// Takes the dependant, amount and note chosen on the previous screen. dependantInformation
@@ -35,11 +36,13 @@ namespace ZenteTo.Views.Wallet
 
         /// <summary>
         /// Two calls in sequence: resolve the dependant's user id, then transfer. A null from
-        /// either step shows the same failure alert. Confirm stays enabled while the calls run, so
-        /// a second tap can start a second transfer.
+        /// either step shows the same failure alert. A tap on Confirm while the calls run is
+        /// ignored.
         /// </summary>
         private async void ConfirmTransfer(object sender, EventArgs e)
         {
+            if (transferring) return;
+            transferring = true;
             busyIndicator.IsRunning = true;
             busyIndicator.IsVisible = true;
             var patientUserId = await _apiServices.GetPatientUserId(dependantId);
@@ -65,6 +68,7 @@ namespace ZenteTo.Views.Wallet
             // Hides the indicator on every path, including the one where the lookup returned null.
             busyIndicator.IsRunning = false;
             busyIndicator.IsVisible = false;
+            transferring = false;
         }
         private async void CancelTransfer(object sender, EventArgs e)
         {

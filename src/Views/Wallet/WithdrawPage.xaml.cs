@@ -31,6 +31,7 @@ namespace ZenteTo.Views.Wallet
 
         private async void AmountInserted(object sender, System.EventArgs e)
         {
+            if (_withdrawing) return;
             var amount = Amount.Text;
             var _valid = false;
 
@@ -76,6 +77,7 @@ namespace ZenteTo.Views.Wallet
 
             if (_valid)
             {
+                _withdrawing = true;
                 busyIndicator.IsRunning = true;
                 busyIndicator.IsVisible = true;
 
@@ -96,11 +98,13 @@ namespace ZenteTo.Views.Wallet
                 {
                     await DisplayAlert("Deposit Failed", "Creating Withdraw in to your account failed Try again.", "Ok");
                 }
+                _withdrawing = false;
             }
 
         }
 
         private ApiServices _apiServices = new ApiServices();
         private decimal _balance = decimal.Zero;
+        private bool _withdrawing;
     }
 }
