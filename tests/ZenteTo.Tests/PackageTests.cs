@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Reflection;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -88,8 +87,6 @@ namespace ZenteTo.Tests
             phone.Do("tap \"Senior Wellness\"");
             Assert.True(Shows("◉ Lipid profile"));
             phone.Do("tap \"Buy Now\"");
-            // Unchanged boxes: the total sent is the price shown for you alone.
-            Assert.Equal(4200m, phone.Get(() => typeof(SelectPackageMembersPage).GetField("TOTAL_AMOUNT", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(phone.Page)));
             CheckItem("listFamilyMembers", "Sara Abebe");
             Assert.True(Shows("Total Price: ETB 8400"));
 

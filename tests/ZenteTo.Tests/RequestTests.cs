@@ -151,16 +151,16 @@ namespace ZenteTo.Tests
         {
             SignIn();
             // Leaving the page with back stops its polling.
+            var before = Newest.Id;
             phone.Run(() =>
             {
                 var page = new RequestSuccessPage(new() { MedicalServiceId = 1, Name = "Injection" }, Demo, null, null, null, -1, 1);
                 typeof(RequestSuccessPage).GetField("WaitingRefreshSeconds", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(page, 6);
                 phone.Page.Navigation.PushAsync(page);
             });
-            phone.Phone.Ui.WaitIdle();
-            var left = Newest;
             phone.Do("back");
             phone.Do("wait 7");
+            var left = state.Read(() => state.ServiceRequests.Single(r => r.Id > before));
             Assert.Empty(state.Read(() => left.RejectedHcps.ToList()));
             Assert.Null(phone.Phone.Dialogs.Top);
             Forget(left);
