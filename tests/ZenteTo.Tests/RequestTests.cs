@@ -36,8 +36,9 @@ namespace ZenteTo.Tests
 
         Server.ServiceRequest Newest => state.Read(() => state.ServiceRequests.OrderBy(r => r.Id).Last());
 
-        // The success page keeps polling after the test; without its request the polling stops quietly.
-        void Forget(Server.ServiceRequest request) => state.Change(() => state.ServiceRequests.Remove(request));
+        // The success page keeps polling after the test; once the request is no longer the user's, the
+        // polling stops quietly. It stays listed, so a later request never takes its number.
+        void Forget(Server.ServiceRequest request) => state.Change(() => request.PatientUserId = request.RequesterUserId = "");
 
         // What the dialer stand-in prints while the command runs.
         string Dial(string command)

@@ -98,6 +98,7 @@ namespace ZenteTo.Views.Test {
 		void ClearHistory(object sender, EventArgs e)
 		{
 			Preferences.Remove("search_history");
+			PreferencePlaces = null;
 			list.ItemsSource = null;
 		}
     }
