@@ -14,6 +14,7 @@ namespace ZenteTo.Tests
     public class RecordTests : System.IDisposable
     {
         readonly PhoneFixture phone;
+        readonly Server.State state = Server.ServerHost.StateOf(AppStart.Server);
 
         public RecordTests(PhoneFixture phone) => this.phone = phone;
 
@@ -73,7 +74,6 @@ namespace ZenteTo.Tests
             Assert.Contains("Laboratory\"\n        Label: \"2 Entries", Screen);
 
             // A visit with no clinician named shows none, not the one of the visit seen before.
-            var state = Server.ServerHost.StateOf(AppStart.Server);
             state.Change(() => state.VisitById(2).HCPName = null);
             try
             {
@@ -125,7 +125,6 @@ namespace ZenteTo.Tests
         {
             SignIn();
             // A result whose logo is empty is listed too, without a logo.
-            var state = Server.ServerHost.StateOf(AppStart.Server);
             var ultrasound = state.Read(() => state.ImagingOrders.Single(r => r.MedicalHistoryId == 2));
             var logo = state.Change(() => { var old = ultrasound.Logo; ultrasound.Logo = ""; return old; });
             try
@@ -171,7 +170,6 @@ namespace ZenteTo.Tests
             // Once the appointments are gone, both appointment pages show none when they appear again.
             phone.Do("menu Home");
             phone.Do("tap \"Appointments\"");
-            var state = Server.ServerHost.StateOf(AppStart.Server);
             var appointments = state.Read(() => state.Appointments.ToList());
             state.Change(() => { state.Appointments.Clear(); return 0; });
             try
@@ -199,7 +197,6 @@ namespace ZenteTo.Tests
                 + "\"DateOfBirth\":\"1990-01-01T00:00:00\",\"Password\":\"Lensa123\",\"PhoneNumber\":\"" + phoneNumber + "\"";
             Assert.Equal("\"ok\"", Post("RegistrationCheck", model + "}"));
             Assert.Equal("true", Post("PhoneVerificationRequest", "{\"phoneNumber\":\"" + phoneNumber + "\"}"));
-            var state = Server.ServerHost.StateOf(AppStart.Server);
             var code = state.Read(() => state.Codes.Last(c => c.Phone == phoneNumber).Code);
             Assert.Equal("\"ok\"", Post("RegisterAsync", model + ",\"verificationCode\":\"" + code + "\"}"));
 
