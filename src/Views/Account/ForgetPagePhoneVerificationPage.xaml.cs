@@ -172,32 +172,32 @@ namespace ZenteTo.Views.Account
 			// Device.StartTimer fires every second until the callback returns false; each resend
 			// starts a new, independent timer.
 			Device.StartTimer(TimeSpan.FromSeconds(1), () => {
-				Device.BeginInvokeOnMainThread(() =>
+				// Counts 30, 29 ... 0 shown as "00:29" ... "00:00"; when min is 0 the wrap to
+				// 59 is undone below. The count is kept here, where the stop check reads it; the
+				// label and the button are changed on the main thread.
+				counter--;
+				if (counter < 0)
 				{
-					// Counts 30, 29 ... 0 shown as "00:29" ... "00:00"; when min is 0 the wrap to
-					// 59 is undone below.
-					counter--;
-					if (counter < 0)
+					counter = 59;
+					min--;
+					if (min < 0)
 					{
-						counter = 59;
-						min--;
-						if (min < 0)
-						{
-							min = 0;
-							sec = 0;
-							counter = 0;
-						}
+						min = 0;
+						sec = 0;
+						counter = 0;
 					}
-					lblTimer.Text = string.Format("{0:00}:{1:00}", min, counter);
-				});
+				}
+				var time = string.Format("{0:00}:{1:00}", min, counter);
+				Device.BeginInvokeOnMainThread(() => lblTimer.Text = time);
 
-				// Read off the main thread, while the decrement above is only queued, so a tick
-				// may see the old value and stop one second late.
 				if (min == 0 && counter == 0)
 				{
-					lblTimer.IsVisible = false;
-					lblTryAgain.IsVisible = false;
-					btnResendCode.IsVisible = true;
+					Device.BeginInvokeOnMainThread(() =>
+					{
+						lblTimer.IsVisible = false;
+						lblTryAgain.IsVisible = false;
+						btnResendCode.IsVisible = true;
+					});
 					return false;
 				}
 				return true;

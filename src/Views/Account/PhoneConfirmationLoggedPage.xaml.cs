@@ -182,33 +182,36 @@ namespace ZenteTo.Views.Account
             // wraps to 00:59 and ends at 00:00, about 119 ticks.
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                // The count is kept here, where the stop check below reads it; the label and the
+                // button are changed on the UI thread.
+                counter--;
+                // When the seconds go below zero they wrap to 59 and one minute is borrowed.
+                // Once the minutes run out, everything is pinned at zero so the display never
+                // shows negative values.
+                if (counter < 0)
                 {
-                    counter--;
-                    // When the seconds go below zero they wrap to 59 and one minute is borrowed.
-                    // Once the minutes run out, everything is pinned at zero so the display never
-                    // shows negative values.
-                    if (counter < 0)
+                    counter = 59;
+                    min--;
+                    if (min < 0)
                     {
-                        counter = 59;
-                        min--;
-                        if (min < 0)
-                        {
-                            min = 0;
-                            sec = 0;
-                            counter = 0;
-                        }
+                        min = 0;
+                        sec = 0;
+                        counter = 0;
                     }
-                    lblTimer.Text = String.Format("{0:00}:{1:00}", min, counter);
+                }
+                var time = String.Format("{0:00}:{1:00}", min, counter);
+                Device.BeginInvokeOnMainThread(() => lblTimer.Text = time);
 
-                });
                 // When both parts reach zero, the countdown text is hidden and the resend button
                 // is shown in its place.
                 if (min == 0 && counter == 0)
                 {
-                    lblTimer.IsVisible = false;
-                    lblTryAgain.IsVisible = false;
-                    btnResendCode.IsVisible = true;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        lblTimer.IsVisible = false;
+                        lblTryAgain.IsVisible = false;
+                        btnResendCode.IsVisible = true;
+                    });
                     return false;
                 }
 

@@ -206,35 +206,37 @@ namespace ZenteTo.Views.Account
             // drops by one.
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
-                // Label updates must run on the UI thread, because Device.StartTimer callbacks are
-                // not guaranteed to be on it.
-                Device.BeginInvokeOnMainThread(() =>
+                // The count is kept here, where the stop check below reads it. Label and button
+                // changes must run on the UI thread, because Device.StartTimer callbacks are not
+                // guaranteed to be on it.
+                counter--;
+                // When min would go negative, everything is clamped to zero so the display
+                // never shows negative time.
+                if (counter < 0)
                 {
-                    counter--;
-                    // When min would go negative, everything is clamped to zero so the display
-                    // never shows negative time.
-                    if (counter < 0)
+                    counter = 59;
+                    min--;
+                    if (min < 0)
                     {
-                        counter = 59;
-                        min--;
-                        if (min < 0)
-                        {
-                            min = 0;
-                            sec = 0;
-                            counter = 0;
-                        }
+                        min = 0;
+                        sec = 0;
+                        counter = 0;
                     }
+                }
 
-                    lblTimer.Text = $"{min:00}:{counter:00}";
-                });
+                var time = $"{min:00}:{counter:00}";
+                Device.BeginInvokeOnMainThread(() => lblTimer.Text = time);
 
                 // Stops the timer once the display reaches 00:00. The resend button appears only
                 // then, and returning false ends the repeating callback.
                 if (min == 0 && counter == 0)
                 {
-                    lblTimer.IsVisible = false;
-                    lblTryAgain.IsVisible = false;
-                    btnResendCode.IsVisible = true;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        lblTimer.IsVisible = false;
+                        lblTryAgain.IsVisible = false;
+                        btnResendCode.IsVisible = true;
+                    });
 
                     return false;
                 }

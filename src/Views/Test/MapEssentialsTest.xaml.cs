@@ -20,13 +20,19 @@ namespace ZenteTo.Views.Test
             // Asks the map app for public-transit directions rather than only showing the point.
             var options = new MapLaunchOptions { NavigationMode = NavigationMode.Transit };
 
-            await Map.OpenAsync(location, options);
+            try
+            {
+                await Map.OpenAsync(location, options);
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("", "Unable to open the directions in your maps app.", "Ok");
+            }
         }
 
-        private void StartNavigation(object sender, EventArgs e)
+        private async void StartNavigation(object sender, EventArgs e)
         {
-            // The task is not awaited, so an exception from Map.OpenAsync goes unobserved.
-            NavigateToBuilding25();
+            await NavigateToBuilding25();
         }
     }
 }

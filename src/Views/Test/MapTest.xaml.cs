@@ -418,21 +418,29 @@ new Xamarin.Forms.GoogleMaps.CameraPosition(new Xamarin.Forms.GoogleMaps.Positio
 
         async void StartRouting(object sender, EventArgs e)
         {
-            NavigateToBuilding25();
+            await NavigateToBuilding25();
         }
         /// <summary>
         /// Hands off to the device's maps app in driving mode, aimed at the selected professional.
+        /// Without one, or when the maps app can't be opened, the user is told.
         /// </summary>
         public async Task NavigateToBuilding25()
         {
-            var location = new Xamarin.Essentials.Location(active.Latitude, active.Longitude);
-            var options = new MapLaunchOptions { NavigationMode = NavigationMode.Driving };
-            await Xamarin.Essentials.Map.OpenAsync(location, options);
+            try
+            {
+                var location = new Xamarin.Essentials.Location(active.Latitude, active.Longitude);
+                var options = new MapLaunchOptions { NavigationMode = NavigationMode.Driving };
+                await Xamarin.Essentials.Map.OpenAsync(location, options);
+            }
+            catch (Exception)
+            {
+                await DisplayAlert("", "Unable to open the directions in your maps app.", "Ok");
+            }
         }
 
-        void StartNavigation(object sender, EventArgs e)
+        async void StartNavigation(object sender, EventArgs e)
         {
-            NavigateToBuilding25();
+            await NavigateToBuilding25();
 
         }
 
