@@ -21,8 +21,8 @@ namespace ZenteTo.Views.Notification
             InitializeComponent();
             // The message is shown under both options so the user sees which notification they act
             // on.
-            notificationMessage1.Text = selectedNotification.Message;
-            notificationMessage2.Text = selectedNotification.Message;
+            readNotificationMessage.Text = selectedNotification.Message;
+            deleteNotificationMessage.Text = selectedNotification.Message;
             notificationId = selectedNotification.NotificationId;
         }
 
@@ -36,10 +36,10 @@ namespace ZenteTo.Views.Notification
             // changed.
             if (await _apiServices.MarkReadNotification(notificationId))
             {
-                var obj = await SecureStorage.GetAsync("notifications");
-                if (obj != null)
+                var notificationsJson = await SecureStorage.GetAsync("notifications");
+                if (notificationsJson != null)
                 {
-                    var notifications = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Models.Notification>>(obj);
+                    var notifications = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Models.Notification>>(notificationsJson);
                     if (notifications != null)
                     {
                         // Only the first entry with this id is marked; the whole list is written
@@ -61,7 +61,7 @@ namespace ZenteTo.Views.Notification
         private async void OnDeleteSelected(object sender, EventArgs e)
         {
             var isConfirm = await DisplayAlert("Confirm Delete", "Are You sure you want to delete Notification?", "Yes", "No");
-            bool isValid = false;
+            bool isDeleted = false;
 
             // The busy indicator shows even when the user answered No, though no work follows in
             // that case.
@@ -69,13 +69,13 @@ namespace ZenteTo.Views.Notification
             busyIndicatorLayout.IsVisible = true;
             if (isConfirm)
             {
-                isValid = await _apiServices.DeleteNotification(notificationId);
-                if (isValid)
+                isDeleted = await _apiServices.DeleteNotification(notificationId);
+                if (isDeleted)
                 {
-                    var obj = await SecureStorage.GetAsync("notifications");
-                    if (obj != null)
+                    var notificationsJson = await SecureStorage.GetAsync("notifications");
+                    if (notificationsJson != null)
                     {
-                        var notifications = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Models.Notification>>(obj);
+                        var notifications = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Models.Notification>>(notificationsJson);
                         if (notifications != null)
                         {
                             var notification = notifications.FirstOrDefault(n => n.NotificationId == notificationId);
@@ -95,7 +95,7 @@ namespace ZenteTo.Views.Notification
 
             // The success alert waits until the indicator is hidden, and is skipped on No or a
             // failed delete.
-            if (isValid)
+            if (isDeleted)
             {
                 await DisplayAlert("Notification Deleted", "Selected Notification is deleted successfully", "Ok");
             }
