@@ -62,7 +62,7 @@ namespace ZenteTo.Views.Notification
             
             try
             {
-                var response = (string)await SecureStorage.GetAsync("notifications");
+                var response = await SecureStorage.GetAsync("notifications");
                 if (response != null)
                 {
                     // This fills the notifs field that NotificationTapped searches by id.

@@ -29,7 +29,7 @@ namespace ZenteTo.Views.Wallet
             {
                 // Only the typed text is sent; the countryCode entry's value is never added to the
                 // query.
-                DependantInformation dependantInformation = await _apiServices.GetDependantInformation(searchText.Text.ToString());
+                DependantInformation dependantInformation = await _apiServices.GetDependantInformation(searchText.Text);
                 busyIndicator.IsRunning = false;
                 busyIndicator.IsVisible = false;
                 if (dependantInformation != null)
@@ -62,7 +62,7 @@ namespace ZenteTo.Views.Wallet
                 {
                     // The first character decides the input kind: a leading digit treats it as a
                     // phone number and shows the country-code entry, otherwise it is a username.
-                    if (char.IsDigit(searchText.Text.ToString()[0]))
+                    if (char.IsDigit(searchText.Text[0]))
                     {
                         countryCode.IsVisible = true;
                     }

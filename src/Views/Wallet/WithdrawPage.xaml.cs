@@ -92,7 +92,7 @@ namespace ZenteTo.Views.Wallet
                 // the user on this page.
                 if (data != null)
                 {
-                    await Navigation.PushAsync(new WithdrawSuccess((WalletHistory)data));
+                    await Navigation.PushAsync(new WithdrawSuccess(data));
                 }
                 else
                 {
