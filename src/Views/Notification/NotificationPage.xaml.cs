@@ -76,9 +76,9 @@ namespace ZenteTo.Views.Notification
                                 NotificationId = n.NotificationId,
                                 Message = n.Message,
                                 DateCreated = n.DateCreated,
-                                NotificationStatusColor = setColor(n.NotificationStatus),
-                                Font = setFont(n.NotificationStatus),
-                                Icon = SetIcon(n.Type)
+                                NotificationStatusColor = GetColor(n.NotificationStatus),
+                                Font = GetFont(n.NotificationStatus),
+                                Icon = GetIcon(n.Type)
                             });
                         // Assigning ItemsSource here replaces the XAML binding with a freshly
                         // built list on every load.
@@ -109,8 +109,8 @@ namespace ZenteTo.Views.Notification
             catch { }
             if (notifs != null)
             {
-                string notif = JsonConvert.SerializeObject(notifs);
-                await SecureStorage.SetAsync("notifications", notif);
+                string json = JsonConvert.SerializeObject(notifs);
+                await SecureStorage.SetAsync("notifications", json);
 
                 // The list is rebuilt from what was just stored, so the screen and the notifs
                 // field reflect the server copy.
@@ -120,16 +120,16 @@ namespace ZenteTo.Views.Notification
             return false;
         }
 
-        public string setColor(NotificationStatus notificationStatus)
+        public string GetColor(NotificationStatus notificationStatus)
         {
-            // Every status other than Checked gets the highlight colour, while setFont bolds only
+            // Every status other than Checked gets the highlight colour, while GetFont bolds only
             // Unseen, so Seen items are coloured but not bold.
             if (notificationStatus != NotificationStatus.Checked)
                 return "#eab45b";
             return "White";
         }
 
-        public string SetIcon(NotificationType? notificationType)
+        public string GetIcon(NotificationType? notificationType)
         {
             // A null or unlisted type falls through to the generic icon.
             if (notificationType == NotificationType.Wallet_Notification)
@@ -141,7 +141,7 @@ namespace ZenteTo.Views.Notification
             return "notification.png";
         }
 
-        public string setFont(NotificationStatus notificationStatus)
+        public string GetFont(NotificationStatus notificationStatus)
         {
             if (notificationStatus == NotificationStatus.Unseen)
                 return "Bold";
@@ -186,8 +186,8 @@ namespace ZenteTo.Views.Notification
                         // The status is changed in memory and then saved, so the next setData
                         // draws the item as read.
                         notification.NotificationStatus = NotificationStatus.Checked;
-                        string notif = JsonConvert.SerializeObject(notifs);
-                        await SecureStorage.SetAsync("notifications", notif);
+                        string json = JsonConvert.SerializeObject(notifs);
+                        await SecureStorage.SetAsync("notifications", json);
                         setData();
                     }
                     // The wait popup is dismissed whether or not marking succeeded; an error from
@@ -198,9 +198,9 @@ namespace ZenteTo.Views.Notification
                     }
                     catch { }
                 }
-                var parent_page = this.Parent as TabbedPage;
+                var parentPage = this.Parent as TabbedPage;
                 if (notification.Type == NotificationType.Service_Notification)
-                    parent_page.CurrentPage = parent_page.Children.FirstOrDefault(c => c.Title == "Services");
+                    parentPage.CurrentPage = parentPage.Children.FirstOrDefault(c => c.Title == "Services");
             }
         }
     }
