@@ -12,11 +12,11 @@ namespace ZenteTo.Views.Wallet
         /// Confirmation screen for a wallet transfer to a dependant; both arguments must be
         /// non-null because the message reads their fields.
         /// </summary>
-        public TransactionSuccessPage(DependantInformation _dependantInformation, WalletHistory walletHistory)
+        public TransactionSuccessPage(DependantInformation dependantInformation, WalletHistory walletHistory)
         {
             InitializeComponent();
             // Amount uses default ToString, so formatting follows the device culture.
-            lblSuccess.Text = "You have successfully Transferred " + walletHistory.Amount.ToString() + " ETB to " + _dependantInformation.FullName + ". Your Transaction Number is " + walletHistory.WalletHistoryId.ToString() + ". Thank You for using our service";
+            lblSuccess.Text = "You have successfully Transferred " + walletHistory.Amount.ToString() + " ETB to " + dependantInformation.FullName + ". Your Transaction Number is " + walletHistory.WalletHistoryId.ToString() + ". Thank You for using our service";
         }
 
         private async void GoBack(object sender, EventArgs e)

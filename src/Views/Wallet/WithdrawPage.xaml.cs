@@ -33,7 +33,7 @@ namespace ZenteTo.Views.Wallet
         {
             if (_withdrawing) return;
             var amount = Amount.Text;
-            var _valid = false;
+            var valid = false;
 
             if (!string.IsNullOrEmpty(amount))
             {
@@ -46,36 +46,36 @@ namespace ZenteTo.Views.Wallet
                     {
                         AmountError.HeightRequest = 20;
                         AmountError.Text = "Mininum Amount to transfer is 50 ETB";
-                        _valid = false;
+                        valid = false;
                     }
                     else if (decimal.Parse(amount) > _balance)
                     {
                         AmountError.HeightRequest = 20;
                         AmountError.Text = "You have no sufficient Balance to transfer this much.";
-                        _valid = false;
+                        valid = false;
                     }
                     else
                     {
                         // Height 0 hides the error label, matching its XAML default.
                         AmountError.HeightRequest = 0;
-                        _valid = true;
+                        valid = true;
                     }
                 }
                 catch
                 {
                     AmountError.HeightRequest = 20;
                     AmountError.Text = "Invalid Value.";
-                    _valid = false;
+                    valid = false;
                 }
             }
             else
             {
                 AmountError.HeightRequest = 20;
                 AmountError.Text = "Insert Amount you want to Withdraw.";
-                _valid = false;
+                valid = false;
             }
 
-            if (_valid)
+            if (valid)
             {
                 _withdrawing = true;
                 busyIndicator.IsRunning = true;
@@ -83,16 +83,16 @@ namespace ZenteTo.Views.Wallet
 
                 // The text is parsed again here; it already passed the checks above, so this parse
                 // gives the same value.
-                var data = await _apiServices.WithdrawMoney(decimal.Parse(amount));
+                var walletHistory = await _apiServices.WithdrawMoney(decimal.Parse(amount));
 
                 busyIndicator.IsRunning = false;
                 busyIndicator.IsVisible = false;
 
                 // A null result is the only failure path shown here; it shows the alert and keeps
                 // the user on this page.
-                if (data != null)
+                if (walletHistory != null)
                 {
-                    await Navigation.PushAsync(new WithdrawSuccess(data));
+                    await Navigation.PushAsync(new WithdrawSuccess(walletHistory));
                 }
                 else
                 {
