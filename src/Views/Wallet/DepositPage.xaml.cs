@@ -44,7 +44,7 @@ namespace ZenteTo.Views.Wallet
 					// Same rule as the on-screen message: an amount below 50 ETB is rejected, and
 					// exactly 50 passes. decimal.Parse runs with the current culture, so the
 					// separator the device expects decides what counts as valid input.
-					if(decimal.Parse(amount) < new decimal(50))
+					if(decimal.Parse(amount) < 50)
                     {
 						AmountError.HeightRequest = 20;
 						AmountError.Text = "Mininum Amount to Deposit is 50 ETB";
