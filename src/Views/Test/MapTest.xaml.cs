@@ -37,7 +37,7 @@ namespace ZenteTo.Views.Test
         Pin waypoint;
     
         /// <summary>
-        /// Running sum of rhumb-line bearings in degrees. getCurrentAngel wraps it back below 360.
+        /// Running sum of rhumb-line bearings in degrees. getCurrentAngle wraps it back below 360.
         /// </summary>
         double currentAngle = 0;
 
@@ -119,24 +119,24 @@ new Xamarin.Forms.GoogleMaps.CameraPosition(new Xamarin.Forms.GoogleMaps.Positio
 
             map.Polylines.Add(polyline);
             // Index of the route point that centres the view and the middle marker.
-            int ind = 0;
+            int middleIndex = 0;
             int count = polyline.Positions.Count();
             if(count > 1)
             {
                 // Picks the point just before the middle, e.g. 4 points give 4/2-1 = 1. A single
                 // point keeps index 0.
-                ind = (polyline.Positions.Count()) / 2 - 1;
+                middleIndex = (polyline.Positions.Count()) / 2 - 1;
 
             }
-            var busyMarker = new Pin
+            var middleMarker = new Pin
             {
                 Type = PinType.Place,
                 Label = "",
-                Position = polyline.Positions[ind],
+                Position = polyline.Positions[middleIndex],
                 ZIndex = 5,
             };
             // Marks the last route point, which is the destination end of the MapBox route.
-            var pose = new Xamarin.Forms.GoogleMaps.Pin
+            var destinationMarker = new Xamarin.Forms.GoogleMaps.Pin
             {
                 Type = Xamarin.Forms.GoogleMaps.PinType.Place,
                 Label = "",
@@ -144,8 +144,8 @@ new Xamarin.Forms.GoogleMaps.CameraPosition(new Xamarin.Forms.GoogleMaps.Positio
                 ZIndex = 5,
                 Icon = Device.RuntimePlatform == Device.Android ? Xamarin.Forms.GoogleMaps.BitmapDescriptorFactory.FromBundle("person.png") : Xamarin.Forms.GoogleMaps.BitmapDescriptorFactory.FromView(new Image { Source = "doc_marker.png", WidthRequest = 25, HeightRequest = 25 }),
             };
-            map.Pins.Add(pose);
-            map.Pins.Add(busyMarker);
+            map.Pins.Add(destinationMarker);
+            map.Pins.Add(middleMarker);
 
 
             // Keeps the region radius at least 150 m so a very short trip does not over-zoom.
@@ -162,7 +162,7 @@ new Xamarin.Forms.GoogleMaps.CameraPosition(new Xamarin.Forms.GoogleMaps.Positio
 
             map.MoveToRegion(
                         MapSpan.FromCenterAndRadius(
-                            new Position(polyline.Positions[ind].Latitude, polyline.Positions[ind].Longitude), Distance.FromKilometers(distance)), true);
+                            new Position(polyline.Positions[middleIndex].Latitude, polyline.Positions[middleIndex].Longitude), Distance.FromKilometers(distance)), true);
         }
             
         /// <summary>
@@ -263,7 +263,7 @@ new Xamarin.Forms.GoogleMaps.CameraPosition(new Xamarin.Forms.GoogleMaps.Positio
         /// Only wraps values above 360, e.g. 725 becomes 5. Exactly 360 and negative values come
         /// back unchanged.
         /// </summary>
-        public double getCurrentAngel(double value)
+        public double getCurrentAngle(double value)
         {
             if (value > 360)
             {
@@ -330,23 +330,23 @@ new Xamarin.Forms.GoogleMaps.CameraPosition(new Xamarin.Forms.GoogleMaps.Positio
                 map.Pins.Remove(waypoint);
                 map.Pins.Add(pin);
                 waypoint = pin;
-                Xamarin.Essentials.Location loc2 = new Xamarin.Essentials.Location();
-                loc2.Latitude = polyline.Positions[1].Latitude;
-                loc2.Longitude = polyline.Positions[1].Longitude;
+                Xamarin.Essentials.Location waypointLocation = new Xamarin.Essentials.Location();
+                waypointLocation.Latitude = polyline.Positions[1].Latitude;
+                waypointLocation.Longitude = polyline.Positions[1].Longitude;
 
-                var bearing2 = getAngleByGps(location.Latitude, location.Longitude, polyline.Positions[1].Latitude, polyline.Positions[1].Longitude);
+                var gpsAngle = getAngleByGps(location.Latitude, location.Longitude, polyline.Positions[1].Latitude, polyline.Positions[1].Longitude);
 
-                var bearing3 = DegreeBearing(location.Latitude, location.Longitude, polyline.Positions[1].Latitude, polyline.Positions[1].Longitude);
-                var bearing4 = bearingBetweenLocations(location.Latitude, location.Longitude, polyline.Positions[1].Latitude, polyline.Positions[1].Longitude);
+                var rhumbBearing = DegreeBearing(location.Latitude, location.Longitude, polyline.Positions[1].Latitude, polyline.Positions[1].Longitude);
+                var greatCircleBearing = bearingBetweenLocations(location.Latitude, location.Longitude, polyline.Positions[1].Latitude, polyline.Positions[1].Longitude);
 
                 // Adds this step's heading to the running angle instead of replacing it.
-                currentAngle = currentAngle + bearing3;
-                var con = getCurrentAngel(currentAngle);
+                currentAngle = currentAngle + rhumbBearing;
+                var wrappedAngle = getCurrentAngle(currentAngle);
                 // Close follow view: zoom 18, north-up bearing, 65° tilt, centred on the route
                 // start, over one second.
                 await map.AnimateCamera(CameraUpdateFactory.NewCameraPosition(new CameraPosition(new Position(polyline.Positions[0].Latitude, polyline.Positions[0].Longitude), 18, 0, 65)), TimeSpan.FromSeconds(1));
                 // The map rotates by the great-circle heading minus a 90° offset.
-                map.Rotation = bearing4 -90;
+                map.Rotation = greatCircleBearing -90;
                 // Records the distance only after a successful redraw, so the 30 m check compares
                 // against the last drawn route.
                 distanceUpdate = distance;
