@@ -418,13 +418,13 @@ new Xamarin.Forms.GoogleMaps.CameraPosition(new Xamarin.Forms.GoogleMaps.Positio
 
         async void StartRouting(object sender, EventArgs e)
         {
-            await NavigateToBuilding25();
+            await NavigateToActiveHcp();
         }
         /// <summary>
         /// Hands off to the device's maps app in driving mode, aimed at the selected professional.
         /// Without one, or when the maps app can't be opened, the user is told.
         /// </summary>
-        public async Task NavigateToBuilding25()
+        public async Task NavigateToActiveHcp()
         {
             try
             {
@@ -440,7 +440,7 @@ new Xamarin.Forms.GoogleMaps.CameraPosition(new Xamarin.Forms.GoogleMaps.Positio
 
         async void StartNavigation(object sender, EventArgs e)
         {
-            await NavigateToBuilding25();
+            await NavigateToActiveHcp();
 
         }
 
