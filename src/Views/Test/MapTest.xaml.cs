@@ -267,8 +267,7 @@ new Xamarin.Forms.GoogleMaps.CameraPosition(new Xamarin.Forms.GoogleMaps.Positio
         {
             if (value > 360)
             {
-                double va = value % 360;
-                return va;
+                return value % 360;
             }
             return value;
         }
@@ -411,8 +410,7 @@ new Xamarin.Forms.GoogleMaps.CameraPosition(new Xamarin.Forms.GoogleMaps.Positio
 
         public async Task<List<ActiveHcp>> getActiveHcps()
         {
-            var activeList = await _apiServices.GetActiveHcps();
-            return activeList;
+            return await _apiServices.GetActiveHcps();
         }
 
 

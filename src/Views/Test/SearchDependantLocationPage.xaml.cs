@@ -25,8 +25,7 @@ namespace ZenteTo.Views.Test {
 			// stay in step.
 			string getHistory = Preferences.Get("search_history", null);
             if (getHistory != null) {
-				var searchHistory = JsonConvert.DeserializeObject<List<GooglePlaceAutoCompletePrediction>>(getHistory);
-				PreferencePlaces = searchHistory;
+				PreferencePlaces = JsonConvert.DeserializeObject<List<GooglePlaceAutoCompletePrediction>>(getHistory);
 				// Assigning ItemsSource directly replaces the Places binding declared in the
 				// markup.
 				list.ItemsSource = PreferencePlaces;
