@@ -23,9 +23,9 @@ namespace ZenteTo.Views.Test {
 		public async void setPreference() {
 			// The same key is read here, written on selection and removed by Clear; all three must
 			// stay in step.
-			string getHistory = Preferences.Get("search_history", null);
-            if (getHistory != null) {
-				PreferencePlaces = JsonConvert.DeserializeObject<List<GooglePlaceAutoCompletePrediction>>(getHistory);
+			string storedHistory = Preferences.Get("search_history", null);
+            if (storedHistory != null) {
+				PreferencePlaces = JsonConvert.DeserializeObject<List<GooglePlaceAutoCompletePrediction>>(storedHistory);
 				// Assigning ItemsSource directly replaces the Places binding declared in the
 				// markup.
 				list.ItemsSource = PreferencePlaces;
@@ -37,16 +37,16 @@ namespace ZenteTo.Views.Test {
             // stored history.
             if (SearchBar.Text?.Length > 2) {
                 //hide history ui
-				var getPlaces = await googleMapsApi.GetPlaces(SearchBar.Text);
+				var placesResult = await googleMapsApi.GetPlaces(SearchBar.Text);
 				// A lookup for text that has changed since is out of date.
 				if (SearchBar.Text != e.NewTextValue)
 					return;
-                var getPlace = getPlaces.AutoCompletePlaces;
+                var predictions = placesResult.AutoCompletePlaces;
 
                 // A null or empty result leaves the previous list on screen instead of blanking
                 // it.
-                if(getPlace != null && getPlace.Count > 0){
-					var places = new System.Collections.ObjectModel.ObservableCollection<GooglePlaceAutoCompletePrediction>(getPlace);
+                if(predictions != null && predictions.Count > 0){
+					var places = new System.Collections.ObjectModel.ObservableCollection<GooglePlaceAutoCompletePrediction>(predictions);
 					list.ItemsSource = places;
                 }
 				
@@ -69,17 +69,17 @@ namespace ZenteTo.Views.Test {
 		{
 			var selectedLocation = e.SelectedItem as GooglePlaceAutoCompletePrediction;
             if(selectedLocation != null){
-				string getHistory = Preferences.Get("search_history", null);
+				string storedHistory = Preferences.Get("search_history", null);
                 // The first pick ever starts a history of one entry.
-                if(getHistory == null){
+                if(storedHistory == null){
 					List<GooglePlaceAutoCompletePrediction> itemSet = new List<GooglePlaceAutoCompletePrediction>() {
 						selectedLocation
 					};
-					string tit = JsonConvert.SerializeObject(itemSet);
-					Preferences.Set("search_history", tit);
+					string historySerialized = JsonConvert.SerializeObject(itemSet);
+					Preferences.Set("search_history", historySerialized);
 					
                 }else {
-					List<GooglePlaceAutoCompletePrediction> searchHistory = JsonConvert.DeserializeObject<List<GooglePlaceAutoCompletePrediction>>(getHistory);
+					List<GooglePlaceAutoCompletePrediction> searchHistory = JsonConvert.DeserializeObject<List<GooglePlaceAutoCompletePrediction>>(storedHistory);
 					// Contains goes by the prediction type's own equality, so an already saved
 					// place is skipped only when that equality matches a freshly deserialized
 					// copy.
