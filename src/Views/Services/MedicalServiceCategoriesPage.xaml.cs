@@ -46,11 +46,11 @@ namespace ZenteTo.Views.Services
         public async void setCategories()
         {
             await PopupNavigation.PushAsync(new WaitingPopup("Loading Services..."), false);
-            ObservableCollection<MedicalCategoriesWithServices> services
+            ObservableCollection<MedicalCategoriesWithServices> categories
                 = await _apiServices.GetMedicalServiceCategories();
-            if (services !=null)
+            if (categories !=null)
             {
-                listCategories.ItemsSource = services;
+                listCategories.ItemsSource = categories;
             }
             // Closes every open popup, not only the loading one, and swallows errors so a failed
             // dismiss never reaches the async void caller.
@@ -63,7 +63,7 @@ namespace ZenteTo.Views.Services
         {
             await Navigation.PopAsync();
         }
-         async void PackageSelected(Object sender, EventArgs e)
+         async void CategorySelected(Object sender, EventArgs e)
         {
             // The tapped Frame's BindingContext is the category from the grid template; any other
             // context is ignored.

@@ -83,22 +83,22 @@ namespace ZenteTo.Views.Services
 
         private void CallTapped(object sender, EventArgs e)
         {
-            var selectedPackage = (sender as Frame).BindingContext as WelrenexPhoneNumber;
-            if (selectedPackage != null)
+            var phoneNumber = (sender as Frame).BindingContext as WelrenexPhoneNumber;
+            if (phoneNumber != null)
             {
                 // Not awaited, so the alert for an unsupported dialer is shown without this
                 // handler waiting for it.
-                Call(selectedPackage.PhoneNumber);
+                Call(phoneNumber.PhoneNumber);
             }
         }
 
         private async void RequestNowClicked(object sender, EventArgs e)
         {
             // The button carries the row's MedicalService; other types are ignored.
-            var selectedPackage = (sender as Button).BindingContext as MedicalService;
-            if(selectedPackage != null)
+            var selectedService = (sender as Button).BindingContext as MedicalService;
+            if(selectedService != null)
             {
-                var page = new RequestConfirmationPage(selectedPackage);
+                var page = new RequestConfirmationPage(selectedService);
                 await Navigation.PushAsync(page);
             }
         }

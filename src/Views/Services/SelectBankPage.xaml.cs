@@ -77,14 +77,14 @@ namespace ZenteTo.Views.Services
         {
             // Deselection gives an empty CurrentSelection, so the earlier bank and visible
             // description stay in place.
-            var status = e.CurrentSelection.FirstOrDefault() as Bank;
-            if (status != null)
+            var bank = e.CurrentSelection.FirstOrDefault() as Bank;
+            if (bank != null)
             {
-                SELECTED_BANK = status;
+                SELECTED_BANK = bank;
                 Amount.Text = this.TOTAL_AMOUNT.ToString();
                 // The description spans bind Name and WelrenexAccountNumber from the selected
                 // Bank.
-                DescriptionLayout.BindingContext = status;
+                DescriptionLayout.BindingContext = bank;
                 DescriptionLayout.IsVisible = true;
             }
         }

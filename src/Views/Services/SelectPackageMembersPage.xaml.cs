@@ -137,14 +137,14 @@ namespace ZenteTo.Views.Services
             // selected beneficiary and family member. For example, with a fee of 500 and self plus
             // two dependants, the count is 3 and the total is 1500. With nothing selected, the
             // total is 0.
-            int totalFee = 0;
+            int numberOfMembers = 0;
             if (checkBoxSelf.IsChecked)
             {
-                totalFee = totalFee + 1;
+                numberOfMembers = numberOfMembers + 1;
             }
-            totalFee = totalFee + selectedDependants.Count;
-            totalFee = totalFee + selectedFamilyMembers.Count;
-            TOTAL_AMOUNT = FEE_AMOUNT * totalFee;
+            numberOfMembers = numberOfMembers + selectedDependants.Count;
+            numberOfMembers = numberOfMembers + selectedFamilyMembers.Count;
+            TOTAL_AMOUNT = FEE_AMOUNT * numberOfMembers;
             Total_fee.Text = TOTAL_AMOUNT.ToString();
         }
 

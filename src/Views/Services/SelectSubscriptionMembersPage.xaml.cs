@@ -159,13 +159,13 @@ namespace ZenteTo.Views.Services
         //This method selects and writes the members to the list
         private void DependantMemberChecked(object sender, CheckedChangedEventArgs e)
         {
-            var selectedMember = sender as CheckBox;
+            var checkBox = sender as CheckBox;
             // Each item's CheckBox has its BindingContext bound to its own DependantInformation.
-            var member = (DependantInformation)selectedMember.BindingContext;
+            var member = (DependantInformation)checkBox.BindingContext;
 
             if (member != null)
             {
-                if (selectedMember.IsChecked)
+                if (checkBox.IsChecked)
                 {
                     selectedDependants.Add(member);
                 }
@@ -186,12 +186,12 @@ namespace ZenteTo.Views.Services
 
         private void FamilyMemberChecked(object sender, CheckedChangedEventArgs e)
         {
-            var selectedMember = sender as CheckBox;
-            var member = (FamilyMember)selectedMember.BindingContext;
+            var checkBox = sender as CheckBox;
+            var member = (FamilyMember)checkBox.BindingContext;
 
             if (member != null)
             {
-                if (selectedMember.IsChecked)
+                if (checkBox.IsChecked)
                 {
                     selectedFamilyMembers.Add(member);
                 }
@@ -278,8 +278,8 @@ namespace ZenteTo.Views.Services
                         }
                         else
                         {
-                            StripePaymentPage bankPage = new StripePaymentPage(usp, null);
-                            await Navigation.PushAsync(bankPage);
+                            StripePaymentPage stripePaymentPage = new StripePaymentPage(usp, null);
+                            await Navigation.PushAsync(stripePaymentPage);
                         }
                    }
                  else

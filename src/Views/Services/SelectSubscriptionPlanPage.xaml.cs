@@ -107,8 +107,8 @@ namespace ZenteTo.Views.Services
         {
             // Nothing here checks that a plan was picked: tapping Continue first passes a null
             // currency, a zero fee and monthly billing.
-            var window = new SelectSubscriptionMembersPage(subscriptionPlanInformation, SELECTED_CURRENCY, FEE_AMOUNT, IS_YEARLY);
-            await Navigation.PushAsync(window);
+            var membersPage = new SelectSubscriptionMembersPage(subscriptionPlanInformation, SELECTED_CURRENCY, FEE_AMOUNT, IS_YEARLY);
+            await Navigation.PushAsync(membersPage);
         }
     }
 }

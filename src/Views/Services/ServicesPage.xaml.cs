@@ -49,11 +49,11 @@ namespace ZenteTo.Views.Services
         }
         public async void setData()
         {
-            List<WelrenexPhoneNumber> WelrenexPhoneNumber = await _apiServices.GetWelrenexPhones();
+            List<WelrenexPhoneNumber> phoneNumbers = await _apiServices.GetWelrenexPhones();
             // When no phones come back, the call list keeps whatever items it had before.
-            if (WelrenexPhoneNumber!=null && WelrenexPhoneNumber.Count > 0)
+            if (phoneNumbers!=null && phoneNumbers.Count > 0)
             {
-                BindableLayout.SetItemsSource(callListLayout, WelrenexPhoneNumber);
+                BindableLayout.SetItemsSource(callListLayout, phoneNumbers);
             }
             List<SubscriptionPlanInformation> subscriptionPlans = await _apiServices.GetSubscriptionPlans();
             // A null plan list clears the subscription list.
@@ -353,11 +353,11 @@ namespace ZenteTo.Views.Services
         }
         void CallTapped(object sender, EventArgs e)
         {
-            WelrenexPhoneNumber PhoneNumber = (sender as Frame).BindingContext as WelrenexPhoneNumber;
-            if(PhoneNumber != null){
+            WelrenexPhoneNumber phoneNumber = (sender as Frame).BindingContext as WelrenexPhoneNumber;
+            if(phoneNumber != null){
                 // The call is not awaited. Call catches its own exceptions, so none escape into
                 // this event handler.
-                Call(PhoneNumber.PhoneNumber);
+                Call(phoneNumber.PhoneNumber);
             }
 
            

@@ -35,10 +35,10 @@ namespace ZenteTo.Views.Services
 
         public async void SetData()
         {
-            var number = await _apiServices.GetWelrenexPhones();
-            if(number != null && number.Count > 0)
+            var phoneNumbers = await _apiServices.GetWelrenexPhones();
+            if(phoneNumbers != null && phoneNumbers.Count > 0)
             {
-                BindableLayout.SetItemsSource(callListLayout, number);
+                BindableLayout.SetItemsSource(callListLayout, phoneNumbers);
             }
         }
 
@@ -100,8 +100,8 @@ namespace ZenteTo.Views.Services
             var selected = (sender as Frame).BindingContext as PackageInformation;
             if (selected != null)
             {
-                var package = new PackageDetailsPage(selected);
-                await Navigation.PushAsync(package);
+                var page = new PackageDetailsPage(selected);
+                await Navigation.PushAsync(page);
             }
         }
 
