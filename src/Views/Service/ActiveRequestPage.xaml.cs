@@ -90,7 +90,7 @@ namespace ZenteTo.Views.Service
                 }
 
                 // add Paramedic pin marker
-                var pin = new Pin()
+                var hcpPin = new Pin()
                 {
                     Icon = Device.RuntimePlatform == Device.Android ? BitmapDescriptorFactory.FromBundle("doc_marker.png") : BitmapDescriptorFactory.FromView(new Image() { Source = "doc_marker.png", WidthRequest = 25, HeightRequest = 25 }),
                     Type = PinType.Place,
@@ -98,10 +98,10 @@ namespace ZenteTo.Views.Service
                     Position=new Position(line.Positions[countAllPolylinePositions-1].Latitude, line.Positions[countAllPolylinePositions-1].Longitude),
                     ZIndex = 5
                 };
-                map.Pins.Add(pin);
+                map.Pins.Add(hcpPin);
 
                 // Add User PIN location
-                var pin2 = new Pin()
+                var patientPin = new Pin()
                 {
                     Icon = Device.RuntimePlatform == Device.Android ? BitmapDescriptorFactory.FromBundle("person.png") : BitmapDescriptorFactory.FromView( new Image() {  Source="person.png", WidthRequest = 25, HeightRequest = 25 } ),
                     Type = PinType.Place,
@@ -109,7 +109,7 @@ namespace ZenteTo.Views.Service
                     Position = new Position(line.Positions[0].Latitude, line.Positions[0].Longitude),
                     ZIndex = 5
                 };
-                map.Pins.Add(pin2);
+                map.Pins.Add(patientPin);
 
                 // zoomin in map
                 map.MoveToRegion(MapSpan.FromCenterAndRadius(new Xamarin.Forms.GoogleMaps.Position(line.Positions[countMiddlePointsIndex].Latitude, line.Positions[countMiddlePointsIndex].Longitude), Distance.FromKilometers(distance)), true);

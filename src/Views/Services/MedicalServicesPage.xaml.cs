@@ -157,8 +157,8 @@ namespace ZenteTo.Views.Services
                                     // start inclusive and end exclusive by date, and visits
                                     // remain. With a window of Mar 05 to Apr 05, Apr 05 no longer
                                     // matches, and 4 of 4 visits used doesn't match either.
-                                    var cm = userSubscription.userSubscriptionTracker.FirstOrDefault(t => t.UserSubscriptionId == userSubscription.userSubscription.UserSubscriptionId && t.SubscriptionServiceId == ss.SubscriptionServiceId && t.MonthStartDate.Date <= DateTime.Now.Date && t.MonthEndDate.Date > DateTime.Now.Date && t.Visited < t.TotalVisitPerMonth);
-                                    if (cm != null)
+                                    var tracker = userSubscription.userSubscriptionTracker.FirstOrDefault(t => t.UserSubscriptionId == userSubscription.userSubscription.UserSubscriptionId && t.SubscriptionServiceId == ss.SubscriptionServiceId && t.MonthStartDate.Date <= DateTime.Now.Date && t.MonthEndDate.Date > DateTime.Now.Date && t.Visited < t.TotalVisitPerMonth);
+                                    if (tracker != null)
                                     {
                                         return true;
                                     }
@@ -196,13 +196,13 @@ namespace ZenteTo.Views.Services
                                         var ss = userSubscription.SubscriptionServices.FirstOrDefault(s => s.MedicalServiceId == medicalServiceId);
                                         if(ss!=null)
                                         {
-                                            var cm = userSubscription.userSubscriptionTracker.FirstOrDefault(t => t.UserSubscriptionId == userSubscription.userSubscription.UserSubscriptionId && t.SubscriptionServiceId == ss.SubscriptionServiceId && t.MonthStartDate.Date <= DateTime.Now.Date && t.MonthEndDate.Date > DateTime.Now.Date && t.Visited < t.TotalVisitPerMonth);
-                                            if (cm!=null)
+                                            var tracker = userSubscription.userSubscriptionTracker.FirstOrDefault(t => t.UserSubscriptionId == userSubscription.userSubscription.UserSubscriptionId && t.SubscriptionServiceId == ss.SubscriptionServiceId && t.MonthStartDate.Date <= DateTime.Now.Date && t.MonthEndDate.Date > DateTime.Now.Date && t.Visited < t.TotalVisitPerMonth);
+                                            if (tracker!=null)
                                             {
                                                 // Visited is always less than TotalVisitPerMonth
                                                 // here because of the filter, so "4/4" never
                                                 // appears.
-                                                return "Requested "+ cm.Visited.ToString() + "/" + cm.TotalVisitPerMonth.ToString();
+                                                return "Requested "+ tracker.Visited.ToString() + "/" + tracker.TotalVisitPerMonth.ToString();
                                             }
                                         }
                                     }                                
@@ -234,10 +234,10 @@ namespace ZenteTo.Views.Services
                                 var ss = userSubscription.SubscriptionServices.FirstOrDefault(s => s.MedicalServiceId == medicalServiceId);
                                 if(ss!=null)
                                 {
-                                    var cm = userSubscription.userSubscriptionTracker.FirstOrDefault(t => t.UserSubscriptionId == userSubscription.userSubscription.UserSubscriptionId && t.SubscriptionServiceId == ss.SubscriptionServiceId && t.MonthStartDate.Date <= DateTime.Now.Date && t.MonthEndDate.Date > DateTime.Now.Date && t.Visited < t.TotalVisitPerMonth);
-                                    if (cm != null)
+                                    var tracker = userSubscription.userSubscriptionTracker.FirstOrDefault(t => t.UserSubscriptionId == userSubscription.userSubscription.UserSubscriptionId && t.SubscriptionServiceId == ss.SubscriptionServiceId && t.MonthStartDate.Date <= DateTime.Now.Date && t.MonthEndDate.Date > DateTime.Now.Date && t.Visited < t.TotalVisitPerMonth);
+                                    if (tracker != null)
                                     {
-                                        return cm.MonthStartDate.ToString("MMM dd") +" to "+ cm.MonthEndDate.ToString("MMM dd");
+                                        return tracker.MonthStartDate.ToString("MMM dd") +" to "+ tracker.MonthEndDate.ToString("MMM dd");
                                     }
                                 }                                                                
                             }                                
@@ -270,8 +270,8 @@ namespace ZenteTo.Views.Services
                                 {
                                     if (userSubscription.userSubscriptionTracker != null && userSubscription.userSubscriptionTracker.Count > 0)
                                     {
-                                        var cm = userSubscription.userSubscriptionTracker.FirstOrDefault(t => t.UserSubscriptionId == userSubscription.userSubscription.UserSubscriptionId && t.SubscriptionServiceId == ss.SubscriptionServiceId && t.MonthStartDate.Date <= DateTime.Now.Date && t.MonthEndDate.Date > DateTime.Now.Date && t.Visited < t.TotalVisitPerMonth);
-                                        if (cm != null)
+                                        var tracker = userSubscription.userSubscriptionTracker.FirstOrDefault(t => t.UserSubscriptionId == userSubscription.userSubscription.UserSubscriptionId && t.SubscriptionServiceId == ss.SubscriptionServiceId && t.MonthStartDate.Date <= DateTime.Now.Date && t.MonthEndDate.Date > DateTime.Now.Date && t.Visited < t.TotalVisitPerMonth);
+                                        if (tracker != null)
                                         {
                                             return TextDecorations.Strikethrough;
                                         }

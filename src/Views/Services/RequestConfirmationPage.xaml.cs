@@ -172,8 +172,8 @@ namespace ZenteTo.Views.Services
             if (tappedFrame.GestureRecognizers.Count > 0)
             {
                 var tapRecoginzer = (TapGestureRecognizer)tappedFrame.GestureRecognizers[0];
-                var userFrame = (DependantInformation)tapRecoginzer.CommandParameter;
-                var userId = userFrame.UserId;
+                var dependant = (DependantInformation)tapRecoginzer.CommandParameter;
+                var userId = dependant.UserId;
                 if (!int.TryParse(NumberOfVisit.Text, out _)) { await DisplayAlert("", "Please enter the number of visits.", "Ok"); return; }
                 int numberOfVisit = int.Parse(NumberOfVisit.Text);
                 await Navigation.PushAsync(new SearchLocationPage(_medicalService, userId, -1, numberOfVisit));

@@ -49,9 +49,9 @@ namespace ZenteTo.Views.Services
                 // with baseURL; logos already absolute are left as they are.
                 if (item.Logo.StartsWith("~"))
                 {
-                    var str = item.Logo.Replace("\\", "/");
-                    str = str.Remove(0, 1);
-                    var st = baseURL + str;
+                    var logoPath = item.Logo.Replace("\\", "/");
+                    logoPath = logoPath.Remove(0, 1);
+                    var st = baseURL + logoPath;
                     item.Logo = st;
                 }
             }

@@ -54,7 +54,7 @@ namespace ZenteTo.Views.Services
 
                 foreach (var subscription in _subscriptions)
                 {
-                    string tempServices = "";
+                    string servicesText = "";
 
                     // Each plan service is listed by looking up its medical service; services with
                     // no match are skipped silently.
@@ -68,11 +68,11 @@ namespace ZenteTo.Views.Services
                             // listed.
                             if (medService.IsAdditionalService)
                             {
-                                tempServices += "# " + medService.Name + "\n";
+                                servicesText += "# " + medService.Name + "\n";
                             }
                             else
                             {
-                                tempServices += "# " + medService.Name + ": " + subservice.MonthlyVisit + "x a month \n";
+                                servicesText += "# " + medService.Name + ": " + subservice.MonthlyVisit + "x a month \n";
                             }
                         }   
                     }
@@ -84,10 +84,10 @@ namespace ZenteTo.Views.Services
                         // trailing zeros drop from the printed rate: 15.00m becomes "15" and
                         // 12.50m becomes "12.5".
                         var discount = subscription.subscriptionPlan.OtherServiceDiscountRate / 1.0000000000000000000000000000m;
-                        tempServices += "# " + discount.ToString() + "% discount on other services";
+                        servicesText += "# " + discount.ToString() + "% discount on other services";
                     }
 
-                    subscription.subscription_services = tempServices;
+                    subscription.subscription_services = servicesText;
 
                     //left days
                     subscription.left_days = (subscription.userSubscription.EndDate - DateTime.Now).Days;

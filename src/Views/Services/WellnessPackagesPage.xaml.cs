@@ -45,14 +45,14 @@ namespace ZenteTo.Views.Services
         public async void setPackages()
         {
             await PopupNavigation.PushAsync(new WaitingPopup("Loading Packages..."), false);
-            var list = await _apiServices.GetPackages();
-            if(list != null)
+            var packages = await _apiServices.GetPackages();
+            if(packages != null)
             {
                 var number = await SecureStorage.GetAsync("PhoneNumber");
-                foreach(var x in list)
+                foreach(var package in packages)
                 {
                     // Counts Items per package, so a package with a null Items list throws here.
-                    x.Descriptions = x.Items.Count().ToString() + " Services";
+                    package.Descriptions = package.Items.Count().ToString() + " Services";
 
                     if(number != null)
                     {
@@ -62,17 +62,17 @@ namespace ZenteTo.Views.Services
                         if(number.StartsWith("+251") || number.StartsWith("09"))
                         {
 
-                            x.SelectedPrice = x.Price;
-                            x.SelectedCurrency = "ETB";
+                            package.SelectedPrice = package.Price;
+                            package.SelectedCurrency = "ETB";
                             // Skips the USD assignment so the local price is kept.
                             continue;
                         }
                     }
 
-                    x.SelectedPrice = x.PriceInUSD;
-                    x.SelectedCurrency = "USD";
+                    package.SelectedPrice = package.PriceInUSD;
+                    package.SelectedCurrency = "USD";
                 }
-                listPackages.ItemsSource = list;
+                listPackages.ItemsSource = packages;
             }
             // The loading popup is always dismissed, even when the list is null; a failure while
             // popping is ignored.
