@@ -51,8 +51,7 @@ namespace ZenteTo.Views.Services
                 {
                     var logoPath = item.Logo.Replace("\\", "/");
                     logoPath = logoPath.Remove(0, 1);
-                    var st = baseURL + logoPath;
-                    item.Logo = st;
+                    item.Logo = baseURL + logoPath;
                 }
             }
             // ItemsSource is assigned only after the logo rewrite so the images bind to the final

@@ -240,8 +240,7 @@ namespace ZenteTo.Views.Services
                 IsVisible = false,
                 Orientation = StackOrientation.Horizontal
             };
-            var callTemplate = CreateCallTemplate();
-            BindableLayout.SetItemTemplate(callListLayout, callTemplate);
+            BindableLayout.SetItemTemplate(callListLayout, CreateCallTemplate());
             callsContainer.Content = callListLayout;
             RequestLayout.Children.Add(callsContainer);
 
@@ -277,8 +276,7 @@ namespace ZenteTo.Views.Services
 
             requestList = new PanCardView.CarouselView { IndicatorView = requestListIndicator };
             requestList.SetBinding(PanCardView.CardsView.ItemsSourceProperty, "ServiceList");
-            var serviceTemplate = CreateServiceTemplate();
-            requestList.ItemTemplate = serviceTemplate;
+            requestList.ItemTemplate = CreateServiceTemplate();
             requestList.Children.Add(new LeftArrowControl
             {
                 Margin = new Thickness(-10),
@@ -335,8 +333,7 @@ namespace ZenteTo.Views.Services
 
             subscriptionList = new PanCardView.CarouselView { IndicatorView = SubscriptonListIndicator };
             subscriptionList.SetBinding(PanCardView.CardsView.ItemsSourceProperty, "SubscriptionPlans");
-            var subscriptionTemplate = new DataTemplate(CreateSubscriptionPlanView);
-            subscriptionList.ItemTemplate = subscriptionTemplate;
+            subscriptionList.ItemTemplate = new DataTemplate(CreateSubscriptionPlanView);
             subscriptionList.Children.Add(new LeftArrowControl
             {
                 Margin = new Thickness(-10),
