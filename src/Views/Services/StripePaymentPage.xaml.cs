@@ -185,7 +185,7 @@ namespace ZenteTo.Views.Services
         {
             // The mask inserts hyphens, so they are stripped before matching. Each pattern needs
             // about seven digits before a brand is shown.
-            var currentText = CardNumber.Text.ToString().Replace("-", string.Empty);
+            var currentText = CardNumber.Text.Replace("-", string.Empty);
 
             if (visaRegex.IsMatch(currentText))
             {
