@@ -13,12 +13,12 @@ namespace ZenteTo.Views.Services
         /// Kept because Subscribe needs the package after construction; it holds the same instance
         /// the page binds to, so edits through either reference show in both.
         /// </summary>
-        private SubscriptionPlanInformation _subscriptionInformation;
+        private SubscriptionPlanInformation _subscriptionPlanInformation;
         public HomeCarePackageDetailsPage(SubscriptionPlanInformation subscriptionPlanInformation)
         {
             InitializeComponent();
 
-            _subscriptionInformation = subscriptionPlanInformation;
+            _subscriptionPlanInformation = subscriptionPlanInformation;
 
             // Bind the package data to the UI
             BindingContext = subscriptionPlanInformation;
@@ -48,9 +48,9 @@ namespace ZenteTo.Views.Services
         private void SubscribeToServiceClicked(object sender, EventArgs e)
         {
             // Without a package the Subscribe tap does nothing, so the user stays on this page.
-            if (_subscriptionInformation != null)
+            if (_subscriptionPlanInformation != null)
             {
-                var subscriptionPage = new SelectSubscriptionPlanPage(_subscriptionInformation);
+                var subscriptionPage = new SelectSubscriptionPlanPage(_subscriptionPlanInformation);
                 // The push is not awaited, so a quick second tap can open a second plan page.
                 Navigation.PushAsync(subscriptionPage);
             }

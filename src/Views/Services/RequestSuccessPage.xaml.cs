@@ -22,7 +22,7 @@ namespace ZenteTo.Views.Services
         MedicalServiceRequest msr = new MedicalServiceRequest();
         double myLatitude;
         double myLongitude;
-        ActiveHcp onehcp;
+        ActiveHcp firstActiveHcp;
         string userId;
         RequestInfo currentRequestInfo;
         string requestType;
@@ -172,7 +172,7 @@ namespace ZenteTo.Views.Services
                     }
                     // Keeps the first provider in the server's order. It is only set when the list
                     // is non-empty.
-                    onehcp = activeHcps[0];
+                    firstActiveHcp = activeHcps[0];
                 }
 
             }

@@ -9,7 +9,7 @@ namespace ZenteTo.Views.Services
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SubscriptionSuccessPage : ContentPage
     {
-        public SubscriptionSuccessPage(SubscribedService sbs, MedicalService medicalService, SubscriptionPlanInformation spI)
+        public SubscriptionSuccessPage(SubscribedService subscribedService, MedicalService medicalService, SubscriptionPlanInformation subscriptionPlanInformation)
         {
             InitializeComponent();
         }
