@@ -30,6 +30,7 @@ namespace ZenteTo.Views.Services
             setCurrencies();
             userSubscriptionPayment = usp;
             userMedicalPackagePayment = _userMedicalPackagePayment;
+            var decimalConverter = new DecimalTrailingConverter();
             if (usp!=null)
             {
                 TOTAL_FEE = DecimalConverter(usp.TotalFee); SELECTED_CURRENCY = usp.Currency;
@@ -86,7 +87,7 @@ namespace ZenteTo.Views.Services
         {
             if (value % 1 == 0)
             {
-               return value / 1.0000000000000000000000000000m;
+               return value = value / 1.0000000000000000000000000000m;
             }
             return Convert.ToDecimal(string.Format("{0:F2}", value));
         }
@@ -100,11 +101,13 @@ namespace ZenteTo.Views.Services
                 await DisplayAlert("", "Payment failed. Check your information and try again.", "Ok");
                 return;
             }
+            var ccnumber = CardNumber.Text;
             // This assumes the "##/##" mask, so the month is before the slash and the year is a
             // two-digit value after it. Convert.ToInt64 would throw on empty or non-digit text, so
             // such a month or year is refused above.
             var exp_month = expiry.Split('/')[0];
             var exp_year = expiry.Split('/')[1];
+            var cvv = CVV.Text;
 
 
             // The waiting popup opens before the request is sent. The try at the end closes every
@@ -185,7 +188,7 @@ namespace ZenteTo.Views.Services
         {
             // The mask inserts hyphens, so they are stripped before matching. Each pattern needs
             // about seven digits before a brand is shown.
-            var currentText = CardNumber.Text.Replace("-", string.Empty);
+            var currentText = CardNumber.Text.ToString().Replace("-", string.Empty);
 
             if (visaRegex.IsMatch(currentText))
             {
