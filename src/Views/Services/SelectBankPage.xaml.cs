@@ -49,10 +49,9 @@ namespace ZenteTo.Views.Services
                 // with baseURL; logos already absolute are left as they are.
                 if (item.Logo.StartsWith("~"))
                 {
-                    var str = item.Logo.Replace("\\", "/");
-                    str = str.Remove(0, 1);
-                    var st = baseURL + str;
-                    item.Logo = st;
+                    var logoPath = item.Logo.Replace("\\", "/");
+                    logoPath = logoPath.Remove(0, 1);
+                    item.Logo = baseURL + logoPath;
                 }
             }
             // ItemsSource is assigned only after the logo rewrite so the images bind to the final
@@ -77,14 +76,14 @@ namespace ZenteTo.Views.Services
         {
             // Deselection gives an empty CurrentSelection, so the earlier bank and visible
             // description stay in place.
-            var status = e.CurrentSelection.FirstOrDefault() as Bank;
-            if (status != null)
+            var bank = e.CurrentSelection.FirstOrDefault() as Bank;
+            if (bank != null)
             {
-                SELECTED_BANK = status;
+                SELECTED_BANK = bank;
                 Amount.Text = this.TOTAL_AMOUNT.ToString();
                 // The description spans bind Name and WelrenexAccountNumber from the selected
                 // Bank.
-                DescriptionLayout.BindingContext = status;
+                DescriptionLayout.BindingContext = bank;
                 DescriptionLayout.IsVisible = true;
             }
         }
