@@ -58,7 +58,7 @@ namespace ZenteTo.Views.Menus
 
                 return grid;
             });
-            BindableLayout.SetItemTemplate(OrderedLabs, new DataTemplate(new lk().LoadDataTemplate));
+            BindableLayout.SetItemTemplate(OrderedLabs, new DataTemplate(new LabCardTemplate().LoadDataTemplate));
             BindableLayout.SetItemTemplate(OrderedImages, new DataTemplate(LoadImagingResultTemplate));
             BindableLayout.SetItemTemplate(AppointmentsView, new DataTemplate(CreateHistoryItemView));
         }

@@ -4,7 +4,7 @@ namespace ZenteTo.Views.Menus
 {
     public partial class MedicalHistoryDetailPage : ContentPage
     {
-        private sealed partial class lk
+        private sealed partial class LabCardTemplate
         {
             /// <summary>
             /// Builds one card view per lab entry; every text comes from bindings, so the returned
@@ -20,32 +20,32 @@ namespace ZenteTo.Views.Menus
                 StackLayout mainStack = new StackLayout();
                 mainStack.SetValue(StackLayout.OrientationProperty, StackOrientation.Vertical);
 
-                Label labelTest = new Label();
-                labelTest.SetValue(Label.FontSizeProperty, 14d);
+                Label countLabel = new Label();
+                countLabel.SetValue(Label.FontSizeProperty, 14d);
                 // EndAndExpand pushes the position number to the right edge of the card, above the
                 // name row.
-                labelTest.SetValue(View.HorizontalOptionsProperty, LayoutOptions.EndAndExpand);
+                countLabel.SetValue(View.HorizontalOptionsProperty, LayoutOptions.EndAndExpand);
                 // Count is shown as "Lab {0}", e.g. a Count of 3 reads "Lab 3"; StringFormat is
                 // applied only to the bound value, so a null Count leaves the label without text.
-                labelTest.SetBinding(Label.TextProperty, new Binding("Count", stringFormat: "Lab {0}"));
+                countLabel.SetBinding(Label.TextProperty, new Binding("Count", stringFormat: "Lab {0}"));
                 // The resource lookup indexes Application.Current.Resources directly and throws if
                 // "PrimaryDarkColor" is not defined in the app resources.
-                labelTest.SetValue(Label.TextColorProperty, Application.Current.Resources["PrimaryDarkColor"]);
-                mainStack.Children.Add(labelTest);
+                countLabel.SetValue(Label.TextColorProperty, Application.Current.Resources["PrimaryDarkColor"]);
+                mainStack.Children.Add(countLabel);
 
                 StackLayout secondStack = new StackLayout();
                 secondStack.SetValue(StackLayout.OrientationProperty, StackOrientation.Horizontal);
 
-                Label labelTest1 = new Label();
-                labelTest1.SetValue(Label.FontAttributesProperty, FontAttributes.Bold);
-                labelTest1.SetValue(Label.FontSizeProperty, 14d);
-                labelTest1.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Fill);
+                Label nameLabel = new Label();
+                nameLabel.SetValue(Label.FontAttributesProperty, FontAttributes.Bold);
+                nameLabel.SetValue(Label.FontSizeProperty, 14d);
+                nameLabel.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Fill);
                 // The lab name and the reference range are limited to two lines; longer texts are
                 // cut, which keeps card heights from growing without bound.
-                labelTest1.SetValue(Label.MaxLinesProperty, 2);
-                labelTest1.SetBinding(Label.TextProperty, new Binding("LabName"));
-                labelTest1.SetValue(Label.TextColorProperty, Application.Current.Resources["PrimaryColor"]);
-                secondStack.Children.Add(labelTest1);
+                nameLabel.SetValue(Label.MaxLinesProperty, 2);
+                nameLabel.SetBinding(Label.TextProperty, new Binding("LabName"));
+                nameLabel.SetValue(Label.TextColorProperty, Application.Current.Resources["PrimaryColor"]);
+                secondStack.Children.Add(nameLabel);
                 mainStack.Children.Add(secondStack);
 
                 Label remarkLabel = new Label();
