@@ -43,18 +43,18 @@ namespace ZenteTo.Views.Menus
                 // though it names Frame's property.
                 VisualStateManager.GetVisualStateGroups(grid).Add(groupCommonState);
                 // The frame stays transparent so the grid's light blue shows behind the label.
-                Frame labelNameFrame = new Frame { Padding = new Thickness(15, 10), BackgroundColor = Color.Transparent, BorderColor = Color.Transparent, CornerRadius = 0F, HorizontalOptions = LayoutOptions.Start };
+                Frame dateFrame = new Frame { Padding = new Thickness(15, 10), BackgroundColor = Color.Transparent, BorderColor = Color.Transparent, CornerRadius = 0F, HorizontalOptions = LayoutOptions.Start };
 
-                Label labelName = new Label();
-                labelName.FontAttributes = (FontAttributes)new FontAttributesConverter().ConvertFromInvariantString("Bold");
-                labelName.FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("14");
+                Label dateLabel = new Label();
+                dateLabel.FontAttributes = (FontAttributes)new FontAttributesConverter().ConvertFromInvariantString("Bold");
+                dateLabel.FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("14");
                 // This shows a date such as "Mar 05, 2021 02:30 PM".
-                labelName.SetBinding(Label.TextProperty, new Binding { StringFormat = "{0:MMM dd, yyyy hh:mm tt}", Path = "DateCreated" });
-                labelName.TextColor = Color.Gray;
-                labelName.VerticalOptions = LayoutOptions.CenterAndExpand;
+                dateLabel.SetBinding(Label.TextProperty, new Binding { StringFormat = "{0:MMM dd, yyyy hh:mm tt}", Path = "DateCreated" });
+                dateLabel.TextColor = Color.Gray;
+                dateLabel.VerticalOptions = LayoutOptions.CenterAndExpand;
 
-                labelNameFrame.Content = labelName;
-                grid.Children.Add(labelNameFrame);
+                dateFrame.Content = dateLabel;
+                grid.Children.Add(dateFrame);
 
                 return grid;
             });
