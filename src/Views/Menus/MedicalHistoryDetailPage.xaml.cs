@@ -56,37 +56,37 @@ namespace ZenteTo.Views.Menus
         /// Values 0 to 7 are the same record type codes used by setRecordDates and
         /// RecordDateSelected. Any other value leaves the title unchanged.
         /// </summary>
-        public void setPageTitle(int recordId)
+        public void setPageTitle(int recordTypeId)
         {
-            if (recordId == 0)
+            if (recordTypeId == 0)
             {
                 lblTitle.Text = "Vital Sign Records";
             }
-            else if (recordId == 1)
+            else if (recordTypeId == 1)
             {
                 lblTitle.Text = "Assessment Records";
             }
-            else if (recordId == 2)
+            else if (recordTypeId == 2)
             {
                 lblTitle.Text = "Plan Records";
             }
-            else if (recordId == 3)
+            else if (recordTypeId == 3)
             {
                 lblTitle.Text = "Laboratory Records";
             }
-            else if (recordId == 4)
+            else if (recordTypeId == 4)
             {
                 lblTitle.Text = "Imaging Records";
             }
-            else if (recordId == 5)
+            else if (recordTypeId == 5)
             {
                 lblTitle.Text = "Prescription Records";
             }
-            else if (recordId == 6)
+            else if (recordTypeId == 6)
             {
                 lblTitle.Text = "Appointment Records";
             }
-            else if (recordId == 7)
+            else if (recordTypeId == 7)
             {
                 lblTitle.Text = "Medical Summary";
             }
