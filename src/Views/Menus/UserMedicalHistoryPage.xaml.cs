@@ -245,13 +245,13 @@ namespace ZenteTo.Views.Menus
                     if(Prescriptions.Count > 0)
                     {
                         //add count to display per page
-                        int ss = 1;
+                        int count = 1;
 
                         foreach(Prescription pre in Prescriptions)
                         {
-                            pre.Count = ss;
+                            pre.Count = count;
 
-                            ss++;
+                            count++;
                         }
                     }
                 }                
