@@ -29,7 +29,7 @@ namespace ZenteTo.Views.Menus
 
             ObservableCollection<ImagingResultInfo> AllImages = new ObservableCollection<ImagingResultInfo>();
             ObservableCollection<ImagingResultInfo> Images = await _apiServices.GetImagingResults();
-            ObservableCollection<ImagingResultInfo> welrenexImages = await _apiServices.GetPDCImagingResults();
+            ObservableCollection<ImagingResultInfo> pdcImages = await _apiServices.GetPDCImagingResults();
 
             // The indicator is hidden only after both requests have finished, so it covers the
             // whole fetch.
@@ -60,9 +60,9 @@ namespace ZenteTo.Views.Menus
                     AllImages.Add(ImageInfo);
                 }
             }
-            if (welrenexImages != null && welrenexImages.Count > 0)
+            if (pdcImages != null && pdcImages.Count > 0)
             {
-                foreach (ImagingResultInfo ImageInfo in welrenexImages)
+                foreach (ImagingResultInfo ImageInfo in pdcImages)
                 {
                     ImageInfo.ImagingOrder.Logo = FormatLink(ImageInfo.ImagingOrder.Logo, pdcUrl);
 
