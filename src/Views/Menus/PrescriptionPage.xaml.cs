@@ -44,7 +44,7 @@ namespace ZenteTo.Views.Menus {
                 // Replaces the XAML binding on Prescriptions with the fetched list directly.
                 BindableLayout.SetItemsSource(PrescriptionListView, data);
                 var i = 0;
-                var medicalHistoryArray = new List<int>();
+                var medicalHistoryIds = new List<int>();
                 // Walks prescriptions newest medical history first, so the download list holds the
                 // five most recent distinct histories, e.g. ids 12,12,9,7,5,3,2 give 12,9,7,5,3.
                 foreach (var item in data.OrderByDescending(p => p.Prescription.MedicalHistoryId)) {
@@ -52,9 +52,9 @@ namespace ZenteTo.Views.Menus {
                         break;
                     // Several drugs share one medical history id and one PDF, so only the first
                     // drug of each id adds a link; the counter counts distinct ids, not drugs.
-                    if(!medicalHistoryArray.Contains(item.Prescription.MedicalHistoryId)) {
+                    if(!medicalHistoryIds.Contains(item.Prescription.MedicalHistoryId)) {
                         PrescriptionDownloads.Add(baseUrl+ "/PrescriptionGeneratePdf/Print?medicalHistoryId=" + item.Prescription.MedicalHistoryId.ToString());
-                        medicalHistoryArray.Add(item.Prescription.MedicalHistoryId);
+                        medicalHistoryIds.Add(item.Prescription.MedicalHistoryId);
                         i++;
                     }
                 }
