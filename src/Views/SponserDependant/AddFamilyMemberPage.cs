@@ -154,10 +154,10 @@ namespace ZenteTo.Views.SponserDependant
         /// </summary>
         void OnRelationSelected(object sender, SelectionChangedEventArgs e)
         {
-            var selectedBread = e.CurrentSelection.FirstOrDefault() as Relation;
-            if (selectedBread != null)
+            var selectedRelation = e.CurrentSelection.FirstOrDefault() as Relation;
+            if (selectedRelation != null)
             {
-                relation = selectedBread.Name;
+                relation = selectedRelation.Name;
                 EntryRelation.Text = "";
             }
         }
