@@ -111,17 +111,17 @@ namespace ZenteTo.Views.SponserDependant
         /// </summary>
         double GetPlaceholderDistance(Label control)
         {
-            double d = 0;
+            double distance = 0;
             if (Device.RuntimePlatform == "iOS")
             {
-                d = 0; ;
+                distance = 0; ;
             }
             else
             {
-                d = 10;
+                distance = 10;
             }
-            d = control.Height + d;
-            return d;
+            distance = control.Height + distance;
+            return distance;
         }
 
         private async void GdPicker_UnFocused(object sender, FocusEventArgs e)
