@@ -179,29 +179,29 @@ namespace ZenteTo.Views.SponserDependant
         /// </summary>
         private void btnBasicNext(object sender, EventArgs e)
         {
-            bool state = true;
+            bool requiredFieldsFilled = true;
 
             if (string.IsNullOrEmpty(FirstName.Text))
             {
-                state = false;
+                requiredFieldsFilled = false;
             }
             if (string.IsNullOrEmpty(FirstName.Text))
             {
-                state = false;
+                requiredFieldsFilled = false;
             }
             if (string.IsNullOrEmpty(LastName.Text))
             {
-                state = false;
+                requiredFieldsFilled = false;
             }
             if (GenderPicker.SelectedIndex == -1)
             {
-                state = false;
+                requiredFieldsFilled = false;
             }
             if (string.IsNullOrEmpty(lblDateOfBirth.Text))
             {
-                state = false;
+                requiredFieldsFilled = false;
             }
-            if (state)
+            if (requiredFieldsFilled)
             {
                 ErrorLabel.IsVisible = false;
                 BasicInfoLayout.IsVisible = false;

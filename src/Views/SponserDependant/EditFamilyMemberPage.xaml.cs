@@ -330,27 +330,27 @@ namespace ZenteTo.Views.SponserDependant
         }
         private void btnBasicNext(object sender, EventArgs e)
         {
-            // Despite the name, true means all required fields are filled. First name, last name,
+            // True means all required fields are filled. First name, last name,
             // gender and date of birth must be set before moving to the address step.
-            bool onError = true;
+            bool requiredFieldsFilled = true;
             if (string.IsNullOrEmpty(FirstName.Text))
             {
-                onError = false;
+                requiredFieldsFilled = false;
             }
             if (string.IsNullOrEmpty(LastName.Text))
             {
-                onError = false;
+                requiredFieldsFilled = false;
             }
             if (GenderPicker.SelectedIndex == -1)
             {
-                onError = false;
+                requiredFieldsFilled = false;
             }
             if (string.IsNullOrEmpty(lblDateOfBirth.Text))
             {
-                onError = false;
+                requiredFieldsFilled = false;
             }
 
-            if (onError)
+            if (requiredFieldsFilled)
             {
                 ErrorLabel.IsVisible = false;
                 BasicInfoLayout.IsVisible = false;
