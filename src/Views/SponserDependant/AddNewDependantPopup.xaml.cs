@@ -30,7 +30,7 @@ namespace ZenteTo.Views.SponserDependant
                 {
                     // Only the first character decides: "0911" shows the prefix and "abel" hides
                     // it.
-                    if(char.IsDigit(searchText.Text.ToString()[0]))
+                    if(char.IsDigit(searchText.Text[0]))
                     {
                         countryCode.IsVisible = true;
                     }
