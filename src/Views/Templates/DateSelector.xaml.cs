@@ -18,7 +18,7 @@ namespace ZenteTo.Views.Templates
         /// The header starts on today's date until the user taps a value. The day here is unpadded
         /// (for example "5"), while list items are padded ("05").
         /// </summary>
-        string selectedDate = DateTime.Now.Day.ToString();
+        string selectedDay = DateTime.Now.Day.ToString();
         string selectedMonth = DateTime.Now.ToString("MMM", System.Globalization.CultureInfo.InvariantCulture);
         string selectedYear = DateTime.Now.Year.ToString();
         /// <summary>
@@ -54,7 +54,7 @@ namespace ZenteTo.Views.Templates
             // Produces text like "Mar 05 2024". This exact string is what DateConfirmed sends. A
             // day past the month's end (Feb 31) is shown as the month's last day (Feb 28).
             int monthDays = DateTime.DaysInMonth(int.Parse(selectedYear), Months.IndexOf(selectedMonth) + 1);
-            string day = int.Parse(selectedDate) > monthDays ? monthDays.ToString() : selectedDate;
+            string day = int.Parse(selectedDay) > monthDays ? monthDays.ToString() : selectedDay;
             this.lblSelectedDay.Text = selectedMonth + " " + day + " " + selectedYear;
         }
 
@@ -92,7 +92,7 @@ namespace ZenteTo.Views.Templates
             var label = sender as Label;
             label.TextColor = Xamarin.Forms.Color.DarkGreen;
             this.lastDayLabel = label;
-            this.selectedDate = label.Text;
+            this.selectedDay = label.Text;
             setDay();
 
         }
