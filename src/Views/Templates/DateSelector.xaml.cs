@@ -124,10 +124,9 @@ namespace ZenteTo.Views.Templates
 
         private async void DateConfirmed(object sender, EventArgs e)
         {
-            var date_selected = this.lblSelectedDay.Text;
             // Subscribers to "bd" receive the header text, not a DateTime, so they must parse the
             // "MMM d yyyy" form.
-            MessagingCenter.Send<DateSelector, string>(this, "bd", date_selected.ToString());
+            MessagingCenter.Send<DateSelector, string>(this, "bd", this.lblSelectedDay.Text);
             // Closes every open popup, not only this one.
             await PopupNavigation.PopAllAsync();
 
