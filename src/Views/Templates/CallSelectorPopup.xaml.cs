@@ -1,8 +1,11 @@
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms.Xaml;
+
 namespace ZenteTo.Views.Templates {
 	
 	
-	[global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-	public partial class CallSelectorPopup : global::Rg.Plugins.Popup.Pages.PopupPage {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class CallSelectorPopup : PopupPage {
 		
 		/// <summary>
 		/// Visual content and scale-in/out animation come from the paired XAML file.
