@@ -111,17 +111,17 @@ namespace ZenteTo.Views.SponserDependant
         /// </summary>
         double GetPlaceholderDistance(Label control)
         {
-            double d = 0;
+            double distance = 0;
             if (Device.RuntimePlatform == "iOS")
             {
-                d = 0; ;
+                distance = 0; ;
             }
             else
             {
-                d = 10;
+                distance = 10;
             }
-            d = control.Height + d;
-            return d;
+            distance = control.Height + distance;
+            return distance;
         }
 
         private async void GdPicker_UnFocused(object sender, FocusEventArgs e)
@@ -154,10 +154,10 @@ namespace ZenteTo.Views.SponserDependant
         /// </summary>
         void OnRelationSelected(object sender, SelectionChangedEventArgs e)
         {
-            var selectedBread = e.CurrentSelection.FirstOrDefault() as Relation;
-            if (selectedBread != null)
+            var selectedRelation = e.CurrentSelection.FirstOrDefault() as Relation;
+            if (selectedRelation != null)
             {
-                relation = selectedBread.Name;
+                relation = selectedRelation.Name;
                 EntryRelation.Text = "";
             }
         }
@@ -179,29 +179,29 @@ namespace ZenteTo.Views.SponserDependant
         /// </summary>
         private void btnBasicNext(object sender, EventArgs e)
         {
-            bool state = true;
+            bool requiredFieldsFilled = true;
 
             if (string.IsNullOrEmpty(FirstName.Text))
             {
-                state = false;
+                requiredFieldsFilled = false;
             }
             if (string.IsNullOrEmpty(FirstName.Text))
             {
-                state = false;
+                requiredFieldsFilled = false;
             }
             if (string.IsNullOrEmpty(LastName.Text))
             {
-                state = false;
+                requiredFieldsFilled = false;
             }
             if (GenderPicker.SelectedIndex == -1)
             {
-                state = false;
+                requiredFieldsFilled = false;
             }
             if (string.IsNullOrEmpty(lblDateOfBirth.Text))
             {
-                state = false;
+                requiredFieldsFilled = false;
             }
-            if (state)
+            if (requiredFieldsFilled)
             {
                 ErrorLabel.IsVisible = false;
                 BasicInfoLayout.IsVisible = false;
