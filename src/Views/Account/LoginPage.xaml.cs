@@ -95,21 +95,21 @@ namespace ZenteTo.Views.Account
             String userName = UserName.Text;
             String password = Password.Text;
 
-            // Despite their names, these flags are true when the field has text. Login proceeds
+            // These flags are true when the field has text. Login proceeds
             // only when both are true.
-            bool incorrectPassword = false;
-            bool incorrectUserName = false;
+            bool validPassword = false;
+            bool validUserName = false;
 
             if (string.IsNullOrEmpty(userName))
             {
                 loginError.HeightRequest = 20;
                 loginError.Text = "Insert Your UserName to login";
-                incorrectUserName = false;
+                validUserName = false;
             }
             else
             {
                 loginError.HeightRequest = 0;
-                incorrectUserName = true;
+                validUserName = true;
             }
 
             // The password check runs after the username check, so when both fields are empty the
@@ -118,21 +118,21 @@ namespace ZenteTo.Views.Account
             {
                 loginError.HeightRequest = 20;
                 loginError.Text = "Insert Your Password to login";
-                incorrectPassword = false;
+                validPassword = false;
             }
             else
             {
                 // Hide the error only if the username passed, so a username error set above stays
                 // visible.
-                if (incorrectUserName)
+                if (validUserName)
                 {
                     loginError.HeightRequest = 0;
                 }
-                incorrectPassword = true;
+                validPassword = true;
             }
 
 
-            if (incorrectUserName && incorrectPassword)
+            if (validUserName && validPassword)
             {
                 busyIndicator.IsRunning = true;
                 busyIndicator.IsVisible = true;
