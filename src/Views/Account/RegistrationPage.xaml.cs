@@ -165,7 +165,7 @@ namespace ZenteTo.Views.Account
 				{
 					BirthDatePlaceholderLabel.TextColor = Color.Gray;
 					BirthDateFrame.BackgroundColor = Color.White;
-					Label control = (Label)BirthDatePlaceholderLabel;
+					Label control = BirthDatePlaceholderLabel;
 					double distantion = GetPlaceholderDistance(control);
 					// Lifting by the label's own height puts the placeholder just above the entry,
 					// so a 20-unit label moves to y = -20 over 250 ms.
@@ -193,7 +193,7 @@ namespace ZenteTo.Views.Account
 		private async void UserNameTextBox_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
 		{
 			UserNamePlaceholderLabel.TextColor = Color.Gray;
-			Label control = (Label)UserNamePlaceholderLabel;
+			Label control = UserNamePlaceholderLabel;
 			double distantion = GetPlaceholderDistance(control);
 			await control.TranslateTo(0, -distantion, 250);
 		}
@@ -231,7 +231,7 @@ namespace ZenteTo.Views.Account
 		private async void FirstNameTextBox_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
 		{
 			FirstNamePlaceholderLabel.TextColor = Color.Gray;
-			Label control = (Label)FirstNamePlaceholderLabel;
+			Label control = FirstNamePlaceholderLabel;
 			double distantion = GetPlaceholderDistance(control);
 			await control.TranslateTo(0, -distantion, 250);
 		}
@@ -265,7 +265,7 @@ namespace ZenteTo.Views.Account
 		private async void LastNameTextBox_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
 		{
 			LastNamePlaceholderLabel.TextColor = Color.Gray;
-			Label control = (Label)LastNamePlaceholderLabel;
+			Label control = LastNamePlaceholderLabel;
 			double distantion = GetPlaceholderDistance(control);
 			await control.TranslateTo(0, -distantion, 250);
 		}
@@ -299,7 +299,7 @@ namespace ZenteTo.Views.Account
 		private async void EmailTextBox_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
 		{
 			EmailPlaceholderLabel.TextColor = Color.Gray;
-			Label control = (Label)EmailPlaceholderLabel;
+			Label control = EmailPlaceholderLabel;
 			double distantion = GetPlaceholderDistance(control);
 			await control.TranslateTo(0, -distantion, 250);
 		}
@@ -333,7 +333,7 @@ namespace ZenteTo.Views.Account
 		private async void PasswordTextBox_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
 		{
 			PasswordPlaceholderLabel.TextColor = Color.Gray;
-			Label control = (Label)PasswordPlaceholderLabel;
+			Label control = PasswordPlaceholderLabel;
 			double distantion = GetPlaceholderDistance(control);
 			await control.TranslateTo(0, -distantion, 250);
 		}
@@ -373,7 +373,7 @@ namespace ZenteTo.Views.Account
 		private async void ConfirmPasswordTextBox_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
 		{
 			ConfirmPasswordPlaceholderLabel.TextColor = Color.Gray;
-			Label control = (Label)ConfirmPasswordPlaceholderLabel;
+			Label control = ConfirmPasswordPlaceholderLabel;
 			double distantion = GetPlaceholderDistance(control);
 			await control.TranslateTo(0, -distantion, 250);
 		}
