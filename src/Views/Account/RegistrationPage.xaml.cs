@@ -166,10 +166,10 @@ namespace ZenteTo.Views.Account
 					BirthDatePlaceholderLabel.TextColor = Color.Gray;
 					BirthDateFrame.BackgroundColor = Color.White;
 					Label control = BirthDatePlaceholderLabel;
-					double distantion = GetPlaceholderDistance(control);
+					double placeholderDistance = GetPlaceholderDistance(control);
 					// Lifting by the label's own height puts the placeholder just above the entry,
 					// so a 20-unit label moves to y = -20 over 250 ms.
-					await control.TranslateTo(0, -distantion, 250);
+					await control.TranslateTo(0, -placeholderDistance, 250);
 				}
 				else
 				{
@@ -194,8 +194,8 @@ namespace ZenteTo.Views.Account
 		{
 			UserNamePlaceholderLabel.TextColor = Color.Gray;
 			Label control = UserNamePlaceholderLabel;
-			double distantion = GetPlaceholderDistance(control);
-			await control.TranslateTo(0, -distantion, 250);
+			double placeholderDistance = GetPlaceholderDistance(control);
+			await control.TranslateTo(0, -placeholderDistance, 250);
 		}
 
 		private async void UserNameTextBox_Unfocused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
@@ -232,8 +232,8 @@ namespace ZenteTo.Views.Account
 		{
 			FirstNamePlaceholderLabel.TextColor = Color.Gray;
 			Label control = FirstNamePlaceholderLabel;
-			double distantion = GetPlaceholderDistance(control);
-			await control.TranslateTo(0, -distantion, 250);
+			double placeholderDistance = GetPlaceholderDistance(control);
+			await control.TranslateTo(0, -placeholderDistance, 250);
 		}
 
 		private async void FirstNameTextBox_Unfocused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
@@ -266,8 +266,8 @@ namespace ZenteTo.Views.Account
 		{
 			LastNamePlaceholderLabel.TextColor = Color.Gray;
 			Label control = LastNamePlaceholderLabel;
-			double distantion = GetPlaceholderDistance(control);
-			await control.TranslateTo(0, -distantion, 250);
+			double placeholderDistance = GetPlaceholderDistance(control);
+			await control.TranslateTo(0, -placeholderDistance, 250);
 		}
 
 		private async void LastNameTextBox_Unfocused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
@@ -300,8 +300,8 @@ namespace ZenteTo.Views.Account
 		{
 			EmailPlaceholderLabel.TextColor = Color.Gray;
 			Label control = EmailPlaceholderLabel;
-			double distantion = GetPlaceholderDistance(control);
-			await control.TranslateTo(0, -distantion, 250);
+			double placeholderDistance = GetPlaceholderDistance(control);
+			await control.TranslateTo(0, -placeholderDistance, 250);
 		}
 
 		private async void EmailTextBox_Unfocused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
@@ -316,10 +316,10 @@ namespace ZenteTo.Views.Account
 
 		private async void PhoneNumberTextBox_Unfocused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
 		{
-			string str = PhoneNumber.Text;
+			string phoneNumber = PhoneNumber.Text;
 			// Needs at least 8 characters, all digits, so "1234567" or "+12345678" marks the
 			// frame.
-			if(string.IsNullOrEmpty(str) || str.Length < 8 || !str.All(char.IsDigit))
+			if(string.IsNullOrEmpty(phoneNumber) || phoneNumber.Length < 8 || !phoneNumber.All(char.IsDigit))
 			{
 				PhoneNumberFrame.BackgroundColor = Color.FromHex("FFCCCB");
 			}
@@ -334,8 +334,8 @@ namespace ZenteTo.Views.Account
 		{
 			PasswordPlaceholderLabel.TextColor = Color.Gray;
 			Label control = PasswordPlaceholderLabel;
-			double distantion = GetPlaceholderDistance(control);
-			await control.TranslateTo(0, -distantion, 250);
+			double placeholderDistance = GetPlaceholderDistance(control);
+			await control.TranslateTo(0, -placeholderDistance, 250);
 		}
 
 		private async void PasswordTextBox_Unfocused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
@@ -374,8 +374,8 @@ namespace ZenteTo.Views.Account
 		{
 			ConfirmPasswordPlaceholderLabel.TextColor = Color.Gray;
 			Label control = ConfirmPasswordPlaceholderLabel;
-			double distantion = GetPlaceholderDistance(control);
-			await control.TranslateTo(0, -distantion, 250);
+			double placeholderDistance = GetPlaceholderDistance(control);
+			await control.TranslateTo(0, -placeholderDistance, 250);
 		}
 
 		private async void ConfirmPasswordTextBox_Unfocused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
@@ -410,13 +410,13 @@ namespace ZenteTo.Views.Account
 		/// </summary>
 		private void NextBasic(System.Object sender, System.EventArgs e)
 		{
-			bool valid1 = false;
+			bool validUserName = false;
 			string msg = validatelabel("Username", UserName.Text);
 			if (msg == "ok")
 			{
 				UserNamePlaceholderLabel.Text = "Username";
 				UserNameFrame.BackgroundColor = Color.White;
-				valid1 = true;
+				validUserName = true;
 			}
 			else
 			{
@@ -426,13 +426,13 @@ namespace ZenteTo.Views.Account
 			}
 
 			//FIRST
-			bool valid2 = false;
+			bool validFirstName = false;
 			msg = validatelabel("First Name", FirstName.Text);
 			if (msg == "ok")
 			{
 				FirstNamePlaceholderLabel.Text = "First Name";
 				FirstNameFrame.BackgroundColor = Color.White;
-				valid2 = true;
+				validFirstName = true;
 			}
 			else
 			{
@@ -442,13 +442,13 @@ namespace ZenteTo.Views.Account
 			}
 
 			//LAST
-			bool valid3 = false;
+			bool validLastName = false;
 			msg = validatelabel("Last Name", LastName.Text);
 			if (msg == "ok")
 			{
 				LastNamePlaceholderLabel.Text = "Last Name";
 				LastNameFrame.BackgroundColor = Color.White;
-				valid3 = true;
+				validLastName = true;
 			}
 			else
 			{
@@ -460,12 +460,12 @@ namespace ZenteTo.Views.Account
 			//Email is optional - no validation
 
 			//PhoneNumber
-			bool valid4 = false;
+			bool validPhoneNumber = false;
 			// Digits only and length 8 or more, the same rule as the unfocus check above.
 			if (!string.IsNullOrEmpty(PhoneNumber.Text) && PhoneNumber.Text.Length >= 8 && PhoneNumber.Text.All(char.IsDigit))
             {
 				PhoneNumberFrame.BackgroundColor = Color.White;
-				valid4 = true;
+				validPhoneNumber = true;
 			}
 			else
             {
@@ -475,7 +475,7 @@ namespace ZenteTo.Views.Account
 
 			// The second step opens only when all four checks pass; every field is still re-marked
 			// on each tap, so the user sees all errors at once.
-			if (valid1 && valid2 && valid3 && valid4)  {
+			if (validUserName && validFirstName && validLastName && validPhoneNumber)  {
 				basicLayout.IsVisible = false;
 				AdditionalInfoLayout.IsVisible = true;
 				Title.Text = "Finish Setting up Your Account";
