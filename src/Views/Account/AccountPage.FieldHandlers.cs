@@ -61,17 +61,17 @@ namespace ZenteTo.Views.Account
         /// too short, so "Al" fails and "Ali" passes. Whitespace-only text of length 3 or more
         /// passes.
         /// </summary>
-        public string validatelabel(string type, string str)
+        public string ValidateField(string fieldName, string text)
         {
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(text))
             {
-                return "*" + type + " is required";
+                return "*" + fieldName + " is required";
             }
             else
             {
-                if (str.Length < 3)
+                if (text.Length < 3)
                 {
-                    return "*" + type + " is too short";
+                    return "*" + fieldName + " is too short";
                 }
                 else
                 {
@@ -138,7 +138,7 @@ namespace ZenteTo.Views.Account
         private async void UserNameTextBox_Unfocused(object sender, FocusEventArgs e)
         {
             // The empty case is handled here with its own message ending in a period, so
-            // validatelabel's "required" text is never shown for this field. The placeholder only
+            // ValidateField's "required" text is never shown for this field. The placeholder only
             // drops back into the box when the field is empty.
             if (string.IsNullOrEmpty(UserName.Text))
             {
@@ -149,7 +149,7 @@ namespace ZenteTo.Views.Account
             }
             else
             {
-                string result = validatelabel("Username", UserName.Text);
+                string result = ValidateField("Username", UserName.Text);
 
                 // On success only the text and frame are reset. The label color stays gray from
                 // the Focused handler, which undoes the dark red of an earlier failure.
@@ -191,7 +191,7 @@ namespace ZenteTo.Views.Account
             }
             else
             {
-                string result = validatelabel("First Name", FirstName.Text);
+                string result = ValidateField("First Name", FirstName.Text);
 
                 if (result == "ok")
                 {
@@ -230,7 +230,7 @@ namespace ZenteTo.Views.Account
             }
             else
             {
-                string result = validatelabel("Last Name", LastName.Text);
+                string result = ValidateField("Last Name", LastName.Text);
 
                 if (result == "ok")
                 {

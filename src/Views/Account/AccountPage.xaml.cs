@@ -288,7 +288,7 @@ namespace ZenteTo.Views.Account
         async void UpdateInformation(object sender, EventArgs e)
         {
             var userNameValid=false;
-            var resp = validatelabel("Username", UserName.Text);
+            var resp = ValidateField("Username", UserName.Text);
             if (resp == "ok")
             {
 
@@ -306,7 +306,7 @@ namespace ZenteTo.Views.Account
 
 
             var validFirstName = false;
-            resp = validatelabel("First Name", FirstName.Text);
+            resp = ValidateField("First Name", FirstName.Text);
             if (resp == "ok")
             {
 
@@ -323,7 +323,7 @@ namespace ZenteTo.Views.Account
             }
 
             var validLastName = false;
-            resp = validatelabel("Last Name", LastName.Text);
+            resp = ValidateField("Last Name", LastName.Text);
             if (resp == "ok")
             {
 

@@ -73,14 +73,14 @@ namespace ZenteTo.Views.Account
 		/// not change. Null and "" count as missing, and anything under 3 characters is too short,
 		/// e.g. "Al" gives "*First Name is too short".
 		/// </summary>
-		public string validatelabel(string type, string str) {
-			if (string.IsNullOrEmpty(str))
+		public string ValidateField(string fieldName, string text) {
+			if (string.IsNullOrEmpty(text))
 			{
-				return "*" + type + " is required";
+				return "*" + fieldName + " is required";
 			}
-			else if (str.Length < 3)
+			else if (text.Length < 3)
 			{
-				return "*" + type + " is too short";
+				return "*" + fieldName + " is too short";
 			}
 			return "ok";
 		}
@@ -213,7 +213,7 @@ namespace ZenteTo.Views.Account
 			{
 				// Non-empty text still runs the length rule, so a one- or two-character name is
 				// also marked.
-				string msg = validatelabel("Username", UserName.Text);
+				string msg = ValidateField("Username", UserName.Text);
 				if (msg== "ok")
 				{
 					UserNamePlaceholderLabel.Text = "Username";
@@ -247,7 +247,7 @@ namespace ZenteTo.Views.Account
 			}
 			else
 			{
-				string msg = validatelabel("First Name", FirstName.Text);
+				string msg = ValidateField("First Name", FirstName.Text);
 				if (msg == "ok")
 				{
 					FirstNamePlaceholderLabel.Text = "First Name";
@@ -281,7 +281,7 @@ namespace ZenteTo.Views.Account
 			}
 			else
 			{
-				string msg = validatelabel("Last Name", LastName.Text);
+				string msg = ValidateField("Last Name", LastName.Text);
 				if (msg == "ok")
 				{
 					LastNamePlaceholderLabel.Text = "Last Name";
@@ -411,7 +411,7 @@ namespace ZenteTo.Views.Account
 		private void NextBasic(System.Object sender, System.EventArgs e)
 		{
 			bool validUserName = false;
-			string msg = validatelabel("Username", UserName.Text);
+			string msg = ValidateField("Username", UserName.Text);
 			if (msg == "ok")
 			{
 				UserNamePlaceholderLabel.Text = "Username";
@@ -427,7 +427,7 @@ namespace ZenteTo.Views.Account
 
 			//FIRST
 			bool validFirstName = false;
-			msg = validatelabel("First Name", FirstName.Text);
+			msg = ValidateField("First Name", FirstName.Text);
 			if (msg == "ok")
 			{
 				FirstNamePlaceholderLabel.Text = "First Name";
@@ -443,7 +443,7 @@ namespace ZenteTo.Views.Account
 
 			//LAST
 			bool validLastName = false;
-			msg = validatelabel("Last Name", LastName.Text);
+			msg = ValidateField("Last Name", LastName.Text);
 			if (msg == "ok")
 			{
 				LastNamePlaceholderLabel.Text = "Last Name";
