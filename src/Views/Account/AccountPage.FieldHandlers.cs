@@ -22,7 +22,7 @@ namespace ZenteTo.Views.Account
         /// </summary>
         private void AdditionalContactClicked(object sender, EventArgs e)
         {
-            ColorizeLabels();
+            ResetTabLabelColors();
             lblAdditionalContact.TextColor = Color.FromHex("#eab45b");
             HideLayouts();
             AdditionalContactLayout.IsVisible = true;

@@ -78,16 +78,16 @@ namespace ZenteTo.Views.Account
 
                     if (patient != null && applicationUser != null)
                     {
-                       string tempImage= patient.Image;
-                        if(!string.IsNullOrEmpty(tempImage))
+                       string imagePath= patient.Image;
+                        if(!string.IsNullOrEmpty(imagePath))
                         {
                             // The server path uses backslashes and a leading separator; it is
                             // turned into forward slashes and its first character dropped so it
                             // can be appended to App.baseUrl.
-                            tempImage = tempImage.Replace("\\", "/");
-                            tempImage = tempImage.Remove(0, 1);
+                            imagePath = imagePath.Replace("\\", "/");
+                            imagePath = imagePath.Remove(0, 1);
 
-                            var imglink = App.baseUrl + tempImage;
+                            var imglink = App.baseUrl + imagePath;
 
                             ppImage.Source = imglink;
 
@@ -121,13 +121,13 @@ namespace ZenteTo.Views.Account
                     if (!string.IsNullOrEmpty(Email.Text)) { TranslateLabelToTitle(EmailPlaceholderLabel); }
 
                         // The stored number must hold a '-' between country code and local number;
-                        // with no '-' str[1] throws, and the outer catch closes the page rather than
+                        // with no '-' phoneParts[1] throws, and the outer catch closes the page rather than
                         // leave the rest of the fields unfilled. Example: "251-911223344" gives
                         // CountryCode "251" and PhoneNumber "911223344".
-                        var str =applicationUser.PhoneNumber.Split('-');
+                        var phoneParts =applicationUser.PhoneNumber.Split('-');
 
-                        PhoneNumber.Text = str[1];
-                        CountryCode.Text= str[0];
+                        PhoneNumber.Text = phoneParts[1];
+                        CountryCode.Text= phoneParts[0];
 
 
                         CountryModel countryModel = CountryUtils.GetCountryModelByName(patient.Country);
@@ -506,19 +506,19 @@ namespace ZenteTo.Views.Account
 
                     // Rebuilt in the same "code-number" form as stored, without the local number's
                     // leading zero, so an unchanged number compares equal to DbPhoneNumber.
-                    var pNew = CountryCode.Text + "-" + PhoneNumber.Text.TrimStart('0');
+                    var newPhoneNumber = CountryCode.Text + "-" + PhoneNumber.Text.TrimStart('0');
 
                     // A changed number is not saved here; a verification is requested and the new
                     // number is kept in SecureStorage for the confirmation page.
-                    if (DbPhoneNumber != pNew)
+                    if (DbPhoneNumber != newPhoneNumber)
                     {
 
-                    var resultValue = await _apiServices.PhoneVerificationRequest(pNew);
+                    var resultValue = await _apiServices.PhoneVerificationRequest(newPhoneNumber);
 
 
                         if (resultValue)
                     {
-                            await SecureStorage.SetAsync("NewPhoneNumber", pNew);
+                            await SecureStorage.SetAsync("NewPhoneNumber", newPhoneNumber);
 
                         await Navigation.PushAsync(new PhoneConfirmationLoggedPage());
 
@@ -561,7 +561,7 @@ namespace ZenteTo.Views.Account
         /// All tab labels are reset to white first so only the clicked tab keeps the highlight
         /// colour.
         /// </summary>
-        void ColorizeLabels()
+        void ResetTabLabelColors()
         {
 
             lblPersonalInfo.TextColor = Color.White;
@@ -594,7 +594,7 @@ namespace ZenteTo.Views.Account
 
         {
 
-            ColorizeLabels();
+            ResetTabLabelColors();
 
             lblPersonalInfo.TextColor = Color.FromHex("#eab45b");
             HideLayouts();
@@ -606,7 +606,7 @@ namespace ZenteTo.Views.Account
 
         {
 
-            ColorizeLabels();
+            ResetTabLabelColors();
 
             lblAddress.TextColor = Color.FromHex("#eab45b");
             HideLayouts();
@@ -621,7 +621,7 @@ namespace ZenteTo.Views.Account
 
         {
 
-            ColorizeLabels();
+            ResetTabLabelColors();
 
             lblIllnessInfo.TextColor = Color.FromHex("#eab45b");
             HideLayouts();
