@@ -43,9 +43,7 @@ namespace ZenteTo
                using HttpClientHandler clientHandler = new HttpClientHandler();
                using HttpClient client = new HttpClient(clientHandler);
                 var content = JsonConvert.DeserializeObject<ConfigData>(await client.GetStringAsync(configUrl));
-                var baseUrlFrmContent = content.EMRBaseUrl;
-
-            var resultUrl = baseUrlFrmContent;
+                var resultUrl = content.EMRBaseUrl;
 
             // The configured address is adopted only if its /login endpoint answers with a success
             // status; otherwise the default stays.

@@ -162,8 +162,7 @@ namespace ZenteTo.Views.Account
 
 
                     {
-                        var acc = await _apiServices.GetAllAdditionalInfoAsync(patient.AdditionalContactId.ToString());
-                        additionalContact = acc;
+                        additionalContact = await _apiServices.GetAllAdditionalInfoAsync(patient.AdditionalContactId.ToString());
 
                        
                     }
@@ -449,19 +448,15 @@ namespace ZenteTo.Views.Account
                 if (pat != null)
                 {
 
-                    AdditionalContact acc;
-
                     // An existing contact record is updated; otherwise a new one is created and
                     // its id linked to the patient below.
                     if (pat.AdditionalContactId != null)
                     {
-                        acc = await _apiServices.UpdateAditionalInfo(pat.AdditionalContactId.ToString(), PhoneNumberOne.Text, PhoneNumberTwo.Text, PhoneNumberThree.Text, PhoneNumberFour.Text);
-                        additionalContact = acc;
+                        additionalContact = await _apiServices.UpdateAditionalInfo(pat.AdditionalContactId.ToString(), PhoneNumberOne.Text, PhoneNumberTwo.Text, PhoneNumberThree.Text, PhoneNumberFour.Text);
                     }
                     else
                     {
-                        acc = await _apiServices.AddAditionalInfo(PhoneNumberOne.Text, PhoneNumberTwo.Text, PhoneNumberThree.Text, PhoneNumberFour.Text);
-                        additionalContact = acc;
+                        additionalContact = await _apiServices.AddAditionalInfo(PhoneNumberOne.Text, PhoneNumberTwo.Text, PhoneNumberThree.Text, PhoneNumberFour.Text);
                     }
 
                     // patientId comes from SecureStorage as text; int.Parse throws if it is not a

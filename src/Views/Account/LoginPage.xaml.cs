@@ -46,9 +46,7 @@ namespace ZenteTo.Views.Account
            
            
 
-            ForgetPasswordPage forgetPasswordPage = new ForgetPasswordPage();
-
-            await this.Navigation.PushAsync(forgetPasswordPage);
+            await this.Navigation.PushAsync(new ForgetPasswordPage());
             return;
         }
 
@@ -274,8 +272,7 @@ namespace ZenteTo.Views.Account
                                     if (userData.ForcePasswordChange)
                                     {
                                       
-                                        ChangePasswordPage changePasswordPage = new ChangePasswordPage();
-                                        await this.Navigation.PushAsync(changePasswordPage);
+                                        await this.Navigation.PushAsync(new ChangePasswordPage());
                                         return;
                                     }
 

@@ -96,11 +96,9 @@ namespace ZenteTo.Views.Account {
                 if (menu != null) {
                     // Ids must match those added in setMenus; an unknown Id does nothing.
                     if (menu.Id == "Account") {
-                        AccountPage accountPage = new AccountPage();
-                        await Navigation.PushAsync(accountPage);
+                        await Navigation.PushAsync(new AccountPage());
                     } else if (menu.Id == "ChangePassword") {
-                        ChangePasswordPage changePasswordPage = new ChangePasswordPage();
-                        await Navigation.PushAsync(changePasswordPage);
+                        await Navigation.PushAsync(new ChangePasswordPage());
                     } else if (menu.Id == "Privacy") {
                         // Browser.OpenAsync can throw when no browser can handle the link, so the
                         // failure is shown as an alert.
@@ -116,8 +114,7 @@ namespace ZenteTo.Views.Account {
                             await DisplayAlert("", "An unexpected error occured. No browser may be installed on the device.", "Ok");
                         }
                     } else if (menu.Id == "About") {
-                        AboutPage aboutPage = new AboutPage();
-                        await Navigation.PushAsync(aboutPage);
+                        await Navigation.PushAsync(new AboutPage());
                     }
                 }
             }

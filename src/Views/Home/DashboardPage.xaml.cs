@@ -63,8 +63,7 @@ namespace ZenteTo.Views.Home
                         // empty string makes Remove throw.
                         url = url.Replace(@"\", @"/");
                         url = url.Remove(0, 1);
-                        var imageUrl = baseURL + url;
-                        item.ImageUrl = imageUrl;
+                        item.ImageUrl = baseURL + url;
                     }
                 }
                 packagesLayout.ItemsSource = promos;
@@ -123,33 +122,27 @@ namespace ZenteTo.Views.Home
                 // does nothing when tapped.
                 if (menuId == 1)
                 {
-                    var page = new WellnessPackagesPage();
-                    await Navigation.PushAsync(page);
+                    await Navigation.PushAsync(new WellnessPackagesPage());
                 }
                 else if (menuId == 2)
                 {
-                    HomeCarePackagesPage wellnessPackagesPage = new HomeCarePackagesPage();
-                    await Navigation.PushAsync(wellnessPackagesPage);
+                    await Navigation.PushAsync(new HomeCarePackagesPage());
                 }
                 else if (menuId == 3)
                 {
-                    MedicalServiceCategoriesPage wellnessPackagesPage = new MedicalServiceCategoriesPage();
-                    await Navigation.PushAsync(wellnessPackagesPage);
+                    await Navigation.PushAsync(new MedicalServiceCategoriesPage());
                 }
                 else if (menuId == 4)
                 {
-                    FamilyMembersMenuPage createAppointmentSecondStep = new FamilyMembersMenuPage();
-                    await Navigation.PushAsync(createAppointmentSecondStep);
+                    await Navigation.PushAsync(new FamilyMembersMenuPage());
                 }
                 else if (menuId == 5)
                 {
-                    BeneficiariesPage createAppointmentSecondStep = new BeneficiariesPage();
-                    await Navigation.PushAsync(createAppointmentSecondStep);
+                    await Navigation.PushAsync(new BeneficiariesPage());
                 }
                 else if (menuId == 6)
                 {
-                    AppointmentMenuPage appointmentMenuPage = new AppointmentMenuPage();
-                    await Navigation.PushAsync(appointmentMenuPage);
+                    await Navigation.PushAsync(new AppointmentMenuPage());
                 }
             }
         }
