@@ -95,13 +95,13 @@ namespace ZenteTo.Views.Account
                     // Pushing it without animation makes it appear at once.
                     await PopupNavigation.Instance.PushAsync(new Templates.WaitingPopup("Please wait ..."), false);
 
-                    ChangePassword changePasswordC = new ChangePassword
+                    ChangePassword changePasswordRequest = new ChangePassword
                     {
                         CurrentPassword = oldPassword,
                         NewPassword = newPassword,
                     };
 
-                    var resetResponse = await _apiServices.ChangePassword(userId, changePasswordC);
+                    var passwordChanged = await _apiServices.ChangePassword(userId, changePasswordRequest);
                     // Closing the popup may fail; that failure is ignored so the result below is
                     // still reported.
                     try
@@ -115,7 +115,7 @@ namespace ZenteTo.Views.Account
                     }
 
 
-                    if (resetResponse == true)
+                    if (passwordChanged == true)
                     {
                         await DisplayAlert("Password Changed", "Your Password is changed Succcessfully!", "OK");
                         // Replacing MainPage drops this page and its navigation stack and starts
@@ -171,12 +171,12 @@ namespace ZenteTo.Views.Account
         private async void OldPasswordTextBox_Focused(object sender, FocusEventArgs e)
         {
             OldPasswordPlaceholderLabel.TextColor = Color.Gray;
-            Label placeholderTemp = OldPasswordPlaceholderLabel;
-            double distance = GetPlaceholderDistance(placeholderTemp);
+            Label placeholderLabel = OldPasswordPlaceholderLabel;
+            double distance = GetPlaceholderDistance(placeholderLabel);
 
             // A negative y moves the placeholder above the typed text so it reads as a field
             // caption while focused.
-            await placeholderTemp.TranslateTo(0, -distance);
+            await placeholderLabel.TranslateTo(0, -distance);
         }
 
         private async void OldPasswordTextBox_Unfocused(object sender, FocusEventArgs e)
@@ -204,10 +204,10 @@ namespace ZenteTo.Views.Account
         private async void NewPasswordTextBox_Focused(object sender, FocusEventArgs e)
         {
             NewPasswordPlaceholderLabel.TextColor = Color.Gray;
-            Label placeholderTemp = NewPasswordPlaceholderLabel;
-            double distance = GetPlaceholderDistance(placeholderTemp);
+            Label placeholderLabel = NewPasswordPlaceholderLabel;
+            double distance = GetPlaceholderDistance(placeholderLabel);
 
-            await placeholderTemp.TranslateTo(0, -distance);
+            await placeholderLabel.TranslateTo(0, -distance);
         }
 
         /// <summary>
@@ -254,10 +254,10 @@ namespace ZenteTo.Views.Account
         private async void ConfirmNewPasswordTextBox_Focused(object sender, FocusEventArgs e)
         {
             ConfirmNewPasswordPlaceholderLabel.TextColor = Color.Gray;
-            Label placeholderTemp = ConfirmNewPasswordPlaceholderLabel;
-            double distance = GetPlaceholderDistance(placeholderTemp);
+            Label placeholderLabel = ConfirmNewPasswordPlaceholderLabel;
+            double distance = GetPlaceholderDistance(placeholderLabel);
 
-            await placeholderTemp.TranslateTo(0, -distance);
+            await placeholderLabel.TranslateTo(0, -distance);
         }
 
         /// <summary>

@@ -89,8 +89,8 @@ namespace ZenteTo.Views.Account
 
 		private async void ResendCode(object sender, EventArgs e)
 		{
-			var child = await _apiServices.ForgetPassword(phoneVerify.PhoneNumber);
-			if (child is PhoneVerify)
+			var result = await _apiServices.ForgetPassword(phoneVerify.PhoneNumber);
+			if (result is PhoneVerify)
 			{
 				lblTryAgain.IsVisible = true;
 				lblTimer.IsVisible = true;

@@ -42,13 +42,13 @@ namespace ZenteTo.Views.Account
             {
                 await PopupNavigation.PushAsync(new WaitingPopup("Please wait ..."), false);
 
-                string customerId = await SecureStorage.GetAsync("UserId");
+                string userId = await SecureStorage.GetAsync("UserId");
                 string phoneNumber = await SecureStorage.GetAsync("NewPhoneNumber");
                 // Each box holds at most one digit. Empty or null boxes add nothing to the
                 // concatenation, so the code sent can be shorter than four digits.
                 string enteredCode = box1.Text + box2.Text + box3.Text + box4.Text;
 
-                string result = await _apiServices.VerifyPhone(customerId, phoneNumber, enteredCode);
+                string result = await _apiServices.VerifyPhone(userId, phoneNumber, enteredCode);
 
                 // A failure while closing the waiting popup is ignored so the result is still
                 // shown.
@@ -91,8 +91,8 @@ namespace ZenteTo.Views.Account
         private async void ResendCode(object sender, System.EventArgs e)
         {
             string phone = await SecureStorage.GetAsync("NewPhoneNumber");
-            bool vStatus = await _apiServices.PhoneVerificationRequest(phone);
-            if (vStatus)
+            bool codeSent = await _apiServices.PhoneVerificationRequest(phone);
+            if (codeSent)
             {
                 lblTryAgain.IsVisible = true;
                 lblTimer.IsVisible = true;

@@ -119,8 +119,8 @@ namespace ZenteTo.Views.Account
         async void ResendCode(object sender, EventArgs e)
         {
             // The countdown restarts only after the server accepts the resend request.
-            bool res = await _apiServices.PhoneVerificationRequest(registrationModel.PhoneNumber);
-            if (res)
+            bool codeSent = await _apiServices.PhoneVerificationRequest(registrationModel.PhoneNumber);
+            if (codeSent)
             {
                 lblTryAgain.IsVisible = true;
                 lblTimer.IsVisible = true;

@@ -32,7 +32,7 @@ namespace ZenteTo.Views.Account
 
             // The field is styled as an error first and set back to normal only in the passing
             // branch, so every failed rule leaves the red styling.
-            bool PassCheck = false;
+            bool validPassword = false;
             PasswordFrame.BackgroundColor = Color.FromHex("FFCCCB");
             PasswordPlaceholderLabel.TextColor = Color.DarkRed;
             
@@ -60,11 +60,11 @@ namespace ZenteTo.Views.Account
                 PasswordPlaceholderLabel.Text = "Password";
                 PasswordFrame.BackgroundColor = Color.White;
                 PasswordPlaceholderLabel.TextColor = Color.Gray;
-                PassCheck = true;
+                validPassword = true;
             }
 
 
-            bool CPassCheck = false;
+            bool passwordsMatch = false;
 
             if (Password.Text != ConfirmPassword.Text || string.IsNullOrEmpty(ConfirmPassword.Text))
             {
@@ -77,10 +77,10 @@ namespace ZenteTo.Views.Account
                 ConfirmPasswordPlaceholderLabel.Text = "Repeat Password";
                 ConfimPasswordFrame.BackgroundColor = Color.White;
                 ConfirmPasswordPlaceholderLabel.TextColor = Color.Gray;
-                CPassCheck = true;
+                passwordsMatch = true;
             }            
 
-            if (PassCheck & CPassCheck)
+            if (validPassword & passwordsMatch)
             {
                 // The user id and code come from the phone check passed to the constructor; the
                 // page cannot build a request without that object.
@@ -94,7 +94,7 @@ namespace ZenteTo.Views.Account
                 // The waiting popup is shown without animation before the server call and closed
                 // after it, whatever the result.
                 await PopupNavigation.PushAsync(new WaitingPopup("Please wait ..."), false);
-                var verifyResponse = await _apiServices.SetNewPassword(newPassword);
+                var passwordSet = await _apiServices.SetNewPassword(newPassword);
                 try
                 {
                     // Errors from closing the popups are swallowed so the result alert still
@@ -105,7 +105,7 @@ namespace ZenteTo.Views.Account
                 {
                 }
 
-                if (verifyResponse)
+                if (passwordSet)
                 {
                     await DisplayAlert("", "Your Password is reseted successfully!. You can login with your new password.", "Ok");
                     // Replacing the main page drops the whole navigation stack, so the user cannot
@@ -125,11 +125,11 @@ namespace ZenteTo.Views.Account
         private async void PasswordTextBox_Focused(object sender, FocusEventArgs e)
         {
             PasswordPlaceholderLabel.TextColor = Color.Gray;
-            var TxtBoxLabel = PasswordPlaceholderLabel;
+            var placeholderLabel = PasswordPlaceholderLabel;
             // The label moves up by its own height; a label 20 units tall is translated to y =
             // -20.
-            var distance = this.GetPlaceholderDistance(TxtBoxLabel);
-            await TxtBoxLabel.TranslateTo(0, -distance, 250);
+            var distance = this.GetPlaceholderDistance(placeholderLabel);
+            await placeholderLabel.TranslateTo(0, -distance, 250);
         }
 
         //Unfocus And Lose
@@ -205,9 +205,9 @@ namespace ZenteTo.Views.Account
         private async void ConfirmPasswordTextBox_Focused(object sender, FocusEventArgs e)
         {
             ConfirmPasswordPlaceholderLabel.TextColor = Color.Gray;
-            var TxtBoxLabel = ConfirmPasswordPlaceholderLabel;
-            var distance = this.GetPlaceholderDistance(TxtBoxLabel);
-            await TxtBoxLabel.TranslateTo(0, -distance, 250);
+            var placeholderLabel = ConfirmPasswordPlaceholderLabel;
+            var distance = this.GetPlaceholderDistance(placeholderLabel);
+            await placeholderLabel.TranslateTo(0, -distance, 250);
         }
 
         //Unfocus And Lose
