@@ -98,7 +98,7 @@ namespace ZenteTo.Tests
         public void DashboardShowsThePromotions()
         {
             SignIn();
-            var banners = phone.Get(() => phone.Find<PanCardView.CarouselView>("packagesLayout").ItemsSource.Cast<dynamic>().Select(b => (string)b.ImageUrl).ToList());
+            var banners = phone.Get(() => phone.Find<PanCardView.CarouselView>("bannersCarousel").ItemsSource.Cast<dynamic>().Select(b => (string)b.ImageUrl).ToList());
             Assert.Equal(new[] { "/Images/promos/promo1.png", "/Images/promos/promo2.png" },
                 banners.Select(b => b.Substring(App.baseUrl.Length)));
         }

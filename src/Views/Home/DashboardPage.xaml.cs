@@ -48,7 +48,7 @@ namespace ZenteTo.Views.Home
             var promos = await _apiServices.GetPromos();
             if (promos != null)
             {
-                packagesLayout.IsVisible = true;
+                bannersCarousel.IsVisible = true;
                 // The banner frame starts collapsed (HeightRequest 0 in the XAML) until promotions arrive.
                 bannerSection.HeightRequest = -1;
                 foreach (var item in promos)
@@ -66,12 +66,12 @@ namespace ZenteTo.Views.Home
                         item.ImageUrl = baseURL + url;
                     }
                 }
-                packagesLayout.ItemsSource = promos;
+                bannersCarousel.ItemsSource = promos;
                 return;
             }
             else
             {
-                packagesLayout.IsVisible = false;
+                bannersCarousel.IsVisible = false;
             }
            
             
