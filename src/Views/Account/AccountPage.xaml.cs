@@ -78,16 +78,16 @@ namespace ZenteTo.Views.Account
 
                     if (patient != null && applicationUser != null)
                     {
-                       string tempImage= patient.Image;
-                        if(!string.IsNullOrEmpty(tempImage))
+                       string imagePath= patient.Image;
+                        if(!string.IsNullOrEmpty(imagePath))
                         {
                             // The server path uses backslashes and a leading separator; it is
                             // turned into forward slashes and its first character dropped so it
                             // can be appended to App.baseUrl.
-                            tempImage = tempImage.Replace("\\", "/");
-                            tempImage = tempImage.Remove(0, 1);
+                            imagePath = imagePath.Replace("\\", "/");
+                            imagePath = imagePath.Remove(0, 1);
 
-                            var imglink = App.baseUrl + tempImage;
+                            var imglink = App.baseUrl + imagePath;
 
                             ppImage.Source = imglink;
 
@@ -121,13 +121,13 @@ namespace ZenteTo.Views.Account
                     if (!string.IsNullOrEmpty(Email.Text)) { TranslateLabelToTitle(EmailPlaceholderLabel); }
 
                         // The stored number must hold a '-' between country code and local number;
-                        // with no '-' str[1] throws, and the outer catch closes the page rather than
+                        // with no '-' phoneParts[1] throws, and the outer catch closes the page rather than
                         // leave the rest of the fields unfilled. Example: "251-911223344" gives
                         // CountryCode "251" and PhoneNumber "911223344".
-                        var str =applicationUser.PhoneNumber.Split('-');
+                        var phoneParts =applicationUser.PhoneNumber.Split('-');
 
-                        PhoneNumber.Text = str[1];
-                        CountryCode.Text= str[0];
+                        PhoneNumber.Text = phoneParts[1];
+                        CountryCode.Text= phoneParts[0];
 
 
                         CountryModel countryModel = CountryUtils.GetCountryModelByName(patient.Country);
@@ -162,8 +162,7 @@ namespace ZenteTo.Views.Account
 
 
                     {
-                        var acc = await _apiServices.GetAllAdditionalInfoAsync(patient.AdditionalContactId.ToString());
-                        additionalContact = acc;
+                        additionalContact = await _apiServices.GetAllAdditionalInfoAsync(patient.AdditionalContactId.ToString());
 
                        
                     }
@@ -288,7 +287,7 @@ namespace ZenteTo.Views.Account
         async void UpdateInformation(object sender, EventArgs e)
         {
             var userNameValid=false;
-            var resp = validatelabel("Username", UserName.Text);
+            var resp = ValidateField("Username", UserName.Text);
             if (resp == "ok")
             {
 
@@ -306,7 +305,7 @@ namespace ZenteTo.Views.Account
 
 
             var validFirstName = false;
-            resp = validatelabel("First Name", FirstName.Text);
+            resp = ValidateField("First Name", FirstName.Text);
             if (resp == "ok")
             {
 
@@ -323,7 +322,7 @@ namespace ZenteTo.Views.Account
             }
 
             var validLastName = false;
-            resp = validatelabel("Last Name", LastName.Text);
+            resp = ValidateField("Last Name", LastName.Text);
             if (resp == "ok")
             {
 
@@ -449,19 +448,15 @@ namespace ZenteTo.Views.Account
                 if (pat != null)
                 {
 
-                    AdditionalContact acc;
-
                     // An existing contact record is updated; otherwise a new one is created and
                     // its id linked to the patient below.
                     if (pat.AdditionalContactId != null)
                     {
-                        acc = await _apiServices.UpdateAditionalInfo(pat.AdditionalContactId.ToString(), PhoneNumberOne.Text, PhoneNumberTwo.Text, PhoneNumberThree.Text, PhoneNumberFour.Text);
-                        additionalContact = acc;
+                        additionalContact = await _apiServices.UpdateAditionalInfo(pat.AdditionalContactId.ToString(), PhoneNumberOne.Text, PhoneNumberTwo.Text, PhoneNumberThree.Text, PhoneNumberFour.Text);
                     }
                     else
                     {
-                        acc = await _apiServices.AddAditionalInfo(PhoneNumberOne.Text, PhoneNumberTwo.Text, PhoneNumberThree.Text, PhoneNumberFour.Text);
-                        additionalContact = acc;
+                        additionalContact = await _apiServices.AddAditionalInfo(PhoneNumberOne.Text, PhoneNumberTwo.Text, PhoneNumberThree.Text, PhoneNumberFour.Text);
                     }
 
                     // patientId comes from SecureStorage as text; int.Parse throws if it is not a
@@ -506,19 +501,19 @@ namespace ZenteTo.Views.Account
 
                     // Rebuilt in the same "code-number" form as stored, without the local number's
                     // leading zero, so an unchanged number compares equal to DbPhoneNumber.
-                    var pNew = CountryCode.Text + "-" + PhoneNumber.Text.TrimStart('0');
+                    var newPhoneNumber = CountryCode.Text + "-" + PhoneNumber.Text.TrimStart('0');
 
                     // A changed number is not saved here; a verification is requested and the new
                     // number is kept in SecureStorage for the confirmation page.
-                    if (DbPhoneNumber != pNew)
+                    if (DbPhoneNumber != newPhoneNumber)
                     {
 
-                    var resultValue = await _apiServices.PhoneVerificationRequest(pNew);
+                    var resultValue = await _apiServices.PhoneVerificationRequest(newPhoneNumber);
 
 
                         if (resultValue)
                     {
-                            await SecureStorage.SetAsync("NewPhoneNumber", pNew);
+                            await SecureStorage.SetAsync("NewPhoneNumber", newPhoneNumber);
 
                         await Navigation.PushAsync(new PhoneConfirmationLoggedPage());
 
@@ -561,7 +556,7 @@ namespace ZenteTo.Views.Account
         /// All tab labels are reset to white first so only the clicked tab keeps the highlight
         /// colour.
         /// </summary>
-        void ColorizeLabels()
+        void ResetTabLabelColors()
         {
 
             lblPersonalInfo.TextColor = Color.White;
@@ -594,7 +589,7 @@ namespace ZenteTo.Views.Account
 
         {
 
-            ColorizeLabels();
+            ResetTabLabelColors();
 
             lblPersonalInfo.TextColor = Color.FromHex("#eab45b");
             HideLayouts();
@@ -606,7 +601,7 @@ namespace ZenteTo.Views.Account
 
         {
 
-            ColorizeLabels();
+            ResetTabLabelColors();
 
             lblAddress.TextColor = Color.FromHex("#eab45b");
             HideLayouts();
@@ -621,7 +616,7 @@ namespace ZenteTo.Views.Account
 
         {
 
-            ColorizeLabels();
+            ResetTabLabelColors();
 
             lblIllnessInfo.TextColor = Color.FromHex("#eab45b");
             HideLayouts();

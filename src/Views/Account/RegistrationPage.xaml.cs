@@ -73,14 +73,14 @@ namespace ZenteTo.Views.Account
 		/// not change. Null and "" count as missing, and anything under 3 characters is too short,
 		/// e.g. "Al" gives "*First Name is too short".
 		/// </summary>
-		public string validatelabel(string type, string str) {
-			if (string.IsNullOrEmpty(str))
+		public string ValidateField(string fieldName, string text) {
+			if (string.IsNullOrEmpty(text))
 			{
-				return "*" + type + " is required";
+				return "*" + fieldName + " is required";
 			}
-			else if (str.Length < 3)
+			else if (text.Length < 3)
 			{
-				return "*" + type + " is too short";
+				return "*" + fieldName + " is too short";
 			}
 			return "ok";
 		}
@@ -165,11 +165,11 @@ namespace ZenteTo.Views.Account
 				{
 					BirthDatePlaceholderLabel.TextColor = Color.Gray;
 					BirthDateFrame.BackgroundColor = Color.White;
-					Label control = (Label)BirthDatePlaceholderLabel;
-					double distantion = GetPlaceholderDistance(control);
+					Label control = BirthDatePlaceholderLabel;
+					double placeholderDistance = GetPlaceholderDistance(control);
 					// Lifting by the label's own height puts the placeholder just above the entry,
 					// so a 20-unit label moves to y = -20 over 250 ms.
-					await control.TranslateTo(0, -distantion, 250);
+					await control.TranslateTo(0, -placeholderDistance, 250);
 				}
 				else
 				{
@@ -193,9 +193,9 @@ namespace ZenteTo.Views.Account
 		private async void UserNameTextBox_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
 		{
 			UserNamePlaceholderLabel.TextColor = Color.Gray;
-			Label control = (Label)UserNamePlaceholderLabel;
-			double distantion = GetPlaceholderDistance(control);
-			await control.TranslateTo(0, -distantion, 250);
+			Label control = UserNamePlaceholderLabel;
+			double placeholderDistance = GetPlaceholderDistance(control);
+			await control.TranslateTo(0, -placeholderDistance, 250);
 		}
 
 		private async void UserNameTextBox_Unfocused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
@@ -213,7 +213,7 @@ namespace ZenteTo.Views.Account
 			{
 				// Non-empty text still runs the length rule, so a one- or two-character name is
 				// also marked.
-				string msg = validatelabel("Username", UserName.Text);
+				string msg = ValidateField("Username", UserName.Text);
 				if (msg== "ok")
 				{
 					UserNamePlaceholderLabel.Text = "Username";
@@ -231,9 +231,9 @@ namespace ZenteTo.Views.Account
 		private async void FirstNameTextBox_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
 		{
 			FirstNamePlaceholderLabel.TextColor = Color.Gray;
-			Label control = (Label)FirstNamePlaceholderLabel;
-			double distantion = GetPlaceholderDistance(control);
-			await control.TranslateTo(0, -distantion, 250);
+			Label control = FirstNamePlaceholderLabel;
+			double placeholderDistance = GetPlaceholderDistance(control);
+			await control.TranslateTo(0, -placeholderDistance, 250);
 		}
 
 		private async void FirstNameTextBox_Unfocused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
@@ -247,7 +247,7 @@ namespace ZenteTo.Views.Account
 			}
 			else
 			{
-				string msg = validatelabel("First Name", FirstName.Text);
+				string msg = ValidateField("First Name", FirstName.Text);
 				if (msg == "ok")
 				{
 					FirstNamePlaceholderLabel.Text = "First Name";
@@ -265,9 +265,9 @@ namespace ZenteTo.Views.Account
 		private async void LastNameTextBox_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
 		{
 			LastNamePlaceholderLabel.TextColor = Color.Gray;
-			Label control = (Label)LastNamePlaceholderLabel;
-			double distantion = GetPlaceholderDistance(control);
-			await control.TranslateTo(0, -distantion, 250);
+			Label control = LastNamePlaceholderLabel;
+			double placeholderDistance = GetPlaceholderDistance(control);
+			await control.TranslateTo(0, -placeholderDistance, 250);
 		}
 
 		private async void LastNameTextBox_Unfocused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
@@ -281,7 +281,7 @@ namespace ZenteTo.Views.Account
 			}
 			else
 			{
-				string msg = validatelabel("Last Name", LastName.Text);
+				string msg = ValidateField("Last Name", LastName.Text);
 				if (msg == "ok")
 				{
 					LastNamePlaceholderLabel.Text = "Last Name";
@@ -299,9 +299,9 @@ namespace ZenteTo.Views.Account
 		private async void EmailTextBox_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
 		{
 			EmailPlaceholderLabel.TextColor = Color.Gray;
-			Label control = (Label)EmailPlaceholderLabel;
-			double distantion = GetPlaceholderDistance(control);
-			await control.TranslateTo(0, -distantion, 250);
+			Label control = EmailPlaceholderLabel;
+			double placeholderDistance = GetPlaceholderDistance(control);
+			await control.TranslateTo(0, -placeholderDistance, 250);
 		}
 
 		private async void EmailTextBox_Unfocused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
@@ -316,10 +316,10 @@ namespace ZenteTo.Views.Account
 
 		private async void PhoneNumberTextBox_Unfocused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
 		{
-			string str = PhoneNumber.Text;
+			string phoneNumber = PhoneNumber.Text;
 			// Needs at least 8 characters, all digits, so "1234567" or "+12345678" marks the
 			// frame.
-			if(string.IsNullOrEmpty(str) || str.Length < 8 || !str.All(char.IsDigit))
+			if(string.IsNullOrEmpty(phoneNumber) || phoneNumber.Length < 8 || !phoneNumber.All(char.IsDigit))
 			{
 				PhoneNumberFrame.BackgroundColor = Color.FromHex("FFCCCB");
 			}
@@ -333,9 +333,9 @@ namespace ZenteTo.Views.Account
 		private async void PasswordTextBox_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
 		{
 			PasswordPlaceholderLabel.TextColor = Color.Gray;
-			Label control = (Label)PasswordPlaceholderLabel;
-			double distantion = GetPlaceholderDistance(control);
-			await control.TranslateTo(0, -distantion, 250);
+			Label control = PasswordPlaceholderLabel;
+			double placeholderDistance = GetPlaceholderDistance(control);
+			await control.TranslateTo(0, -placeholderDistance, 250);
 		}
 
 		private async void PasswordTextBox_Unfocused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
@@ -373,9 +373,9 @@ namespace ZenteTo.Views.Account
 		private async void ConfirmPasswordTextBox_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
 		{
 			ConfirmPasswordPlaceholderLabel.TextColor = Color.Gray;
-			Label control = (Label)ConfirmPasswordPlaceholderLabel;
-			double distantion = GetPlaceholderDistance(control);
-			await control.TranslateTo(0, -distantion, 250);
+			Label control = ConfirmPasswordPlaceholderLabel;
+			double placeholderDistance = GetPlaceholderDistance(control);
+			await control.TranslateTo(0, -placeholderDistance, 250);
 		}
 
 		private async void ConfirmPasswordTextBox_Unfocused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
@@ -410,13 +410,13 @@ namespace ZenteTo.Views.Account
 		/// </summary>
 		private void NextBasic(System.Object sender, System.EventArgs e)
 		{
-			bool valid1 = false;
-			string msg = validatelabel("Username", UserName.Text);
+			bool validUserName = false;
+			string msg = ValidateField("Username", UserName.Text);
 			if (msg == "ok")
 			{
 				UserNamePlaceholderLabel.Text = "Username";
 				UserNameFrame.BackgroundColor = Color.White;
-				valid1 = true;
+				validUserName = true;
 			}
 			else
 			{
@@ -426,13 +426,13 @@ namespace ZenteTo.Views.Account
 			}
 
 			//FIRST
-			bool valid2 = false;
-			msg = validatelabel("First Name", FirstName.Text);
+			bool validFirstName = false;
+			msg = ValidateField("First Name", FirstName.Text);
 			if (msg == "ok")
 			{
 				FirstNamePlaceholderLabel.Text = "First Name";
 				FirstNameFrame.BackgroundColor = Color.White;
-				valid2 = true;
+				validFirstName = true;
 			}
 			else
 			{
@@ -442,13 +442,13 @@ namespace ZenteTo.Views.Account
 			}
 
 			//LAST
-			bool valid3 = false;
-			msg = validatelabel("Last Name", LastName.Text);
+			bool validLastName = false;
+			msg = ValidateField("Last Name", LastName.Text);
 			if (msg == "ok")
 			{
 				LastNamePlaceholderLabel.Text = "Last Name";
 				LastNameFrame.BackgroundColor = Color.White;
-				valid3 = true;
+				validLastName = true;
 			}
 			else
 			{
@@ -460,12 +460,12 @@ namespace ZenteTo.Views.Account
 			//Email is optional - no validation
 
 			//PhoneNumber
-			bool valid4 = false;
+			bool validPhoneNumber = false;
 			// Digits only and length 8 or more, the same rule as the unfocus check above.
 			if (!string.IsNullOrEmpty(PhoneNumber.Text) && PhoneNumber.Text.Length >= 8 && PhoneNumber.Text.All(char.IsDigit))
             {
 				PhoneNumberFrame.BackgroundColor = Color.White;
-				valid4 = true;
+				validPhoneNumber = true;
 			}
 			else
             {
@@ -475,7 +475,7 @@ namespace ZenteTo.Views.Account
 
 			// The second step opens only when all four checks pass; every field is still re-marked
 			// on each tap, so the user sees all errors at once.
-			if (valid1 && valid2 && valid3 && valid4)  {
+			if (validUserName && validFirstName && validLastName && validPhoneNumber)  {
 				basicLayout.IsVisible = false;
 				AdditionalInfoLayout.IsVisible = true;
 				Title.Text = "Finish Setting up Your Account";
