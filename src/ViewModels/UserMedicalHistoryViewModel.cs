@@ -61,14 +61,14 @@ namespace ZenteTo.ViewModels
 
         public UserMedicalHistoryViewModel(string patientId = null, int familyMemberId = -1) {
 
-            setDates(patientId, familyMemberId);
+            setData(patientId, familyMemberId);
         }
 
         /// <summary>
         /// Started by the constructor without waiting; the properties fill in later and raise
         /// change notifications. patientId wins over familyMemberId, and -1 means no family member.
         /// </summary>
-        public async void setDates(string patientId, int familyMemberId) {
+        public async void setData(string patientId, int familyMemberId) {
             await PopupNavigation.Instance.PushAsync(new WaitingPopup("Loading data ..."));
             if (patientId != null)
             {

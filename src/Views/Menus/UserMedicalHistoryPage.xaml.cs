@@ -48,9 +48,9 @@ namespace ZenteTo.Views.Menus
             // Runs while all eight lists are still empty, so every tile first shows 0 Entries. The
             // counts are refreshed only after a visit is selected.
             PopulateRecordTypes();
-            // setDates is async void and is not awaited, so the constructor returns and the page
+            // setData is async void and is not awaited, so the constructor returns and the page
             // can appear before the visit list has loaded.
-            setDates(patientId, familyMemberId);
+            setData(patientId, familyMemberId);
             listRecordTypes.ItemsSource = RecordTypes;
         }
 
@@ -61,7 +61,7 @@ namespace ZenteTo.Views.Menus
             base.OnAppearing();
         }
 
-        public async void setDates(string patientId, int familyMemberId)
+        public async void setData(string patientId, int familyMemberId)
         {
             await PopupNavigation.Instance.PushAsync(new Views.Templates.WaitingPopup("Loading data ..."));
             //get medical history from selected user based on patient or family member id
