@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZenteTo.Services;
-using ZenteTo.Models;
 
 namespace ZenteTo.Views.Wallet
 {
